@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace MViewer.Connection.Views.Transport;
+
+public partial class EthernetConfigView : UserControl
+{
+    /// <summary>
+    /// The base type must match the root element in the XAML, or the build fails.
+    /// </summary>
+    public EthernetConfigView()
+    {
+        // This loads the XAML content. Named elements are null until it runs.
+        this.InitializeComponent();
+    }
+}

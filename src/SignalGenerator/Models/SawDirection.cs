@@ -1,0 +1,10 @@
+namespace MViewer.SignalGenerator.Models;
+
+/// <summary>
+/// Up rises then resets; Down falls then resets.
+/// </summary>
+public enum SawDirection
+{
+    Up,
+    Down
+}

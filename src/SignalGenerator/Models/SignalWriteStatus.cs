@@ -1,0 +1,10 @@
+namespace MViewer.SignalGenerator.Models;
+
+/// <summary>
+/// Rejected means the value was not queued for writing.
+/// </summary>
+public enum SignalWriteStatus
+{
+    Enqueued,
+    Rejected
+}
