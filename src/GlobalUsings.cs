@@ -8,3 +8,4 @@ global using System.Windows.Controls;
 global using System.Windows.Data;
 global using System.Xml.Serialization;
 global using ReactiveUI;
+global using ReactiveUI.Fody.Helpers;
