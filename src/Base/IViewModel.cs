@@ -3,6 +3,13 @@ using MViewer.Connection.Models;
 namespace MViewer.Base
 {
     /// <summary>
+    /// Представление, не привязанное к типу модели.
+    /// </summary>
+    public interface IViewModel
+    {
+    }
+
+    /// <summary>
     /// Интерфейс представления только для чтения.
     /// Используется для элементов, которые могут использоваться только для получения данных из модели без их обработки
     /// </summary>
