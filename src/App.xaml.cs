@@ -1,7 +1,6 @@
 using MViewer.Bootloader.ViewModels.Controls;
 using MViewer.Core.Helpers;
 using MViewer.LogService;
-using MViewer.LogService.Конструктор_логирования;
 using MViewer.Properties;
 using MViewer.Protocols.Common.Transport;
 using MViewer.Классы.Приложение;

@@ -1,5 +1,4 @@
 using MViewer.Attachments.SubAttachments.AttachmentClasses;
-using MViewer.Core.Н;
 using MViewer.Core.Classes;
 using MViewer.Core.Helpers;
 using MViewer.DeviceFlashData.Models.EntityModels;
@@ -57,7 +56,6 @@ using OxyPlot;
 using OxyPlot.Axes;
 using ReactiveUI;
 using MViewer.LogService;
-using MViewer.LogService.Contracts;
 using Application = System.Windows.Application;
 using Binding = System.Windows.Data.Binding;
 using Clipboard = System.Windows.Clipboard;

@@ -22,8 +22,6 @@ using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using Spire.Xls;
 using MViewer.Core.Helpers;
-using MViewer.Core.Constants;
-using MViewer.Core;
 using MViewer.LogService;
 
 namespace MViewer;

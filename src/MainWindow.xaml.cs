@@ -52,7 +52,6 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
 using Microsoft.Extensions.DependencyInjection;
-using static MViewer.Core.Classes.Message;
 using Application = System.Windows.Application;
 using CheckBox = System.Windows.Controls.CheckBox;
 using ComboBox = System.Windows.Controls.ComboBox;

@@ -20,7 +20,6 @@ using MViewer.Connection.ViewModels.Device;
 using MViewer.Connection.ViewModels.Protocol;
 using MViewer.Connection.ViewModels.Transport;
 using MViewer.Core.Classes;
-using MViewer.Core.Enums;
 using MViewer.Core.Helpers;
 using MViewer.LogService;
 using MViewer.Tools.Project;
