@@ -25,11 +25,7 @@ using System.Windows.Media;
 using static MViewer.Классы.Пульт.Класс_контрола;
 
 using MViewer.Design.CustomControls;
-using MViewer.Design.Controls.Journal;
-using MViewer.Design.Styles.Pult;
-using MViewer.Design.Styles.ControlLeds;
 using Xceed.Wpf.Toolkit.Core.Converters;
-using MViewer.Design.Controls.Pult;
 
 using Messages = MViewer.Классы.Приложение.Все_сообщения;
 
@@ -44,7 +40,6 @@ using Сообщение_MViewer_параметр_найден_в_доп_пан�
 using ProjectsClasses = MViewer.Классы.Сохраняемые_данные.КлассВсегоФайлов;
 using ProjectVersion = MViewer.Классы.Сохраняемые_данные.ProjectData.ProjectVersion;
 using System.Xml.Linq;
-using static MViewer.Design.CustomControls.Dialogs;
 
 namespace MViewer
 {

@@ -1,6 +1,5 @@
 using System;
 using MViewer;
-using MViewer.Design.Models.Modbus;
 using MViewer.Services;
 using Newtonsoft.Json;
 

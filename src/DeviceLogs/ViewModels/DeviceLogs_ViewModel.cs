@@ -14,7 +14,6 @@ using MViewer.Classes.Log;
 using MViewer.ColorPalete;
 using MViewer.Data.Context;
 using MViewer.Design;
-using MViewer.Design.Settings;
 using MViewer.DeviceLogs.Models;
 using MViewer.DeviceLogs.Services;
 using MViewer.DeviceLogs.Updaters;
