@@ -58,15 +58,14 @@ public abstract class MultiSelectComboBox : ComboBox
     private void OnListItemsChanged(object sender, NotifyCollectionChangedEventArgs e) => SelectItemsFromText();
 
     /// <summary>
-    /// The text for the items checked in the list (given in list order), based on the current
-    /// text.
+    /// The text for the list's items and which of them are checked, based on the current text.
     /// </summary>
-    protected abstract string ComposeText(string currentText, IList<bool> checkedFlags, IList items);
+    protected abstract string ComposeText(string currentText, IList<object> items, IList<bool> checkedFlags);
 
     /// <summary>
-    /// Whether the item at index belongs to the items named by text.
+    /// Whether the item at index is one of the items the text names.
     /// </summary>
-    protected abstract bool IsNamedByText(string text, int index, object item, IList items);
+    protected abstract bool IsNamedByText(string text, int index, object item);
 
     private void OnListSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
@@ -81,7 +80,7 @@ public abstract class MultiSelectComboBox : ComboBox
         _synchronizing = true;
         try
         {
-            SetCurrentValue(SelectedItemsTextProperty, ComposeText(SelectedItemsText, flags, items));
+            SetCurrentValue(SelectedItemsTextProperty, ComposeText(SelectedItemsText, items, flags));
         }
         finally
         {
@@ -103,7 +102,7 @@ public abstract class MultiSelectComboBox : ComboBox
             _listbox.SelectedItems.Clear();
             for (var i = 0; i < items.Count; i++)
             {
-                if (IsNamedByText(SelectedItemsText, i, items[i], items))
+                if (IsNamedByText(SelectedItemsText, i, items[i]))
                 {
                     _listbox.SelectedItems.Add(items[i]);
                 }
