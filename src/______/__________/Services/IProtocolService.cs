@@ -1,5 +1,4 @@
 using MViewer.Connection.Models;
-using MViewer.Protocols.Common.Extensions;
 using MViewer.Protocols.Common.Transport;
 using MViewer.Services.Protocols;
 
