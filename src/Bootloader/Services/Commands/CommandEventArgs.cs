@@ -15,7 +15,7 @@ public class CommandEventArgs : System.EventArgs
         this.Timeout = timeout;
         // Set from the concrete protocol type when the arguments are created, so it always matches
         // the protocol passed in.
-        this.StupidCanFlag = protocol is CanProtocol;
+        this.StupidCanFlag = protocol?.CommunicationProtocol is CanProtocol;
     }
 
     public IApplicationProtocol Protocol { get; }
