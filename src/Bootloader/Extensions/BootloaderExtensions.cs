@@ -3,6 +3,7 @@ using MViewer.Bootloader.Model.Settings;
 using MViewer.Bootloader.ViewModels;
 using MViewer.Bootloader.ViewModels.Controls;
 using MViewer.Core.Helpers;
+using MViewer.Design.Dialogs;
 using MViewer.Design.WPF.Dialogs;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -24,6 +25,10 @@ public static class BootloaderExtensions
     public static IServiceCollection ConfigureBootloaderServices(this IServiceCollection collection)
     {
         collection.AddSingleton<DevicesManager>();
+
+        // Each window's view model takes the dialog manager registered under its own name.
+        collection.AddKeyedSingleton<DialogManager>(nameof(BootloaderViewModel));
+        collection.AddKeyedSingleton<DialogManager>(nameof(ViewModels.Settings.SettingsViewModel));
 
         // Created here rather than resolved so the same instance is both the registered singleton
         // and the target of the view logger.

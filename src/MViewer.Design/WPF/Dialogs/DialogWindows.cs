@@ -26,16 +26,20 @@ internal static class DialogWindows
             Owner = owner
         };
 
-        var closing = false;
+        var closed = false;
         dialog.CloseView = () =>
         {
-            closing = true;
-            window.Close();
+            if (!closed)
+            {
+                closed = true;
+                window.Close();
+            }
         };
         window.Closed += (_, _) =>
         {
-            if (!closing)
+            if (!closed)
             {
+                closed = true;
                 dialog.Cancel();
             }
         };
