@@ -8,7 +8,6 @@ using MViewer.Mrp_Log.View;
 using MViewer.Mrp_Log.ViewModel;
 using MViewer.О_программе.Viev;
 using MViewer.Param_Log.View;
-using MViewer.Protocols.MBTCP.Connector;
 using MViewer.Window_Param_Add;
 using MViewer.Window_Param_Device;
 using MViewer.Window_Param_Factory;

@@ -112,7 +112,7 @@ namespace MViewer
 							? session.Metrics.LogicalOperationSuccessRate
 							: 1;
 					},
-					maxChunkRegisters: (ushort)Math.Max(1, connection.Properties.MaxReadBytes / 2));
+					maximumMergedRegisters: (ushort)Math.Max(1, connection.Properties.MaxReadBytes / 2));
 			}
 			finally
 			{

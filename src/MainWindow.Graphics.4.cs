@@ -4,7 +4,6 @@ using MViewer.Классы.Устройство.Параметр;
 using MViewer.Классы.Сохраняемые_данные;
 using MViewer.Классы.Приложение;
 using MViewer.LogService;
-using MViewer.Protocols.Abstractions;
 using OxyPlot;
 using OxyPlot.Wpf;
 using System;

@@ -4,7 +4,6 @@ using MViewer.Classes.Windows;
 using MViewer.Forms;
 using MViewer.Models;
 using MViewer.Models.POCO;
-using MViewer.Protocols.Opc;
 using MViewer.Widgets.Oscillogram;
 using Newtonsoft.Json;
 using OxyPlot;

@@ -12,7 +12,6 @@ using Serilog;
 
 using MViewer.Maybe;
 
-using MViewer.Протоколы.ModbusMaster.Constants;
 using MViewer.Классы.Устройство.Параметр;
 using MViewer.Классы.Устройство.Services;
 using Microsoft.Extensions.DependencyInjection;

@@ -3,7 +3,7 @@ using MViewer.Protocols.Common.Transport;
 using MViewer.Protocols.Modbus;
 using MViewer.Services.Protocols;
 using NModbus;
-using NModbus.IO;
+
 using Xunit;
 
 namespace MViewer.Tests.Protocols;
@@ -69,47 +69,5 @@ public class ModbusRtuFramingTests
         }
 
         return [.. frame, (byte)crc, (byte)(crc >> 8)];
-    }
-
-    /// <summary> Each write takes the next queued answer into the receive buffer; nothing queued reads as a timeout. </summary>
-    private sealed class MemoryLine : IStreamResource
-    {
-        private readonly Queue<byte> _received = new();
-        public Queue<byte[]> Answers { get; } = new();
-        public List<byte[]> Requests { get; } = [];
-        public int InfiniteTimeout => -1;
-        public int ReadTimeout { get; set; }
-        public int WriteTimeout { get; set; }
-        public void DiscardInBuffer() => _received.Clear();
-
-        public int Read(byte[] buffer, int offset, int count)
-        {
-            if (_received.Count == 0) throw new TimeoutException();
-            int read = 0;
-            while (read < count && _received.Count > 0) buffer[offset + read++] = _received.Dequeue();
-            return read;
-        }
-
-        public void Write(byte[] buffer, int offset, int count)
-        {
-            Requests.Add(buffer.Skip(offset).Take(count).ToArray());
-            if (Answers.Count > 0)
-                foreach (var b in Answers.Dequeue()) _received.Enqueue(b);
-        }
-
-        public void Dispose()
-        {
-        }
-    }
-
-    private sealed class LineClient(IStreamResource line) : ITransportClient
-    {
-        public bool IsConnected => true;
-        public object Settings => null;
-        public IStreamResource Transport => line;
-        public int ReadTimeout { get; set; } = 100;
-        public int WriteTimeout { get; set; } = 100;
-        public object SyncRoot { get; } = new();
-        public void Dispose() => line.Dispose();
     }
 }

@@ -1,5 +1,4 @@
 using System.IO.Ports;
-using System.Net.Sockets;
 using MViewer.Protocols.Common.Communication;
 using NModbus.IO;
 

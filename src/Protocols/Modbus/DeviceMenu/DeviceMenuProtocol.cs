@@ -1,7 +1,6 @@
 using System.IO;
 using System.IO.Compression;
 using MViewer.Protocols.Common.Communication;
-using NModbus;
 
 namespace MViewer.Protocols.Modbus.DeviceMenu;
 
