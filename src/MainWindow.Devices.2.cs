@@ -17,7 +17,6 @@ using MViewer.Классы.Приложение;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Личное_меню;
 using ReactiveUI;
-using Spire.Xls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

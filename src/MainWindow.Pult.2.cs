@@ -28,7 +28,6 @@ using MViewer.Design.CustomControls;
 using MViewer.Design.Controls.Journal;
 using MViewer.Design.Styles.Pult;
 using MViewer.Design.Styles.ControlLeds;
-using Xceed.Wpf.Toolkit.Core.Converters;
 using MViewer.Design.Controls.Pult;
 
 using Messages = MViewer.Классы.Приложение.Все_сообщения;

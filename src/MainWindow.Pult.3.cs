@@ -20,7 +20,6 @@ using MViewer.Классы.Приложение;
 using MViewer.Классы.Родное_окно;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
-using Spire.Xls;
 using MViewer.Core.Helpers;
 using MViewer.Core.Constants;
 using MViewer.Core;

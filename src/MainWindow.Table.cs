@@ -40,7 +40,6 @@ using NPOI.HSSF.Record;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.Util;
-using Spire.Xls;
 using MViewer.LogService;
 using MViewer.Properties;
 

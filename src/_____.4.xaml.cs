@@ -19,7 +19,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 using static MViewer.Classes.Windows.ModbusSignal;
 using static MViewer.Пульт;
 using static MViewer.Классы.Meneger_tegov_opc;

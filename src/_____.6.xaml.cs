@@ -39,7 +39,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 using НастройкаСтиля = MViewer.Классы.Пульт.НастройкаСтиля;
 
 namespace MViewer

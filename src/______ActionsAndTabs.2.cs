@@ -11,7 +11,6 @@ using MViewer.Классы.Редактор_схем.Графические_эл
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
 using MViewer.LogService;
-using StandaloneMathParser;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -22,7 +22,6 @@ using System.Text.Json.Serialization;
 using NuGet.Packaging;
 using System.CodeDom;
 using System.Windows.Controls;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using static MViewer.Class.General;
 using ComboBox = System.Windows.Controls.ComboBox;
 using TextBox = System.Windows.Controls.TextBox;

@@ -69,7 +69,6 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using ReactiveUI.Validation.Extensions;
 using Serilog;
-using Spire.Xls;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

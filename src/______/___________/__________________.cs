@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using System.Windows.Threading;
 using System.Windows;
 using MViewer.Классы.Приложение;
-using Spire.Xls;
 using NuGet.Packaging;
 
 namespace MViewer.Классы.Конструктор
