@@ -25,11 +25,6 @@ using System.Windows.Media;
 using static MViewer.Классы.Пульт.Класс_контрола;
 
 using MViewer.Design.CustomControls;
-using Xceed.Wpf.Toolkit.Core.Converters;
-using MViewer.Design.Controls.Journal;
-using MViewer.Design.Styles.Pult;
-using MViewer.Design.Styles.ControlLeds;
-using MViewer.Design.Controls.Pult;
 
 using Messages = MViewer.Классы.Приложение.Все_сообщения;
 
