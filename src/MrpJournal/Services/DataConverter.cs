@@ -105,13 +105,13 @@ namespace MViewer.MrpJournal.Services
                     resultString = Convert.ToInt32(result) == 0 ? string.Empty : BuildStringFromBits(dataItem.ServiceLines, Convert.ToInt32(result));
                     break;
                 default:
-                    // Тип Q: от Q1 до Q30
-                    if (dataItem.DataType >= DataType.Q1 && dataItem.DataType <= DataType.Q30)
+                    // Тип IQ: от IQ1 до IQ30
+                    if (dataItem.DataType >= DataType.IQ1 && dataItem.DataType <= DataType.IQ30)
                     {
                         // Q1 to Q30 are fixed-point types; the value is the signed 32-bit number
                         // divided by 2 to the power Q, so Q8 turns raw 512 into 2. Offset is not
                         // applied here.
-                        int qValue = (int)dataItem.DataType - (int)DataType.Q1 + 1; // получаем значение Q (1-30)
+                        int qValue = (int)dataItem.DataType - (int)DataType.IQ1 + 1; // получаем значение Q (1-30)
                         double divisor = Math.Pow(2, qValue);
 
                         first = (double)BitConverter.ToInt32(tmp, 0) / divisor;

@@ -17,11 +17,11 @@ namespace MViewer.SignalGenerator.Generators
             if (elapsed.TotalSeconds >= totalDuration)
             {
                 // After the final cycle it holds the value each ramp ends on.
-                return profile.SawDirection == SawDirection.Ascending ? profile.SawMax : profile.SawMin;
+                return profile.SawDirection == SawDirection.Up ? profile.SawMax : profile.SawMin;
             }
             var phase = (elapsed.TotalSeconds % period) / period;
-            var start = profile.SawDirection == SawDirection.Ascending ? profile.SawMin : profile.SawMax;
-            var end = profile.SawDirection == SawDirection.Ascending ? profile.SawMax : profile.SawMin;
+            var start = profile.SawDirection == SawDirection.Up ? profile.SawMin : profile.SawMax;
+            var end = profile.SawDirection == SawDirection.Up ? profile.SawMax : profile.SawMin;
 
             return Interpolate(start, end, phase);
         }

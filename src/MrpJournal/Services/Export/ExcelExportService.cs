@@ -3,6 +3,7 @@ using NPOI.XSSF.UserModel;
 using System;
 using System.Data;
 using System.IO;
+using HorizontalAlignment = NPOI.SS.UserModel.HorizontalAlignment;
 
 namespace MViewer.MrpJournal.Services.Export
 {
