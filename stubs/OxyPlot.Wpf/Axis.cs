@@ -28,6 +28,7 @@ namespace OxyPlot.Wpf
         public static readonly DependencyProperty StartPositionProperty = Elements.Register<double>(nameof(StartPosition), typeof(Axis));
         public static readonly DependencyProperty AbsoluteMinimumProperty = Elements.Register<double>(nameof(AbsoluteMinimum), typeof(Axis));
         public static readonly DependencyProperty IsZoomEnabledProperty = Elements.Register<bool>(nameof(IsZoomEnabled), typeof(Axis));
+        public static readonly DependencyProperty PositionAtZeroCrossingProperty = Elements.Register<bool>(nameof(PositionAtZeroCrossing), typeof(Axis));
 
         private OxyPlot.Axes.Axis _internalAxis;
 
@@ -51,6 +52,7 @@ namespace OxyPlot.Wpf
         public double StartPosition { get => (double)GetValue(StartPositionProperty); set => SetValue(StartPositionProperty, value); }
         public double AbsoluteMinimum { get => (double)GetValue(AbsoluteMinimumProperty); set => SetValue(AbsoluteMinimumProperty, value); }
         public bool IsZoomEnabled { get => (bool)GetValue(IsZoomEnabledProperty); set => SetValue(IsZoomEnabledProperty, value); }
+        public bool PositionAtZeroCrossing { get => (bool)GetValue(PositionAtZeroCrossingProperty); set => SetValue(PositionAtZeroCrossingProperty, value); }
 
         /// <summary>The model axis this element draws through.</summary>
         internal OxyPlot.Axes.Axis InternalAxis => _internalAxis ??= CreateModel();
@@ -80,6 +82,7 @@ namespace OxyPlot.Wpf
             Elements.Apply<double>(this, StartPositionProperty, v => a.StartPosition = v);
             Elements.Apply<double>(this, AbsoluteMinimumProperty, v => a.AbsoluteMinimum = v);
             Elements.Apply<bool>(this, IsZoomEnabledProperty, v => a.IsZoomEnabled = v);
+            Elements.Apply<bool>(this, PositionAtZeroCrossingProperty, v => a.PositionAtZeroCrossing = v);
         }
     }
 

@@ -10,7 +10,7 @@ namespace OxyPlot.Wpf
     {
         public static DependencyProperty Register<T>(string name, Type owner) =>
             DependencyProperty.Register(name, typeof(T), owner,
-                new PropertyMetadata(default(T), (d, e) => ((d as FrameworkElement)?.Parent as Plot)?.InvalidatePlotLater()));
+                new PropertyMetadata(default(T), (d, e) => (d as Plot ?? (d as FrameworkElement)?.Parent as Plot)?.InvalidatePlotLater()));
 
         /// <summary>Hands the value on when it was set locally, by a binding or by a style.</summary>
         public static void Apply<T>(DependencyObject element, DependencyProperty property, Action<T> set)

@@ -6,12 +6,15 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
+using System.Windows.Media;
 using System.Windows.Threading;
 
 namespace OxyPlot.Wpf
 {
     public class Plot : PlotBase
     {
+        public static readonly DependencyProperty LegendTextColorProperty = Elements.Register<Color>(nameof(LegendTextColor), typeof(Plot));
+
         private readonly PlotModel _model = new PlotModel();
         private readonly List<FrameworkElement> _children = new List<FrameworkElement>();
         private bool _invalidatePending;
@@ -30,6 +33,8 @@ namespace OxyPlot.Wpf
         public ObservableCollection<Series> Series { get; } = new ObservableCollection<Series>();
 
         public ObservableCollection<Annotation> Annotations { get; } = new ObservableCollection<Annotation>();
+
+        public Color LegendTextColor { get => (Color)GetValue(LegendTextColorProperty); set => SetValue(LegendTextColorProperty, value); }
 
         public override PlotModel ActualModel => _model;
 
@@ -77,6 +82,8 @@ namespace OxyPlot.Wpf
         {
             lock (_model.SyncRoot)
             {
+                Elements.Apply<Color>(this, LegendTextColorProperty, v => _model.LegendTextColor = v.ToOxyColor());
+
                 _model.Axes.Clear();
                 foreach (var axis in Axes.Where(a => a != null))
                 {

@@ -11,8 +11,12 @@ namespace ReactiveUI.Validation.Helpers
 {
     public abstract class ReactiveValidationObject : ReactiveObject, IValidatableViewModel, INotifyDataErrorInfo, IDisposable
     {
-        protected ReactiveValidationObject()
+        private readonly Func<string, string> _formatter;
+
+        /// <param name="formatter">Shapes each message GetErrors returns; without one the messages are returned as written.</param>
+        protected ReactiveValidationObject(Func<string, string> formatter = null)
         {
+            _formatter = formatter ?? (message => message);
             ValidationContext.RuleChanged += OnRuleChanged;
         }
 
@@ -26,7 +30,7 @@ namespace ReactiveUI.Validation.Helpers
         public IEnumerable GetErrors(string propertyName) =>
             ValidationContext.Rules
                 .Where(rule => !rule.IsValid && (string.IsNullOrEmpty(propertyName) || rule.PropertyName == propertyName))
-                .Select(rule => rule.Message)
+                .Select(rule => _formatter(rule.Message))
                 .ToList();
 
         private void OnRuleChanged(string propertyName)

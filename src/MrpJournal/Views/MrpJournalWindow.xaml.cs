@@ -9,6 +9,7 @@ using MViewer.Themes;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Wpf;
+using LineSeries = OxyPlot.Series.LineSeries;
 using Xceed.Wpf.Toolkit;
 
 namespace MViewer.MrpJournal.Views;

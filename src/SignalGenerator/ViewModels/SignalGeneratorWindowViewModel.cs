@@ -20,6 +20,9 @@ using OxyPlot.Annotations;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using OxyPlot.Wpf;
+using LineAnnotation = OxyPlot.Annotations.LineAnnotation;
+using LineSeries = OxyPlot.Series.LineSeries;
+using LinearAxis = OxyPlot.Axes.LinearAxis;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 

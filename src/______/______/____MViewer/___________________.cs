@@ -1,6 +1,7 @@
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Wpf;
+using LineSeries = OxyPlot.Series.LineSeries;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
