@@ -78,11 +78,14 @@ namespace OxyPlot.Wpf
             InvalidatePlotLater();
         }
 
+        internal void SynchronizeProperties() =>
+            Elements.Apply<Color>(this, LegendTextColorProperty, v => _model.LegendTextColor = v.ToOxyColor());
+
         private void Synchronize()
         {
             lock (_model.SyncRoot)
             {
-                Elements.Apply<Color>(this, LegendTextColorProperty, v => _model.LegendTextColor = v.ToOxyColor());
+                SynchronizeProperties();
 
                 _model.Axes.Clear();
                 foreach (var axis in Axes.Where(a => a != null))

@@ -27,6 +27,7 @@ namespace OxyPlot.Wpf
         protected override void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
         {
             base.OnItemsSourceChanged(oldValue, newValue);
+            Synchronize();
             (Parent as Plot)?.InvalidatePlotLater();
         }
 

@@ -45,8 +45,8 @@ namespace OxyPlot.Wpf
             var formatted = Format(text, fontFamily, fontSize, fontWeight, CreateBrush(fill));
             if (maxSize.HasValue)
             {
-                formatted.MaxTextWidth = Math.Max(1, maxSize.Value.Width);
-                formatted.MaxTextHeight = Math.Max(1, maxSize.Value.Height);
+                if (!double.IsInfinity(maxSize.Value.Width)) formatted.MaxTextWidth = Math.Max(1, maxSize.Value.Width);
+                if (!double.IsInfinity(maxSize.Value.Height)) formatted.MaxTextHeight = Math.Max(1, maxSize.Value.Height);
                 formatted.Trimming = TextTrimming.CharacterEllipsis;
             }
 
