@@ -13,20 +13,16 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
     {
         Success,
         Unreachable,
-        ProtocolError,
-        AccessDenied,
     }
 
     [Flags]
     public enum GattCharacteristicProperties : uint
     {
         None = 0,
-        Broadcast = 1,
         Read = 2,
         WriteWithoutResponse = 4,
         Write = 8,
         Notify = 16,
-        Indicate = 32,
     }
 
     public enum GattWriteOption
@@ -39,7 +35,6 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
     {
         None,
         Notify,
-        Indicate,
     }
 
     public sealed class GattDeviceServicesResult

@@ -6,17 +6,13 @@ namespace Windows.Devices.Enumeration
 {
     public enum DeviceAccessStatus
     {
-        Unspecified,
         Allowed,
-        DeniedByUser,
         DeniedBySystem,
     }
 
     public enum DevicePairingResultStatus
     {
         Paired,
-        NotReadyToPair,
-        NotPaired,
         AlreadyPaired,
         Failed,
     }
@@ -25,10 +21,7 @@ namespace Windows.Devices.Enumeration
     public enum DevicePairingKinds
     {
         None = 0,
-        ConfirmOnly = 1,
-        DisplayPin = 2,
         ProvidePin = 4,
-        ConfirmPinMatch = 8,
     }
 
     public sealed class DevicePairingResult

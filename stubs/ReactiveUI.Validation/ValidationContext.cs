@@ -20,9 +20,9 @@ namespace ReactiveUI.Validation.Contexts
         internal event Action<string> RuleChanged;
 
         /// <summary>The current state, then each change.</summary>
-        public IObservable<bool> Valid => _valid.DistinctUntilChanged();
+        internal IObservable<bool> Valid => _valid.DistinctUntilChanged();
 
-        public bool IsValid => _valid.Value;
+        internal bool IsValid => _valid.Value;
 
         internal IReadOnlyList<ValidationHelper> Rules
         {
@@ -51,7 +51,7 @@ namespace ReactiveUI.Validation.Contexts
         }
 
         /// <summary>Removes and ends every rule.</summary>
-        public void Clear()
+        internal void Clear()
         {
             foreach (var rule in Rules) rule.Dispose();
         }

@@ -18,13 +18,13 @@ namespace ReactiveUI.Validation.Helpers
         }
 
         /// <summary>The property the rule checks, or null for a rule of the whole object.</summary>
-        public string PropertyName { get; }
+        internal string PropertyName { get; }
 
         /// <summary>Valid until its source says otherwise.</summary>
-        public bool IsValid { get; private set; } = true;
+        internal bool IsValid { get; private set; } = true;
 
         /// <summary>The message while the rule fails, else empty.</summary>
-        public string Message { get; private set; } = string.Empty;
+        internal string Message { get; private set; } = string.Empty;
 
         internal void Start<TValue>(IObservable<TValue> source, Func<TValue, bool> isValid, Func<TValue, string> message)
         {
