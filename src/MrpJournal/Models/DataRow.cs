@@ -12,6 +12,6 @@ namespace MViewer.MrpJournal.Models
         /// <summary>
         /// One value and display text per decoded field.
         /// </summary>
-        public List<(double, string)> Data { get; set; } = [];
+        public List<(double key, string value)> Data { get; set; } = [];
     }
 }

@@ -5,6 +5,7 @@ using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using System.Windows.Input;
 using DynamicData;
+using Microsoft.Extensions.Logging;
 using MoreLinq;
 using MViewer.Base;
 using MViewer.Bootloader.Model.Core;
