@@ -4,7 +4,6 @@ using MViewer.LogService;
 using MViewer.Properties;
 using MViewer.Protocols.Common.Transport;
 using MViewer.Классы.Приложение;
-using MViewer.Окна;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Win32;
 using System;
@@ -83,7 +82,7 @@ public partial class App
         {
             // Reading any setting forces the user configuration file to load, so a corrupted file
             // shows up here as ConfigurationErrorsException before anything else touches settings.
-            _ = Settings.Default.DefaultSettingsConfigPath;
+            _ = MViewer.Properties.Settings.Default.DefaultSettingsConfigPath;
         }
         catch (ConfigurationErrorsException Ex)
         {
@@ -197,8 +196,8 @@ public partial class App
             // If constructing the updater fails, the settings are reset to defaults and saved
             // before one retry. A second failure propagates to OnStartup, which shuts the
             // application down.
-            Settings.Default.Reset();
-            Settings.Default.Save();
+            MViewer.Properties.Settings.Default.Reset();
+            MViewer.Properties.Settings.Default.Save();
         
             Updater = new Обновление_Model();
         }

@@ -235,11 +235,11 @@ namespace MViewer
         private System.Windows.Forms.OpenFileDialog Диалог_открыть_таблицу()
         {
             string topProjectDir = ProjectInformationHelper.MyDocumentsDirectory;
-            if (Settings.Default.SaveLastProjectAndDeviceDir
-                && !string.IsNullOrWhiteSpace(Settings.Default.lastDeviceDir)
-                && Directory.Exists(Settings.Default.lastDeviceDir))
+            if (Properties.Settings.Default.SaveLastProjectAndDeviceDir
+                && !string.IsNullOrWhiteSpace(Properties.Settings.Default.lastDeviceDir)
+                && Directory.Exists(Properties.Settings.Default.lastDeviceDir))
             {
-                topProjectDir = Settings.Default.lastDeviceDir;
+                topProjectDir = Properties.Settings.Default.lastDeviceDir;
             }
             else
             {
@@ -265,10 +265,10 @@ namespace MViewer
 
                 try
                 {
-                    if (Settings.Default.SaveLastProjectAndDeviceDir)
+                    if (Properties.Settings.Default.SaveLastProjectAndDeviceDir)
                     {
-                        Settings.Default.lastDeviceDir = System.IO.Path.GetDirectoryName(Диалог.FileName);
-                        Settings.Default.Save();
+                        Properties.Settings.Default.lastDeviceDir = System.IO.Path.GetDirectoryName(Диалог.FileName);
+                        Properties.Settings.Default.Save();
                     }
 
                     ClearCollection(устройство?.СчитатьЗаписатьВсё?.Параметры);

@@ -179,7 +179,7 @@ namespace MViewer.MrpJournal.ViewModels
             SelectedProtocols = "CAN";
             
             // Restore DataFolderPath and available dates from the last session
-            string lastFolder = Settings.Default.lastMrpFolder;
+            string lastFolder = MViewer.Properties.Settings.Default.lastMrpFolder;
             if (!string.IsNullOrWhiteSpace(lastFolder) && Directory.Exists(lastFolder))
             {
                 // This runs without being awaited. Dates appear once the background scan finishes,
@@ -189,7 +189,7 @@ namespace MViewer.MrpJournal.ViewModels
 
             RefreshConfigFileList();
 
-            string lastConfigFileName = Settings.Default.lastMrpConfig;
+            string lastConfigFileName = MViewer.Properties.Settings.Default.lastMrpConfig;
 
             // If the saved configuration is missing from the list, the first configuration is
             // used.
@@ -417,8 +417,8 @@ namespace MViewer.MrpJournal.ViewModels
                 // out-of-range value is never saved.
                 if (_configFileList != null && value >= 0 && value < _configFileList.Count)
                 {
-                    Settings.Default.lastMrpConfig = _configFileList[value];
-                    Settings.Default.Save();
+                    MViewer.Properties.Settings.Default.lastMrpConfig = _configFileList[value];
+                    MViewer.Properties.Settings.Default.Save();
                 }
 
                 this.RaisePropertyChanged(nameof(IndexConfig));
@@ -610,8 +610,8 @@ namespace MViewer.MrpJournal.ViewModels
             DataFolderPath = folderPath;
             if (saveAsLastFolder)
             {
-                Settings.Default.lastMrpFolder = folderPath;
-                Settings.Default.Save();
+                MViewer.Properties.Settings.Default.lastMrpFolder = folderPath;
+                MViewer.Properties.Settings.Default.Save();
             }
 
             LogAnalyzerStatus = "Получение списка доступных логов...";

@@ -934,7 +934,7 @@ namespace MViewer.Классы.График
             if (ограничение_времени is null) return;
             var поток = Данные.Главное_окно?.Поток_конструктора;
             if (поток == null || поток.IsBusy) return;
-            var настройки = Settings.Default;
+            var настройки = MViewer.Properties.Settings.Default;
             if (настройки == null) return;
             if (настройки.Ограничение_времени == ограничение_времени.Value) return;
             настройки.Ограничение_времени = ограничение_времени.Value;

@@ -12,7 +12,7 @@ namespace MViewer.Классы.Устройство.Converter
             {
                 if (x is null) return "<Н/Д>";
 
-                if (!Settings.Default.AddInterfaceToDeviceName)
+                if (!MViewer.Properties.Settings.Default.AddInterfaceToDeviceName)
                     return x.Название;
 
                 var cfg = x.Connection.Properties.ProtocolConfig.GetSelectedModel();
