@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using MViewer.MrpJournal.Models;
 
 namespace MViewer.MrpJournal.ViewModels;
 
@@ -9,6 +10,14 @@ public class DataRowViewModel
     public string Time { get; set; }
     public string Event { get; set; }
     public ObservableCollection<DataRowItem> DataItems { get; set; } = [];
+
+    /// <summary>Строка журнала с теми же временем, событием и значениями (для выгрузки страницы).</summary>
+    public DataRow ToDataRow() => new()
+    {
+        Time = Time,
+        Event = Event,
+        Data = DataItems.Select(item => (item.Key, item.Value)).ToList()
+    };
 }
 
 /// <summary>Значение поля: число (Key) и его текст для таблицы (Value).</summary>
