@@ -1,28 +1,28 @@
 using System.Collections.ObjectModel;
-using System.Linq;
 using MViewer.MrpJournal.Models;
 
-namespace MViewer.MrpJournal.ViewModels
-{
-    /// <summary>
-    /// One row of the journal table page: its number in the device's visible rows, its time and
-    /// its cells, one per data item.
-    /// </summary>
-    public class DataRowViewModel
-    {
-        public int Number { get; set; }
-        public string Time { get; set; } = string.Empty;
-        public string Event { get; set; } = string.Empty;
-        public ObservableCollection<DataRowItem> DataItems { get; set; } = [];
+namespace MViewer.MrpJournal.ViewModels;
 
-        /// <summary>
-        /// Turns the row back into a model row, so a table page is exported as the journal rows.
-        /// </summary>
-        public DataRow ToDataRow() => new()
-        {
-            Time = Time,
-            Event = Event,
-            Data = DataItems.Select(item => (item.Key, item.Value)).ToList()
-        };
-    }
+/// <summary>Строка страницы таблицы журнала МРП: номер, время и значения полей по порядку.</summary>
+public class DataRowViewModel
+{
+    public int Number { get; set; }
+    public string Time { get; set; }
+    public string Event { get; set; }
+    public ObservableCollection<DataRowItem> DataItems { get; set; } = [];
+
+    /// <summary>Строка журнала с теми же временем, событием и значениями (для выгрузки страницы).</summary>
+    public DataRow ToDataRow() => new()
+    {
+        Time = Time,
+        Event = Event,
+        Data = DataItems.Select(item => (item.Key, item.Value)).ToList()
+    };
+}
+
+/// <summary>Значение поля: число (Key) и его текст для таблицы (Value).</summary>
+public class DataRowItem
+{
+    public double Key { get; set; }
+    public string Value { get; set; }
 }
