@@ -1,5 +1,3 @@
-using MViewer.Constructor.ViewModels;
-using MViewer.Constructor.Views;
 using MViewer.Connection.Views;
 using MViewer.LogService;
 using MViewer.SignalGenerator.Generators;

@@ -73,7 +73,7 @@ public static class BootloaderExtensions
     }
 
     [Obsolete("Устаревший вариант, сам определяющий файл для прошивки")]
-    public static async Task<MemoryStream> GetStreamAsync(DeviceData data)
+    public static async Task<MemoryStream> GetStreamAsync(this DeviceData data)
     {
         string? fileName = null;
         var dataStream = new MemoryStream();
@@ -130,7 +130,7 @@ public static class BootloaderExtensions
     /// <summary>
     /// Reads the whole file at path into memory; the caller owns the returned stream.
     /// </summary>
-    public static async Task<MemoryStream> GetStreamAsync(string path)
+    public static async Task<MemoryStream> GetStreamAsync(this string path)
     {
         if (path == null)
         {
@@ -162,7 +162,7 @@ public static class BootloaderExtensions
 
     /// <summary> Метод для поиска всех файлов для устройства </summary>
     [Obsolete]
-    public static string[] FindFilePaths(DeviceData data)
+    public static string[] FindFilePaths(this DeviceData data)
     {
         return new DirectoryInfo(ProjectInformationHelper.MyBinFilesDirectory)
             .GetFiles("*.bin", SearchOption.AllDirectories)
@@ -175,7 +175,7 @@ public static class BootloaderExtensions
     /// Returns full paths of every .bin file below the firmware directory whose full path contains
     /// deviceName.
     /// </summary>
-    public static string[] FindFilePaths(string deviceName)
+    public static string[] FindFilePaths(this string deviceName)
     {
         return new DirectoryInfo(ProjectInformationHelper.MyBinFilesDirectory)
             .GetFiles("*.bin", SearchOption.AllDirectories)

@@ -302,7 +302,7 @@ namespace MViewer.Bootloader.Services
             return Task.CompletedTask;
         }
 
-        protected static Task<(T data, Exception ex)> ReadAddress<T>(IApplicationProtocol protocol, ushort address, bool isBigEndian = true)
+        protected static Task<(T Value, Exception Exception)> ReadAddress<T>(IApplicationProtocol protocol, ushort address, bool isBigEndian = true)
             where T : struct, IComparable, IFormattable, IConvertible, IComparable<T>, IEquatable<T>
         {
             // For example, a short needs 1 register, an int or float needs 2, and a double needs
@@ -359,6 +359,28 @@ namespace MViewer.Bootloader.Services
             }
             while (!parts.Any());
             return parts;
+        }
+
+        /// <summary>
+        /// The reverse of DeserializeFromBytes: the value's bytes in register order.
+        /// </summary>
+        private static byte[] SerializeToBytes<T>(T data, bool isBigEndian) where T : struct, IConvertible
+        {
+            var bytes = Type.GetTypeCode(typeof(T)) switch
+            {
+                TypeCode.Byte or TypeCode.SByte => new[] { unchecked((byte)data.ToInt64(null)) },
+                TypeCode.Int16 => BitConverter.GetBytes(data.ToInt16(null)),
+                TypeCode.UInt16 => BitConverter.GetBytes(data.ToUInt16(null)),
+                TypeCode.Int32 => BitConverter.GetBytes(data.ToInt32(null)),
+                TypeCode.UInt32 => BitConverter.GetBytes(data.ToUInt32(null)),
+                TypeCode.Int64 => BitConverter.GetBytes(data.ToInt64(null)),
+                TypeCode.UInt64 => BitConverter.GetBytes(data.ToUInt64(null)),
+                TypeCode.Single => BitConverter.GetBytes(data.ToSingle(null)),
+                TypeCode.Double => BitConverter.GetBytes(data.ToDouble(null)),
+                _ => throw new NotSupportedException($"Тип {typeof(T)} не поддерживается.")
+            };
+            if (BitConverter.IsLittleEndian == isBigEndian) Array.Reverse(bytes);
+            return bytes;
         }
 
         private static T DeserializeFromBytes<T>(byte[] buffer, bool isBigEndian) where T : struct

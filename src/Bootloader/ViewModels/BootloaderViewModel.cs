@@ -18,6 +18,7 @@ using MViewer.Bootloader.Services;
 using MViewer.Bootloader.Services.StateMachine.States;
 using MViewer.Bootloader.ViewModels.Controls;
 using MViewer.Bootloader.ViewModels.Settings;
+using SettingsViewModel = MViewer.Bootloader.ViewModels.Settings.SettingsViewModel;
 using MViewer.Bootloader.Views.Settings;
 using MViewer.Connection.ViewModels.Device;
 using MViewer.Core.Helpers;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using MViewer.Bootloader.ViewModels;
-using MViewer.Controls.Charts.Common;
 using MViewer.Core.Helpers;
 using MViewer.Themes;
 using ReactiveUI;

@@ -149,7 +149,7 @@ public class ConstructorViewModel : ViewModelBase
 
     private void InitializePaths()
     {
-        var settings = Settings.Default;
+        var settings = MViewer.Properties.Settings.Default;
         if (settings == null)
         {
             return;
@@ -294,7 +294,7 @@ public class ConstructorViewModel : ViewModelBase
 
         SelectedPath = path;
 
-        var settings = Settings.Default;
+        var settings = MViewer.Properties.Settings.Default;
         if (settings == null)
         {
             return;
@@ -309,6 +309,6 @@ public class ConstructorViewModel : ViewModelBase
         }
         settings.ConstructorProjectPath.Insert(0, path);
 
-        Settings.Default.Save();
+        MViewer.Properties.Settings.Default.Save();
     }
 }

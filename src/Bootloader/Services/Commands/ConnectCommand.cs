@@ -1,5 +1,4 @@
 using MViewer.Bootloader.Extensions;
-using MViewer.Bootloader.Messages;
 using MViewer.Bootloader.Model.Core;
 using System;
 using System.Buffers.Binary;

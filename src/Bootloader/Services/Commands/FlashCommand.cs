@@ -1,6 +1,5 @@
 using MViewer.Bootloader.Extensions;
 using MViewer.Bootloader.Model.Core;
-using MViewer.Bootloader.Services.Device;
 using MViewer.Services.Protocols;
 using System;
 using System.Buffers.Binary;

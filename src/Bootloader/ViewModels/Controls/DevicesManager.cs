@@ -5,20 +5,21 @@ using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using System.Windows.Input;
 using DynamicData;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using MoreLinq;
 using MViewer.Base;
 using MViewer.Bootloader.Model.Core;
 using MViewer.Bootloader.Services;
-using MViewer.Bootloader.Services.Actions;
 using MViewer.Bootloader.Services.StateMachine;
 using MViewer.Bootloader.Services.StateMachine.States;
 using MViewer.Bootloader.ViewModels.Controls.Actions;
-using MViewer.Classes;
 using MViewer.Core.Helpers;
 using MViewer.Design;
 using MViewer.Design.Dialogs;
 using MViewer.Services.FSM;
 using MViewer.Классы;
+using Приложение = MViewer.Классы.Приложение;
 
 namespace MViewer.Bootloader.ViewModels.Controls;
 

@@ -321,7 +321,7 @@ namespace MViewer.Bootloader.ViewModels.Settings
             Protocol = protocol;
             IsUsed = isUsed;
             PackageSize = packageSize;
-            _disposable = Protocol.Changed.Subscribe(e => this.RaisePropertyChanged(e.PropertyName));
+            _disposable = ((IReactiveNotifyPropertyChanged<IReactiveObject>)Protocol).Changed.Subscribe(e => this.RaisePropertyChanged(e.PropertyName));
         }
 
         [Reactive]

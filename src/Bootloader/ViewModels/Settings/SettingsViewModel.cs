@@ -98,7 +98,7 @@ public class SettingsViewModel : ReactiveValidationObject
                     .AutoRefreshOnObservable(item => item
                          .Changed
                          .Where(x => x.PropertyName != nameof(ProjectViewModel.SelectedDevice))
-                         .Where(x => x.PropertyName != nameof(ProjectViewModel.SelectedProtocol))
+                         .Where(x => x.PropertyName != nameof(DeviceViewModel.SelectedProtocol))
                          .Select(static _ => Unit.Default))
             .Publish()
             .RefCount()

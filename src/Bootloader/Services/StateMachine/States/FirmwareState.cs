@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using MViewer.Base;
 using MViewer.Bootloader.Extensions;
@@ -33,6 +34,13 @@ namespace MViewer.Bootloader.Services.StateMachine.States
         private LogViewModel LogViewModel { get; }
         private FlashCommandEventArgs Arguments { get; set; }
         private CancellationTokenSource TokenSource { get; set; }
+
+        public FirmwareState(BootloaderStateMachine stateMachine, ILogger logger, IServiceProvider provider) : base(stateMachine)
+        {
+            StateMachine = stateMachine;
+            Logger = logger;
+            LogViewModel = provider.GetRequiredService<LogViewModel>();
+        }
 
         public override async Task EnterAsync()
         {

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using MViewer.Bootloader.Messages;
 using MViewer.Bootloader.Services.Commands;
 using MViewer.Services.FSM;
 using System;

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using MViewer.Bootloader.Extensions;
 using MViewer.Bootloader.Model.Logger;
@@ -31,6 +32,13 @@ public class VerificationState : FiniteState<StateContext>
     private LogViewModel LogViewModel { get; }
     private FlashCommandEventArgs Arguments { get; set; }
     private CancellationTokenSource TokenSource { get; set; }
+
+    public VerificationState(BootloaderStateMachine stateMachine, ILogger logger, IServiceProvider provider) : base(stateMachine)
+    {
+        this.stateMachine = stateMachine;
+        this.logger = logger;
+        this.LogViewModel = provider.GetRequiredService<LogViewModel>();
+    }
 
     public override async Task EnterAsync()
     {

@@ -1,6 +1,5 @@
 using MViewer.Bootloader.Model.Core;
-using MViewer.Bootloader.Services.StateMachine.Options;
-using MViewer.Classes;
+using System.IO;
 using MViewer.Core.Helpers;
 
 namespace MViewer.Bootloader.ViewModels.Controls.Actions;

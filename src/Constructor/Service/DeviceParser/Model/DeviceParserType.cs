@@ -1,4 +1,3 @@
-using MViewer.Классы.Settings;
 
 namespace MViewer.Constructor.Service.DeviceParser.Model;
 

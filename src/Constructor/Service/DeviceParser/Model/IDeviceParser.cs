@@ -8,7 +8,7 @@ public interface IDeviceParser
 {
     /// <summary> Проверка, является ли файл проекта нужным для парсинга</summary>
     /// <param name="projectPath"></param>
-    (bool IsValidProject, List<string> Errors) TryParse(string projectPath);
+    (bool success, List<string> files) TryParse(string projectPath);
 
     /// <summary> Считывание описания устройства из файла</summary>
     /// <param name="filePath">Путь до файла</param>

@@ -10,7 +10,7 @@ public interface IOscilloscopeParser
     /// <summary> Проверка, является ли файл проекта нужным для парсинга</summary>
     /// <param name="projectPath"></param>
     /// <returns>Является ли файл проекта нужным устройству(результат), результат проверки и список ошибок если файл не соответствует требованиям</returns>
-    (bool IsValidProject, List<string> Errors) TryParse(string projectPath);
+    (bool Result, List<string> FilePath) TryParse(string projectPath);
 
     /// <summary> Считывание списка осциллограммы из проекта</summary>
     /// <param name="addressesFilePath">Путь до файла Address</param>

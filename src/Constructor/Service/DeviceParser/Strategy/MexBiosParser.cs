@@ -248,7 +248,7 @@ public class MexBiosParser : Model.DeviceParser, IDeviceParser
                 {
                     // Date cells become dd.MM.yyyy text, so a date typed into a numeric column
                     // never parses as a number.
-                    return cell.DateCellValue.ToString("dd.MM.yyyy");
+                    return cell.DateCellValue?.ToString("dd.MM.yyyy");
                 }
                 else
                 {

@@ -7,7 +7,6 @@ using System.Windows;
 using MViewer.Constructor.Service.DeviceParser.Model;
 using MViewer.Классы.Дерево;
 using MViewer.Классы.Устройство.Параметр;
-using MViewer.Users.Types;
 
 namespace MViewer.Constructor.Service.DeviceParser.Strategy;
 

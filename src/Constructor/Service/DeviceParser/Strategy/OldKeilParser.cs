@@ -4,9 +4,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using MViewer.Constructor.Service.DeviceParser.Model;
-using MViewer.Helpers;
 using MViewer.Классы.Дерево;
-using MViewer.Классы.Переход_на_вкладки;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
 
@@ -34,7 +32,7 @@ namespace MViewer.Constructor.Service.DeviceParser.Strategy
         protected override string DeviceNamePattern =>
             "\\/\\/\\s*\\[DeviceName\\]\\s*\\{(.*?)\\}";
 
-        public (bool Result, List<string> MenuPath) TryParse(string projectPath)
+        public (bool success, List<string> files) TryParse(string projectPath)
         {
             try
             {
@@ -186,7 +184,7 @@ namespace MViewer.Constructor.Service.DeviceParser.Strategy
             // middle one is hidden.
             context.ParameterIndex++;
 
-            var parameter = ConstructorItemsBuilderHelper.CreateFullParameter();
+            var parameter = ConstructorItemsBuilderHelper.CreateFullParameter(false);
 
             var config = match.Groups["config"].Value;
             ParameterConfig parameterConfig = !string.IsNullOrEmpty(config)
