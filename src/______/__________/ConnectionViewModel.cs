@@ -10,7 +10,6 @@ using MViewer.Connection.Models;
 using MViewer.Design.Styles.Controls;
 using Serilog;
 
-using MViewer.Maybe;
 
 using MViewer.Классы.Устройство.Параметр;
 using MViewer.Классы.Устройство.Services;

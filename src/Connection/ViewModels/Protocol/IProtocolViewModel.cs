@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using MViewer.Base;
+using ReactiveUI.Validation.Abstractions;
 using MViewer.Connection.Models;
 using MViewer.Connection.ViewModels.Transport;
 
@@ -8,7 +9,7 @@ namespace MViewer.Connection.ViewModels.Protocol;
 /// <summary>
 /// SelectedTransport is expected to be one of the items in Transports.
 /// </summary>
-public interface IProtocolViewModel: IViewModel<IProtocolModel>
+public interface IProtocolViewModel: IViewModel<IProtocolModel>, IValidatableViewModel, IDisposable
 {
     /// <summary> Имя протокола </summary>
     public string Name { get; }

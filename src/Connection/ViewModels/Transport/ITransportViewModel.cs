@@ -1,4 +1,5 @@
 using MViewer.Base;
+using ReactiveUI.Validation.Abstractions;
 using MViewer.Connection.Models;
 
 namespace MViewer.Connection.ViewModels.Transport;
@@ -6,7 +7,7 @@ namespace MViewer.Connection.ViewModels.Transport;
 /// <summary>
 /// Базовый интерфейс для представлений транспорта
 /// </summary>
-public interface ITransportViewModel: IViewModel<ITransportModel>
+public interface ITransportViewModel: IViewModel<ITransportModel>, IValidatableViewModel, IDisposable
 {
     /// <summary>
     /// Имя транспортного интерфейса
