@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using MViewer.Классы.Сохраняемые_данные;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.IO;
 using System.Text;
 using System.Xml.Serialization;
 using MViewer.Классы.Приложение;

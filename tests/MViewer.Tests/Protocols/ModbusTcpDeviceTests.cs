@@ -9,6 +9,7 @@ using MViewer.Protocols.Common.Transport;
 using MViewer.Protocols.Modbus;
 using MViewer.Protocols.Modbus.DeviceMenu;
 using MViewer.Services.Protocols;
+using MViewer.Классы.Устройство.Services;
 using NModbus;
 using Xunit;
 
@@ -20,7 +21,7 @@ public sealed class ModbusTcpDeviceTests : IDisposable
     private readonly ModbusTcpDevice _device = new(unitId: 7);
     private readonly List<IDisposable> _open = [];
 
-    /// <summary> As TransportService and ProtocolService build it from a device's settings. </summary>
+    /// <summary> As ConnectionViewModel builds it from a device's settings, through TransportService and ProtocolService. </summary>
     private ApplicationProtocolAdapter Connect(int timeout = 1000, int retries = 0)
     {
         var settings = new SettingsModel { ConnectionTimeout = timeout, RetriesCount = retries, RequestPause = 0 };
@@ -30,15 +31,11 @@ public sealed class ModbusTcpDeviceTests : IDisposable
         model.EthernetConfig.Address = "127.0.0.1";
         model.EthernetConfig.Port = (ushort)_device.Port;
 
-        var ethernet = (EthernetConfigModel)model.GetTransportModel();
-        var transport = TransportManager.Instance.ConnectTcp(
-            new TcpSettings(ethernet.Address, ethernet.Port, settings.ConnectionTimeout),
-            DeviceIdentifier.ModbusUnit(model.UnitId));
-        var protocol = new ApplicationProtocolAdapter(ModbusProtocol.CreateTcp(transport, model.UnitId))
-        {
-            WaitToRetryMilliseconds = settings.RequestPause,
-            RetriesCount = settings.RetriesCount
-        };
+        var protocols = new ProtocolService();
+        var transport = new TransportService(null).CreateTransport(
+            model.GetTransportModel(), settings.ConnectionTimeout, protocols.GetDeviceIdentifier(model));
+        var protocol = (ApplicationProtocolAdapter)protocols.CreateProtocol(
+            model, transport, settings.RequestPause, settings.RetriesCount);
         _open.Add(protocol);
         _open.Add(transport);
         return protocol;
