@@ -101,10 +101,10 @@ public class SettingsWindowViewModel : ReactiveValidationObject
         // The flag starts false and returns to false only when _resetChangeTracker fires after a
         // save or cancel; DistinctUntilChanged keeps repeated edits from raising HasChanged again.
         _hasChanged = OAPHCreationHelperMixin.ToProperty(
-            source: Observable.Merge(hasChanged, _resetChangeTracker.Select(_ => false))
+            target: Observable.Merge(hasChanged, _resetChangeTracker.Select(_ => false))
                 .StartWith([false])
                 .DistinctUntilChanged(),
-            owner: this,
+            source: this,
             property: x => x.HasChanged).DisposeWith(_cleanup);
     }
 

@@ -532,7 +532,8 @@ namespace MViewer.Connection.Views
 
             try
             {
-                connectionSettings.AddDevice(_resultDevice, saveSettings: true);
+                connectionSettings.AddDevice(_resultDevice, true);
+                connectionSettings.SaveSettingsWithNotify();
                 // The held BLE transport is passed to the new device only over Bluetooth, and the
                 // field is cleared so OnClosed does not dispose it.
                 if (_bleTransportHold != null)

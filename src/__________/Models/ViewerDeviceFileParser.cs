@@ -31,7 +31,7 @@ namespace MViewer.Устройства.Models
                 if (read.Contains("utf-8") || read.Contains("utf-16"))
                 {
                     fileStream.Position = 0;
-                    var encoding = !read.Contains("utf-16")
+                    Encoding encoding = !read.Contains("utf-16")
                         ? new UTF8Encoding(false)
                         : new UnicodeEncoding(false, false);
                     
