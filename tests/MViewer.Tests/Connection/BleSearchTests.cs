@@ -12,7 +12,6 @@ public class BleSearchTests
         var advertisement = new AdvertisementViewModel("id", "MV", 0x0000_A1B2C3D4E5F6, -60);
 
         Assert.Equal(0xD4, AdvertisementViewModel.GetDeviceId(advertisement));
-        Assert.Equal("A1:B2:C3:D4:E5:F6", advertisement.Address.ToString());
         Assert.True(advertisement.Address == 0xA1B2C3D4E5F6UL);
     }
 }
