@@ -3,7 +3,6 @@ using MViewer.Классы.Журнал.Журнал_устройства;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
-using MViewer.Models;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;

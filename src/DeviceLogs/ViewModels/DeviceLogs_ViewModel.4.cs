@@ -12,17 +12,13 @@ using System.Windows.Media;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using Xceed.Wpf.Toolkit;
-using MViewer.Models;
 using MViewer.Base;
 using MViewer.Protocols;
-using MViewer.Attributes;
-using MViewer.ViewModels;
 using Microsoft.Win32;
 using System.Text.Json.Serialization;
 using NuGet.Packaging;
 using System.CodeDom;
 using System.Windows.Controls;
-using static MViewer.Class.General;
 using ComboBox = System.Windows.Controls.ComboBox;
 using TextBox = System.Windows.Controls.TextBox;
 using MViewer.Классы.Устройство;
@@ -33,12 +29,8 @@ using MViewer.Классы.График;
 using MViewer.Классы.Журнал.Журнал_устройства;
 using MViewer.Services;
 using MViewer.Services.Protocols;
-using MViewer.Models.Services;
-using MViewer.Services.Logging;
 using MViewer.LogService;
-using MViewer.Классы.Устройство.Инф_о_устройстве;
 using MViewer.DeviceLogs.Models;
-using MViewer.Services.Protocols.Exceptions;
 
 namespace MViewer.DeviceLogs.ViewModels
 {
@@ -129,7 +121,7 @@ namespace MViewer.DeviceLogs.ViewModels
                 if (color?.SelectedColor is null) return;
 
                 Линия_графика!.Цвет = color.SelectedColor.Value;
-                color.SetBinding(ColorPicker.SelectedColorProperty, Привязка_цвета_графика(Линия_графика)!);
+                color.SetBinding(ColorPicker.SelectedColorProperty, Привязка_цвета_графика(Линия_графика, BindingMode.TwoWay)!);
             }
         }
 
@@ -143,7 +135,7 @@ namespace MViewer.DeviceLogs.ViewModels
 
             // The chart annotations are always cleared. They are refilled from the stored list
             // only when that list exists.
-            коллекция_аннотаций.ClearCollection();
+            MainWindow.ClearCollection(коллекция_аннотаций);
             if (Аннотации_графика == null) return;
 
             Logger.Debug("Добавить аннотации на график журнала");
@@ -265,7 +257,7 @@ namespace MViewer.DeviceLogs.ViewModels
         private void Удалить_аннотации()
         {
             Logger.Debug($"Удалить аннотации с графика журнала");
-            Аннотации_графика.ClearCollection();
+            MainWindow.ClearCollection(Аннотации_графика);
         }
 
         /// <summary>
@@ -405,10 +397,10 @@ namespace MViewer.DeviceLogs.ViewModels
         /// </summary>
         private void Очистить_коллекции_графика_журнала()
         {
-            Линии_графика.ClearCollection();
-            Цвета_графика.ClearCollection();
-            Кнопки_графика.ClearCollection();
-            Аннотации_графика.ClearCollection();
+            MainWindow.ClearCollection(Линии_графика);
+            MainWindow.ClearCollection(Цвета_графика);
+            MainWindow.ClearCollection(Кнопки_графика);
+            MainWindow.ClearCollection(Аннотации_графика);
         }
 
         /// <summary>
@@ -767,56 +759,6 @@ namespace MViewer.DeviceLogs.ViewModels
         }
 
         /// <summary>
-        /// Результат формирования конфигурации событий для записи в устройство.
-        /// </summary>
-        private readonly struct Результат_формирования_конфигурации
-        {
-            /// <summary>
-            /// Конфигурация успешно сформирована
-            /// </summary>
-            public bool Успешно { get; }
-
-            /// <summary>
-            /// Байты конфигурации
-            /// </summary>
-            public byte[] Конфигурация { get; }
-
-            /// <summary>
-            /// Сообщения об ошибках формирования конфигурации
-            /// </summary>
-            public List<string>? Ошибки { get; }
-
-            private Результат_формирования_конфигурации(bool успех, byte[] конфигурация, List<string>? ошибки)
-            {
-                Успешно = успех;
-                Конфигурация = конфигурация;
-                Ошибки = ошибки;
-            }
-
-            /// <summary>
-            /// Создать успешный результат формирования конфигурации.
-            /// </summary>
-            /// <param name="конфигурация">Готовый массив конфигурации</param>
-            /// <returns>Успешный результат</returns>
-            public static Результат_формирования_конфигурации Успех(byte[] конфигурация)
-            {
-                return new Результат_формирования_конфигурации(true, конфигурация, null);
-            }
-
-            /// <summary>
-            /// Создать неуспешный результат формирования конфигурации с описанием ошибки.
-            /// </summary>
-            /// <param name="ошибка">Сообщение об ошибке</param>
-            /// <returns>Неуспешный результат</returns>
-            public static Результат_формирования_конфигурации СоздатьОшибку(string ошибка)
-            {
-                // A failed result always has an empty byte array, so callers must check the
-                // success flag before using the configuration.
-                return new Результат_формирования_конфигурации(false, [], [ошибка]);
-            }
-        }
-
-        /// <summary>
         /// Сформировать конфигурацию событий для записи в устройство из текущих событий журнала.
         /// </summary>
         /// <returns>Результат формирования конфигурации событий</returns>
@@ -864,7 +806,7 @@ namespace MViewer.DeviceLogs.ViewModels
                         Записать_массив_журнала(
                             Текущее_устройство.Connection, 
                             [1, класс_журнала.Версия_журнала],
-                            адрес))
+                            адрес, 0))
                     {
                         Logger.Debug($"Отправлена команда применить конфигурацию журнала");
                         return true;

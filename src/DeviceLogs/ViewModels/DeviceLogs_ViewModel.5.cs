@@ -5,9 +5,6 @@ using Serilog;
 
 using MViewer.Base;
 using MViewer.DeviceLogs.Models;
-using MViewer.Elements;
-using MViewer.Models;
-using MViewer.Messages;
 using MViewer.Классы.Журнал.Журнал_устройства;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
@@ -69,7 +66,7 @@ namespace MViewer.DeviceLogs.ViewModels
                 // Each item is eight bytes, so the count is the length divided by 8. Only bytes 2
                 // and 3 of the converted value are sent as one register, which holds the low 16
                 // bits of the count.
-                byte[] КолвоЭлементовМассив = Services.Protocols.RegisterInt64.ToByteArray(Массив.Length / 8);
+                byte[] КолвоЭлементовМассив = MViewer.Services.Protocols.RegisterInt64.ToByteArray(Массив.Length / 8);
                 if (КолвоЭлементовМассив != null && КолвоЭлементовМассив.Length > 3 &&
                     Записать_массив_журнала(Настройки, new byte[] { КолвоЭлементовМассив[2], КолвоЭлементовМассив[3] },
                                             Текущее_устройство.ЖурналСобытий.Адреса.Количество_элементов_конфигурации, 0))
@@ -139,7 +136,7 @@ namespace MViewer.DeviceLogs.ViewModels
 
         private static long Значение_из_массива(byte[] Массив)
         {
-            long[] Значения = Services.Protocols.RegisterInt64.ToArray(Массив);
+            long[] Значения = MViewer.Services.Protocols.RegisterInt64.ToArray(Массив);
 
             // A negative first value is treated as an unsigned 32-bit number by adding 2^32, e.g.
             // -1 becomes 4294967295. An empty or null result yields 0.
@@ -464,7 +461,7 @@ namespace MViewer.DeviceLogs.ViewModels
 
             try
             {
-                short[] values = Services.Protocols.RegisterInt16.ToArray(new byte[] { Массив_элемента[0], Массив_элемента[1] });
+                short[] values = MViewer.Services.Protocols.RegisterInt16.ToArray(new byte[] { Массив_элемента[0], Массив_элемента[1] });
                 return values == null || values.Length == 0
                             ? string.Empty
                             : Создание_события_в_соответствии_с_параметром_подходящего_устройства(binСтрока, values, Вторая_часть_элемента);
@@ -533,8 +530,8 @@ namespace MViewer.DeviceLogs.ViewModels
             // Each configuration item spans four registers; the first pair of registers holds the
             // parameter address and ID/event bits, the second pair holds the value. Example: item
             // 3 at base 100 reads registers 112 and 114.
-            ushort первый_адрес = (ushort)(адрес.Адрес_регистра + 4 * номер);
-            ushort второй_адрес = (ushort)(адрес.Адрес_регистра + (4 * номер) + 2);
+            ushort первый_адрес = (ushort)(адрес.Адрес_регистра + (ulong)(4 * номер));
+            ushort второй_адрес = (ushort)(адрес.Адрес_регистра + (ulong)(4 * номер) + 2);
 
             byte[] первая_часть_массива = ReadConfigurationItemPart(номер, "первую", настройки, первый_адрес);
             // The pause between the two halves spaces out consecutive requests to the device, the
@@ -556,7 +553,7 @@ namespace MViewer.DeviceLogs.ViewModels
 
         private static byte[] ReadJournalRegisters(ConnectionViewModel настройки, ushort начальный_адрес, ushort количество_регистров)
         {
-            Services.Protocols.IApplicationProtocol? protocol = настройки?.Protocol;
+            MViewer.Services.Protocols.IApplicationProtocol? protocol = настройки?.Protocol;
             if (protocol == null || количество_регистров == 0)
             {
                 return Array.Empty<byte>();
@@ -622,7 +619,7 @@ namespace MViewer.DeviceLogs.ViewModels
                 return -1;
             }
 
-            short[] Значения = Services.Protocols.RegisterInt16.ToArray(Массив);
+            short[] Значения = MViewer.Services.Protocols.RegisterInt16.ToArray(Массив);
             if (Значения == null || Значения.Length == 0)
             {
                 return -1;

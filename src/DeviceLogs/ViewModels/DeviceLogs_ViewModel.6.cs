@@ -11,6 +11,7 @@ using MViewer.Классы.Журнал.Журнал_устройства;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Устройство;
 using NPOI.SS.UserModel;
+using VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment;
 
 namespace MViewer.DeviceLogs.ViewModels
 {

@@ -1,16 +1,16 @@
 using MViewer.Base;
-using MViewer.Classes.Приложение;
-using MViewer.Classes.Журнал;
+using MViewer.Классы.Приложение;
+using MViewer.Классы.Журнал;
 using System;
 using System.Windows;
 using Microsoft.Extensions.DependencyInjection;
 using System.Linq;
 using System.Collections.Generic;
-using MViewer.Classes.Устройство;
+using MViewer.Классы.Устройство;
 using System.Windows.Controls;
 using System.Windows.Data;
-using MViewer.Classes.Устройство.Параметр;
-using MViewer.Classes.Журнал.Журнал_устройства;
+using MViewer.Классы.Устройство.Параметр;
+using MViewer.Классы.Журнал.Журнал_устройства;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
@@ -171,7 +171,7 @@ namespace MViewer.DeviceLogs.ViewModels
             Код_исключения = null;
 
             Устройство device = Текущее_устройство;
-            Classes.Устройство.ConnectionViewModel connection = device?.Connection;
+            Классы.Устройство.ConnectionViewModel connection = device?.Connection;
             if (connection == null || !connection.HasCheckedConnect || connection.Protocol == null)
                 return null;
 

@@ -13,17 +13,15 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
 using MViewer.Base;
-using MViewer.Classes.Приложение;
 using MViewer.Protocols;
 using MViewer.DeviceLogs.Models;
 using MViewer.Классы;
-using MViewer.Классы.Журнал.Журнал_конфигурации;
 using MViewer.Классы.Журнал.Журнал_устройства;
-using MViewer.Классы.Сеть.Драйвер;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Приложение;
 using NPOI.SS.UserModel;
 using DateTimeAxis = OxyPlot.Axes.DateTimeAxis;
+using LineStyle = OxyPlot.LineStyle;
 using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 using DialogResult = System.Windows.Forms.DialogResult;
 
@@ -619,7 +617,7 @@ namespace MViewer.DeviceLogs.ViewModels
         #endregion
         private void Сбросить_отображение_опреаторов_кроме(Операторы операторы)
         {
-            if (операторы != Операторы.Арифмет)
+            if (операторы != Операторы.Арифметические)
             {
                 Отображение_арифмет_операторов = false;
             }

@@ -15,11 +15,8 @@ using MViewer.Классы.Устройство;
 using MViewer.DeviceLogs.Models;
 using OxyPlot.Axes;
 using MViewer.Классы.Приложение;
-using MViewer.Классы.Поток;
 using System.Windows;
-using MViewer.Протоколы.Modbus;
 using System.Diagnostics.Contracts;
-using MViewer.Классы.Доб_функции;
 using OxyPlot;
 
 namespace MViewer.DeviceLogs.ViewModels

@@ -3,56 +3,18 @@ using DynamicData;
 using DynamicData.Binding;
 using Microsoft.EntityFrameworkCore;
 using MoreLinq;
-using MViewer.ASUTP;
 using MViewer.Base;
-using MViewer.Classes.Application.DevicePath;
-using MViewer.Classes.Applications.Data;
-using MViewer.Classes.Core.Protocol.Host;
-using MViewer.Classes.Device;
-using MViewer.Classes.DeviceComponents;
-using MViewer.Classes.Log;
-using MViewer.ColorPalete;
-using MViewer.Data.Context;
 using MViewer.Design;
 using MViewer.DeviceLogs.Models;
 using MViewer.DeviceLogs.Services;
-using MViewer.DeviceLogs.Updaters;
-using MViewer.DeviceLogs.Views.Dialogs;
-using MViewer.DeviceLogs.Views.Pages;
-using MViewer.DeviceLogs.Windows;
-using MViewer.Extensions;
-using MViewer.Localization;
-using MViewer.Localization.Extensions;
-using MViewer.Models;
-using MViewer.MonitorActions;
 using MViewer.Properties;
 using MViewer.Protocols;
 using MViewer.Services;
-using MViewer.УстройствоLib;
-using MViewer.UstroistvoLib;
-using MViewer.Views.Dialogs;
-using MViewer.Views.Logs;
-using MViewer.Windows;
 using MViewer.Классы;
-using MViewer.Классы.Connection;
-using MViewer.Классы.Главное_окно;
-using MViewer.Классы.Джурнал;
 using MViewer.Классы.Журнал;
-using MViewer.Классы.Конфигуратор;
-using MViewer.Классы.Протокол;
-using MViewer.Классы.Протокол.Хост;
 using MViewer.Классы.Приложение;
-using MViewer.Классы.Синхронизация;
-using MViewer.Классы.Синхронизация.Аргументы;
-using MViewer.Классы.Таблица;
-using MViewer.Классы.Таймер;
 using MViewer.Классы.Устройство;
-using MViewer.Классы.Устройство.Команда;
-using MViewer.Классы.Устройство.Команда.Список_команд;
-using MViewer.Классы.Устройство.Команда.Состав_команд;
 using MViewer.Классы.Устройство.Параметр;
-using MViewer.Классы.Устройство.Параметр.Состав_параметра;
-using MViewer.Классы.Устройство.Порт;
 using Newtonsoft.Json;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
@@ -377,8 +339,8 @@ public partial class DeviceLogs_ViewModel : ViewModelBase
             {
                 return кнопка_заполнить_таблицу ?? (кнопка_заполнить_таблицу = new RelayCommand(delegate
                 {
-                    // The fill and fill-by-rows commands differ only in the cellsFill flag.
-                    Заполнить_таблицу_журнала(cellsFill: true);
+                    // The fill and fill-by-rows commands differ only in the readInFull flag.
+                    Заполнить_таблицу_журнала(readInFull: true);
                 }));
             }
         }
@@ -390,7 +352,7 @@ public partial class DeviceLogs_ViewModel : ViewModelBase
             {
                 return кнопка_заполнить_таблицу_строками ?? (кнопка_заполнить_таблицу_строками = new RelayCommand(delegate
                 {
-                    Заполнить_таблицу_журнала(cellsFill: false);
+                    Заполнить_таблицу_журнала(readInFull: false);
                 }));
             }
         }
@@ -849,7 +811,6 @@ public partial class DeviceLogs_ViewModel : ViewModelBase
         }
 
         private bool showSizeColumn;
-        private bool showDeviceNameColumn;
         private bool showMinimumColumn;
         private bool showMaximumColumn;
         private bool showFactoryValueColumn;
