@@ -11,6 +11,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
 using OxyPlot.Wpf;
+using DateTimeAxis = OxyPlot.Axes.DateTimeAxis;
+using LineSeries = OxyPlot.Series.LineSeries;
 using MViewer.Классы.Пульт.Контролы.Excel;
 using System.Linq;
 

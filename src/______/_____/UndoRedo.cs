@@ -1,11 +1,9 @@
-using MViewer.Главные_окна;
 using MViewer.Классы.Приложение;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using System.Xml.Linq;
-using static MViewer.Элементы_автоматики.Линия;
 
 namespace MViewer.Классы.Пульт
 {

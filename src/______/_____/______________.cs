@@ -32,6 +32,7 @@ using Axis = OxyPlot.Axes.Axis;
 using DateTimeAxis = OxyPlot.Axes.DateTimeAxis;
 using LinearAxis = OxyPlot.Axes.LinearAxis;
 using HorizontalAlignment = NPOI.SS.UserModel.HorizontalAlignment;
+using TickStyle = OxyPlot.Axes.TickStyle;
 
 namespace MViewer.Классы.Пульт
 {

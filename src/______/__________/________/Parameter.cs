@@ -261,10 +261,10 @@ namespace MViewer.Классы.Устройство.Параметр
             }
         }
 
-        Services.Protocols.CommunicationErrorKind? _communicationErrorKind;
+        MViewer.Services.Protocols.CommunicationErrorKind? _communicationErrorKind;
 
         [XmlIgnore]
-        public Services.Protocols.CommunicationErrorKind? Вид_ошибки_связи
+        public MViewer.Services.Protocols.CommunicationErrorKind? Вид_ошибки_связи
         {
             get => _communicationErrorKind;
             set
@@ -590,7 +590,7 @@ namespace MViewer.Классы.Устройство.Параметр
                             // GetBytes is little-endian on this platform, so the bytes are
                             // reversed to print the most significant first. For example, 1.0f
                             // gives 3F800000.
-                            result = BitConverter.ToString(bytes.Reverse().ToArray()).Replace("-", "");
+                            result = BitConverter.ToString(Enumerable.Reverse(bytes).ToArray()).Replace("-", "");
                             break;
                         }
                     // A pattern also matches UINT16. A negative value prints as a full 32-bit

@@ -108,7 +108,7 @@ namespace MViewer.Классы.Пульт.Контролы.Excel
                 case CellType.Numeric:
                     if (DateUtil.IsCellDateFormatted(ячейка))
                     {
-                        DateTime date = ячейка.DateCellValue;
+                        DateTime date = ячейка.DateCellValue ?? default;
                         var формат_ячейки = ячейка.CellStyle.GetDataFormatString()
                             .Replace("h", "HH")
                             .Replace("HHHH", "HH");

@@ -5,6 +5,7 @@ using MViewer.LogService;
 using OxyPlot;
 using OxyPlot.Annotations;
 using OxyPlot.Wpf;
+using Annotation = OxyPlot.Annotations.Annotation;
 
 namespace MViewer.Классы.Пульт.Контролы.Фазовый_портрет
 {

@@ -11,7 +11,7 @@ using OxyPlot;
 using OxyPlot.Annotations;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using OxyPlot.Wpf;
+using static OxyPlot.Wpf.ConverterExtensions;
 using LineStyle = OxyPlot.LineStyle;
 
 namespace MViewer.Классы.Пульт.Контролы.Фазовый_портрет
