@@ -1,8 +1,6 @@
 using CircularGauge;
 using MViewer.Design.CustomControls;
 using MViewer.Design.Styles;
-using MViewer.WPF;
-using MViewer.WPF.ViewModels.Dialogs;
 using OPCWPFDashboard;
 using System;
 using System.Collections.Generic;
@@ -16,8 +14,6 @@ using Xceed.Wpf.Toolkit;
 using System.Windows.Data;
 using MViewer.Классы.Приложение;
 using MViewer.Protocols.Modbus;
-using static MViewer.Классы.Драйвер_LSIS.Драйвер_LSIS;
-using MViewer.ViewModels;
 using System.ComponentModel;
 using MViewer.Классы.Пульт;
 using MViewer.Классы.Пульт.Контролы;

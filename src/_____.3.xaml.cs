@@ -14,23 +14,17 @@ using System.Runtime.CompilerServices;
 using MViewer.Классы.Пульт;
 using JetBrains.Annotations;
 using MViewer.Классы.Устройство;
-using MViewer.Windows;
-using MViewer.Классы.Устройство.Команда;
 using OxyPlot;
-using MViewer.Классы.Графики;
 using MViewer.Классы.Устройство.Параметр;
-using MViewer.Классы.Устройство.Сигнал;
 using Ookii.Dialogs.Wpf;
 using System.Diagnostics.CodeAnalysis;
 using OxyPlot.Annotations;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Input.StylusPlugIns;
 using MViewer.LogService;
-using MViewer.Классы.Пульт.Данные;
 using MViewer.Классы.Приложение;
-using MViewer.Классы.Пульт.Данные.Контрол;
-using MViewer.Пульт.Views;
 using WindowState = System.Windows.WindowState;
+using Приложение = MViewer.Классы.Приложение;
 
 namespace MViewer
 {

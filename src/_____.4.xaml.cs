@@ -1,10 +1,3 @@
-using MViewer.Classes.Json;
-using MViewer.Classes.Opc;
-using MViewer.Classes.Windows;
-using MViewer.Forms;
-using MViewer.Models;
-using MViewer.Models.POCO;
-using MViewer.Widgets.Oscillogram;
 using Newtonsoft.Json;
 using OxyPlot;
 using System;
@@ -18,11 +11,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using static MViewer.Classes.Windows.ModbusSignal;
 using static MViewer.Пульт;
-using static MViewer.Классы.Meneger_tegov_opc;
-using static MViewer.Классы.Пульт;
-using ArchiveViewer.IO;
+using MViewer.Классы.Пульт;
 
 namespace MViewer
 {

@@ -1,8 +1,6 @@
 using MViewer.Классы;
-using MViewer.Классы.Elements;
 using MViewer.Классы.Пульт;
 using MViewer.Классы.Пульт.Контролы;
-using MViewer.Классы.Services;
 using OxyPlot;
 using Serilog;
 using System;

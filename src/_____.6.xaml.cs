@@ -1,28 +1,9 @@
 using Microsoft.Extensions.DependencyInjection;
 using MViewer.Классы;
 using MViewer.Классы.Приложение;
-using MViewer.Классы.Коннекторы.Фабрика_коннекторов;
-using MViewer.Классы.Окна;
 using MViewer.Классы.Пульт;
-using MViewer.Классы.Пульт.Обработчики_событий;
-using MViewer.Классы.Пульт.Плиточное_меню;
-using MViewer.Классы.Пульт.Плиточное_меню.Редактор;
-using MViewer.Классы.Пульт.Управляющие_кнопки;
-using MViewer.Классы.Пульт.Управляющие_кнопки.Редактор;
-using MViewer.Классы.Пульт.Контролы.Настраиваемый_виджет;
 using MViewer.Классы.Пульт.Контролы.Фазовый_портрет;
-using MViewer.Классы.Пульт.Контролы.Дисплей;
-using MViewer.Классы.Пульт.Контролы.Настраиваемая_кнопка;
-using MViewer.Классы.Пульт.Контролы.Управляющая_кнопка;
-using MViewer.Классы.Пульт.Контролы.Сетка;
-using MViewer.Классы.Пульт.Контролы.Спарклайн;
-using MViewer.Классы.Пульт.Контролы.Спидометр;
 using MViewer.Классы.Пульт.Контролы;
-using MViewer.Представление;
-using MViewer.Сервисы.База_данных;
-using MViewer.Сервисы.Сообщения;
-using MViewer.Сервисы.Теги.Число;
-using MViewer.Сервисы.Теги.Число.SetTagNumber;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -39,7 +20,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using НастройкаСтиля = MViewer.Классы.Пульт.НастройкаСтиля;
 
 namespace MViewer
 {

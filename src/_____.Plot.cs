@@ -4,6 +4,7 @@ using OxyPlot.Wpf;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using Приложение = MViewer.Классы.Приложение;
 
 namespace MViewer
 {

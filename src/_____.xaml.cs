@@ -1,10 +1,6 @@
-using LogService.Технологии;
-using ModbusService.Классы;
-using Models.Классы;
 using MViewer.Design.Styles;
 using MViewer.Design.Styles.Controls;
 using MViewer.Классы.Пульт;
-using MViewer.Ограничитель_поведения;
 using NuGet.Protocol;
 using Microsoft.Win32;
 using System;
@@ -22,21 +18,16 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Xml.Serialization;
-using LogService;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Пульт.Контролы;
 using Serilog;
-using Bit = MViewer.Классы.Дерево.Конечный_нод;
 using CircularGauge;
-using Group = MViewer.Классы.Дерево.Нод_коллекция;
 using System.Timers;
 using ReactiveUI.Validation.Abstractions;
-using MViewer.Классы.Пульт.Контролы.Битовая_группа;
-using Application = MViewer.Классы.Приложение.Application;
 using UserControl = System.Windows.Controls.UserControl;
-using MViewer.ДАО;
-using MViewer.Классы.Пульт.Команды;
 using System.Xml.Schema;
+using Timer = System.Timers.Timer;
+using Приложение = MViewer.Классы.Приложение;
 
 namespace MViewer
 {

@@ -1,11 +1,7 @@
 using MViewer.Классы.Пульт;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
-using MViewer.Классы.Устройство.Регистры;
 using MViewer.Классы.Приложение;
-using MViewer.Пульт.Views;
-using MViewer.Протоколы.Modbus;
-using MViewer.Протоколы.Modbus.Modbus_RTU;
 using OxyPlot;
 using System;
 using System.Collections.Generic;

@@ -380,6 +380,23 @@ public partial class Пульт : Window
         Обновить_привязку(target, TextBlock.IsEnabledProperty, binding);
     }
 
+    /// Привязка чтения значения параметра пульта: числовое значение параметра устройства.
+    /// Привязки контролов добавляют к ней свои значения и ставят свой конвертер.
+    private static MultiBinding? Привязка_настроек_чтения_текста(Класс_параметра_пульта? selectedParameter,
+        Класс_контрола? control)
+    {
+        if (selectedParameter?.Параметр_устройства == null || control == null)
+            return null;
+        var binding = new MultiBinding
+        {
+            Mode = BindingMode.OneWay,
+            UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
+            Converter = new Значение_параметра_пульта_Converter()
+        };
+        binding.Bindings.Add(Привязка_числового_значения_параметра(selectedParameter.Параметр_устройства, null, null));
+        return binding;
+    }
+
     private static Binding Привязка_числового_значения_параметра(Parameter parameter,
         IValueConverter? converter, object? convertable)
     {
@@ -418,7 +435,7 @@ public partial class Пульт : Window
     {
         if (control == null)
             return;
-        if (control.Текстовый_индикатор == Тип_текстового_индикатора.Нет)
+        if (control.Текстовый_индикатор == Тип_текстового_индикатора.Параметр)
             Привязка_текстового_индикатора(control, selectedParameter);
         else
             Привязка_системных_даты_времени(control);
@@ -484,7 +501,7 @@ public partial class Пульт : Window
             }
         }
         if (control.Тип == Тип_контрола.Текстовый_индикатор
-            && control.Текстовый_индикатор != Тип_текстового_индикатора.Нет)
+            && control.Текстовый_индикатор != Тип_текстового_индикатора.Параметр)
             Привязка_системных_даты_времени(control);
     }
 

@@ -1,13 +1,9 @@
 using Microsoft.Win32;
 using MViewer.Классы;
-using MViewer.Классы.Исключения;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Пульт;
 using MViewer.Классы.Пульт.Контролы;
 using MViewer.Классы.Пульт.Контролы.Фазовый_портрет;
-using MViewer.Классы.Редактор_схем;
-using MViewer.Классы.Редактор_схем.Вспомогательные_элементы;
-using MViewer.Классы.Редактор_схем.Графические_элементы;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
 using MViewer.LogService;
@@ -369,8 +365,6 @@ namespace MViewer
 
 		#region Реализация интерфейсов команд
 
-		private RelayCommand клик_по_кнопке_x;
-
 		/// <summary>
 		/// Выделить параметр X в списке точек фазового портрета
 		/// </summary>
@@ -385,8 +379,6 @@ namespace MViewer
 				}));
 			}
 		}
-
-		private RelayCommand клик_по_кнопке_y;
 
 		/// <summary>
 		/// Выделить параметр Y в списке точек фазового портрета
@@ -403,8 +395,6 @@ namespace MViewer
 			}
 		}
 
-		private RelayCommand точка_вверх;
-
 		/// <summary>
 		/// Переместить выделенный параметр выше по списку параметров фиксированного и меняющегося фазовых портретов
 		/// </summary>
@@ -418,8 +408,6 @@ namespace MViewer
 				}));
 			}
 		}
-
-		private RelayCommand точка_вниз;
 
 		/// <summary>
 		/// Переместить выделенный параметр ниже по списку параметров фиксированного и меняющегося фазовых портретов
@@ -436,8 +424,6 @@ namespace MViewer
 			}
 		}
 
-		private RelayCommand изображение_вверх;
-
 		/// <summary>
 		/// Переместить выделенное изображение выше по списку изображений контрола-анимации
 		/// </summary>
@@ -451,8 +437,6 @@ namespace MViewer
 				}));
 			}
 		}
-
-		private RelayCommand изображение_вниз;
 
 		/// <summary>
 		/// Переместить выделенное изображение ниже по списку изображений контрола-анимации
@@ -468,8 +452,6 @@ namespace MViewer
 				}));
 			}
 		}
-
-		private RelayCommand выбор_параметра;
 
 		/// <summary>
 		///  Выбрать параметр X или Y в динамической точке фазового портрета

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using MViewer.Классы.Пульт;
 
 namespace MViewer;
 
@@ -406,7 +407,7 @@ public partial class Пульт
         _tabs![index].Название_вкладки = lastTabItem;
         // The log uses the name stored in the rename group, not the previous header.
         LogService.Logger.Info($"Вкладка пульта \"{Классы.Приложение.Данные.Группа_личного_меню!.Название}\" переименована в {lastTabItem}");
-        ((TabItem)Классы.Пульт.MainWindow.Окно_пульта!.Вкладки_пульта!.Items[index]).Header = lastTabItem;
+        ((TabItem)MainWindow.Окно_пульта!.Вкладки_пульта!.Items[index]).Header = lastTabItem;
         Обновить_дерево_контролов();
     }
 
@@ -450,7 +451,7 @@ public partial class Пульт
         {
             // The file is re-encoded into the stream in the format of its extension; the stored
             // bytes are these, not the raw file contents.
-            Классы.Пульт.MainWindow.Применить_картинку_в_формате(System.Drawing.Image.FromFile(имя_файла), Формат, stream);
+            MainWindow.Применить_картинку_в_формате(System.Drawing.Image.FromFile(имя_файла), Формат, stream);
             байты = stream.ToArray();
         }
 

@@ -13,6 +13,7 @@ using MViewer.Классы.Пульт;
 using MViewer.Классы.Пульт.Контролы;
 using MViewer.Классы.Пульт.Контролы.Фазовый_портрет;
 using Xceed.Wpf.Toolkit;
+using Приложение = MViewer.Классы.Приложение;
 
 namespace MViewer;
 

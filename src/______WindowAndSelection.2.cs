@@ -12,25 +12,14 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using Xceed.Wpf.Toolkit;
-using MViewer.Views;
-using MViewer.Классы.Configuration;
-using MViewer.Классы.Обработчик;
 using MViewer.LogService;
 using WinForms = System.Windows.Forms;
 using MViewer.Классы.Устройство.Параметр;
-using С_логикой_связи;
-using MViewer.КонтролыПульта;
-using MViewer_dashboard;
 using MViewer.Классы;
 using MViewer.Классы.Приложение;
 using System.IO;
 using Path = System.IO.Path;
 using File = System.IO.File;
-using MViewer.Классы.Interface;
-using MViewer.Классы.Пульт.Обработка_контролов;
-using MViewer.Инструментарий;
-using MViewer.Views.Пульт;
-using MViewer.Views.Generic;
 
 namespace MViewer
 {
@@ -281,7 +270,7 @@ namespace MViewer
 		/// <summary>
 		///     метод инициализирует настройки нового контрола пульта
 		/// </summary>
-		private Класс_контрола? InitializeControl(string signature, string title, Классы.Пульт.Тип_контрола type, double height, double width, Color color, double x, double y)
+		private Класс_контрола? InitializeControl(string signature, string title, Тип_контрола type, double height, double width, Color color, double x, double y)
 		{
 			//проверка на ноль
 			if (string.IsNullOrWhiteSpace(signature) || string.IsNullOrWhiteSpace(title) || double.IsNaN(height) || double.IsNaN(width) || рандом is null || Вкладки_пульта is null) return null;

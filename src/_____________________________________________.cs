@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
+using Приложение = MViewer.Классы.Приложение;
 
 namespace MViewer
 {
