@@ -446,7 +446,7 @@ namespace MViewer
         /// <summary>
         /// Создает привязку к свойству текущего контрола.
         /// </summary>
-        private Binding? Биндинг_текущего_контрола(string Свойство, BindingMode режим, IValueConverter Конвертер)
+        private Binding? Биндинг_текущего_контрола(string Свойство, BindingMode режим, IValueConverter Конвертер = null)
         {
             if (string.IsNullOrWhiteSpace(Свойство) || Данные.Текущий_контрол == null) return null;
             var привязка_чтения_или_записи_в_текущем_контроле = new Binding()

@@ -241,7 +241,7 @@ namespace MViewer
         /// Returns null for a null source or a blank property name. Callers pass the result
         /// straight to SetBinding, so every source and name used with it must be non-null.
         /// </summary>
-        private static Binding? ControlPropertiesBinding(object? source, string property, BindingMode mode, IValueConverter? converter = null)
+        private static Binding? ControlPropertiesBinding(object? source, string property, BindingMode mode = BindingMode.Default, IValueConverter? converter = null)
         {
             if (source == null || string.IsNullOrWhiteSpace(property))
             {

@@ -16,6 +16,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using Xceed.Wpf.Toolkit;
 using OxyPlot.Wpf;
+using UIElement = System.Windows.UIElement;
 namespace MViewer
 {
     public partial class Пульт : Window, INotifyPropertyChanged, IComponentConnector
@@ -598,7 +599,7 @@ namespace MViewer
             };
         }
         
-        private static Binding Привязка_состояния_приложения(string property, BindingMode mode, IValueConverter converter)
+        private static Binding Привязка_состояния_приложения(string property, BindingMode mode = BindingMode.Default, IValueConverter converter = null)
         {
             // The source is the application state at the time the binding is made; a later
             // replacement of that object is not followed.

@@ -55,10 +55,10 @@ public partial class Пульт : Window
             return;
         Удалить_привязку(target, DoubleUpDown.MaximumProperty);
         target.SetBinding(DoubleUpDown.MaximumProperty,
-            Привязка_контрола(control, nameof(Класс_контрола.Макс)));
+            Привязка_контрола(control, nameof(Класс_контрола.Максимум)));
         Удалить_привязку(target, DoubleUpDown.MinimumProperty);
         target.SetBinding(DoubleUpDown.MinimumProperty,
-            Привязка_контрола(control, nameof(Класс_контрола.Мин)));
+            Привязка_контрола(control, nameof(Класс_контрола.Минимум)));
         var count = control.Параметры_контрола.First().Параметр_устройства.Коэффициент;
         var count2 = control.Количество_знаков_после_запятой;
         if (count > count2)

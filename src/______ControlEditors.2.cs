@@ -277,7 +277,7 @@ public partial class Пульт
     /// <summary>
     ///     Привязка редакторов графика фазового портрета к выбранному контролу пульта
     /// </summary>
-    private static Binding Привязка_фазового_портрета(Класс_фазового_портрета фазовый_портрет, string свойство)
+    private static Binding Привязка_фазового_портрета(Класс_фазового_портрета фазовый_портрет, string свойство = nameof(Класс_фазового_портрета.Текущий_параметр))
     {
         return new Binding
         {
@@ -303,13 +303,13 @@ public partial class Пульт
     private void Привязать_настройки_фазового_портрета(Класс_фазового_портрета фазовый_портрет)
     {
         if (фазовый_портрет == null) return;
-        if (Цвет_линии_графика != null) BindingOperations.SetBinding(Цвет_линии_графика, ColorPicker.SelectedColorProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Цвет_линии_графика)));
-        if (Толщина_линии_графика != null) BindingOperations.SetBinding(Толщина_линии_графика, UShortUpDown.ValueProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Толщина_линии_графика)));
-        if (Размер_точек_графика != null) BindingOperations.SetBinding(Размер_точек_графика, UShortUpDown.ValueProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Размер_точек_графика)));
-        if (Шрифт_графика != null) BindingOperations.SetBinding(Шрифт_графика, UShortUpDown.ValueProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Шрифт_графика)));
-        if (Цвет_шрифта_графика != null) BindingOperations.SetBinding(Цвет_шрифта_графика, ColorPicker.SelectedColorProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Цвет_шрифта_графика)));
-        if (Чек_отображать_сетку_графика != null) BindingOperations.SetBinding(Чек_отображать_сетку_графика, ToggleButton.IsCheckedProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Отображать_сетку_графика)));
-        if (Цвет_сетки_графика != null) BindingOperations.SetBinding(Цвет_сетки_графика, ColorPicker.SelectedColorProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Цвет_сетки_графика)));
+        if (Цвет_линии_графика != null) BindingOperations.SetBinding(Цвет_линии_графика, ColorPicker.SelectedColorProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Цвет_линии)));
+        if (Толщина_линии_графика != null) BindingOperations.SetBinding(Толщина_линии_графика, UShortUpDown.ValueProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Толщина_линии)));
+        if (Размер_точек_графика != null) BindingOperations.SetBinding(Размер_точек_графика, UShortUpDown.ValueProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Размер_точек)));
+        if (Шрифт_графика != null) BindingOperations.SetBinding(Шрифт_графика, UShortUpDown.ValueProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Размер_шрифта)));
+        if (Цвет_шрифта_графика != null) BindingOperations.SetBinding(Цвет_шрифта_графика, ColorPicker.SelectedColorProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Цвет_шрифта)));
+        if (Чек_отображать_сетку_графика != null) BindingOperations.SetBinding(Чек_отображать_сетку_графика, ToggleButton.IsCheckedProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Отображать_сетку)));
+        if (Цвет_сетки_графика != null) BindingOperations.SetBinding(Цвет_сетки_графика, ColorPicker.SelectedColorProperty, Привязка_фазового_портрета(фазовый_портрет, nameof(фазовый_портрет.Цвет_сетки)));
     }
     /// <summary>
     ///     Привязка анимированного изображения в общем случае
@@ -337,7 +337,7 @@ public partial class Пульт
     /// <summary>
     ///     Простая привязка свойства анимированного изображения
     /// </summary>
-    private static Binding Простая_привязка_анимации(Класс_анимированного_изображения анимация, string свойство)
+    private static Binding Простая_привязка_анимации(Класс_анимированного_изображения анимация, string свойство = nameof(Класс_анимированного_изображения.Текущий_байт))
     {
         return Привязка_анимированного_изображения(анимация, свойство, BindingMode.TwoWay, null);
     }
@@ -345,13 +345,13 @@ public partial class Пульт
     {
         if (анимация == null) return;
         if (Частота_анимации != null)
-            BindingOperations.SetBinding(Частота_анимации, DoubleUpDown.ValueProperty, Простая_привязка_анимации(анимация, nameof(анимация.Частота_анимации)));
+            BindingOperations.SetBinding(Частота_анимации, DoubleUpDown.ValueProperty, Простая_привязка_анимации(анимация, nameof(анимация.Максимальная_частота)));
         if (Максимальное_прямое_значение != null)
-            BindingOperations.SetBinding(Максимальное_прямое_значение, DoubleUpDown.ValueProperty, Простая_привязка_анимации(анимация, nameof(анимация.Максимум_параметра)));
+            BindingOperations.SetBinding(Максимальное_прямое_значение, DoubleUpDown.ValueProperty, Простая_привязка_анимации(анимация, nameof(анимация.Макс_прямое_значение)));
         if (Максимальное_обратное_значение != null)
-            BindingOperations.SetBinding(Максимальное_обратное_значение, DoubleUpDown.ValueProperty, Простая_привязка_анимации(анимация, nameof(анимация.Минимум_параметра)));
+            BindingOperations.SetBinding(Максимальное_обратное_значение, DoubleUpDown.ValueProperty, Простая_привязка_анимации(анимация, nameof(анимация.Макс_обратное_значение)));
         if (Нейтральное_значение != null)
-            BindingOperations.SetBinding(Нейтральное_значение, DoubleUpDown.ValueProperty, Простая_привязка_анимации(анимация, nameof(анимация.Нейтрал_параметра)));
+            BindingOperations.SetBinding(Нейтральное_значение, DoubleUpDown.ValueProperty, Простая_привязка_анимации(анимация, nameof(анимация.Нейтральное_значение)));
         if (Максимальное_прямое_значение != null)
             BindingOperations.SetBinding(Максимальное_прямое_значение, IsEnabledProperty, Привязка_режима_анимации(анимация, new Макс_нейтрал_анимация_Converter()));
         if (Нейтральное_значение != null)
@@ -366,7 +366,7 @@ public partial class Пульт
     private void Привязать_настройки_прогрессбара(Класс_контрола контрол)
     {
         Привязать_максимум_минимум(контрол);
-        if (Цвет_шрифта_прогресса != null && контрол != null) BindingOperations.SetBinding(Цвет_шрифта_прогресса, ColorPicker.SelectedColorProperty, Простая_привязка_свойства_контрола(контрол, nameof(контрол.Цвет_шрифта_прогресса)));
+        if (Цвет_шрифта_прогресса != null && контрол != null) BindingOperations.SetBinding(Цвет_шрифта_прогресса, ColorPicker.SelectedColorProperty, Простая_привязка_свойства_контрола(контрол, nameof(контрол.Цвет_сетки)));
     }
     private Binding Простая_привязка_свойства_контрола(Класс_контрола контрол, string свойство)
     {
@@ -377,7 +377,7 @@ public partial class Пульт
         if (control == null) return;
         if (Цена_деления != null) BindingOperations.SetBinding(Цена_деления, DoubleUpDown.ValueProperty, Простая_привязка_свойства_контрола(control, nameof(control.Цена_деления)));
         if (Шаг_кнопок != null) BindingOperations.SetBinding(Шаг_кнопок, DoubleUpDown.ValueProperty, Простая_привязка_свойства_контрола(control, nameof(control.Шаг_кнопок)));
-        if (Вертикальный != null) BindingOperations.SetBinding(Вертикальный, ToggleButton.IsCheckedProperty, Простая_привязка_свойства_контрола(control, nameof(control.Вертикальный_режим)));
+        if (Вертикальный != null) BindingOperations.SetBinding(Вертикальный, ToggleButton.IsCheckedProperty, Простая_привязка_свойства_контрола(control, nameof(control.Вертикальный)));
         // Количество знаков после запятой формата слайдера берется из параметра пульта
         int знаков = 0;
         if (control.Параметры_контрола.Count > 0) знаков = (int)control.Параметры_контрола.First().Параметр_устройства.Коэффициент;
@@ -389,9 +389,9 @@ public partial class Пульт
     private void Привязать_настройки_графика(Класс_контрола контрол)
     {
         if (контрол == null) return;
-        if (Чек_отображать_сетку_графика != null) BindingOperations.SetBinding(Чек_отображать_сетку_графика, ToggleButton.IsCheckedProperty, Простая_привязка_свойства_контрола(контрол, nameof(контрол.Отображать_сетку_графика)));
-        if (Цвет_сетки_графика != null) BindingOperations.SetBinding(Цвет_сетки_графика, ColorPicker.SelectedColorProperty, Простая_привязка_свойства_контрола(контрол, nameof(контрол.Цвет_сетки_графика)));
-        if (Отрезок_времени != null) BindingOperations.SetBinding(Отрезок_времени, TimeSpanUpDown.ValueProperty, Простая_привязка_свойства_контрола(контрол, nameof(контрол.Отрезок_времени)));
+        if (Чек_отображать_сетку_графика != null) BindingOperations.SetBinding(Чек_отображать_сетку_графика, ToggleButton.IsCheckedProperty, Простая_привязка_свойства_контрола(контрол, nameof(контрол.Отображать_сетку)));
+        if (Цвет_сетки_графика != null) BindingOperations.SetBinding(Цвет_сетки_графика, ColorPicker.SelectedColorProperty, Простая_привязка_свойства_контрола(контрол, nameof(контрол.Цвет_сетки)));
+        if (Отрезок_времени != null) BindingOperations.SetBinding(Отрезок_времени, TimeSpanUpDown.ValueProperty, Простая_привязка_свойства_контрола(контрол, nameof(контрол.Ограничение_времени_графика)));
         ObservableCollection<Класс_параметра_пульта> параметры = контрол.Параметры_контрола;
         if (параметры is null || параметры.Count <= 0) return;
         foreach (Класс_параметра_пульта линия in параметры)

@@ -59,18 +59,18 @@ namespace MViewer
             if (Толщина_линии_графика != null)
             {
                 BindingOperations.SetBinding(Толщина_линии_графика,
-                    Toolkit.Primitives.UpDownBase<ushort?>.ValueProperty, Привязка_параметра_пульта(nameof(параметр.Размер_линии_графика), параметр));
+                    Toolkit.Primitives.UpDownBase<ushort?>.ValueProperty, Привязка_параметра_пульта(nameof(параметр.Толщина_линии), параметр));
             }
 
             if (Цвет_линии_графика != null)
             {
-                BindingOperations.SetBinding(Цвет_линии_графика, Toolkit.ColorPicker.SelectedColorProperty, Привязка_параметра_пульта(nameof(параметр.Цвет_линии_графика), параметр));
+                BindingOperations.SetBinding(Цвет_линии_графика, Toolkit.ColorPicker.SelectedColorProperty, Привязка_параметра_пульта(nameof(параметр.Цвет_линии), параметр));
             }
 
             if (Размер_точек_графика != null)
             {
                 BindingOperations.SetBinding(Размер_точек_графика,
-                    Toolkit.Primitives.UpDownBase<ushort?>.ValueProperty, Привязка_параметра_пульта(nameof(параметр.Размер_точек_графика), параметр));
+                    Toolkit.Primitives.UpDownBase<ushort?>.ValueProperty, Привязка_параметра_пульта(nameof(параметр.Размер_точек), параметр));
             }
         }
 
@@ -84,7 +84,7 @@ namespace MViewer
 
             if (Название_параметра != null)
             {
-                BindingOperations.SetBinding(Название_параметра, TextBlock.TextProperty, Привязка_параметра_пульта(nameof(параметр.Название_параметра), параметр));
+                BindingOperations.SetBinding(Название_параметра, TextBlock.TextProperty, Привязка_параметра_пульта(nameof(параметр.Параметр_устройства) + "." + nameof(параметр.Параметр_устройства.Название), параметр));
             }
 
             foreach (var (поле, свойство) in Массив_свойств_тумблеров())
@@ -360,7 +360,7 @@ namespace MViewer
                 }
                 case Тип_контрола.Текстовый_индикатор:
                 {
-                    if (текущий_контрол.Текстовый_индикатор != Текстовый_индикатор.ТекстовоеПоле)
+                    if (текущий_контрол.Текстовый_индикатор != Тип_текстового_индикатора.Параметр)
                         break;
                     Удалить_привязку(переданный_элемент, TextBlock.TextProperty);
                     break;

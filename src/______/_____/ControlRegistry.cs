@@ -76,6 +76,21 @@ public sealed class ControlRegistry
     }
 
     /// <summary>
+    /// Rows shown for a multiple selection: those every selected type shows. Unregistered types
+    /// throw as in GetByType; no types give no rows.
+    /// </summary>
+    public IReadOnlyCollection<PropertyPanelRow> GetCommonVisibleRows(IEnumerable<Тип_контрола> types)
+    {
+        HashSet<PropertyPanelRow> common = null;
+        foreach (var type in types ?? Enumerable.Empty<Тип_контрола>())
+        {
+            if (common == null) common = new HashSet<PropertyPanelRow>(GetByType(type).VisibleRows);
+            else common.IntersectWith(GetByType(type).VisibleRows);
+        }
+        return common ?? new HashSet<PropertyPanelRow>();
+    }
+
+    /// <summary>
     /// Several display names reuse one control type, for example three button names on the button
     /// type, so the rows shared per type must stay identical here.
     /// </summary>

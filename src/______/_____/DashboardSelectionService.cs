@@ -279,7 +279,7 @@ namespace MViewer.Классы.Пульт
         /// Deselects everything; a caption control left with a blank caption gets the default
         /// caption back when deselected.
         /// </summary>
-        public void ClearSelection(bool preserveCurrentControlSelection)
+        public void ClearSelection(bool preserveCurrentControlSelection = false)
         {
             if (_context.Controls != null)
             {

@@ -16,7 +16,7 @@ namespace MViewer.Классы.Пульт
         private readonly IReadOnlyDictionary<PropertyPanelRow, RowDefinition> _rows;
         private readonly HashSet<PropertyPanelRow> _visibleRows = new HashSet<PropertyPanelRow>();
 
-        public PropertyPanelService(IReadOnlyDictionary<PropertyPanelRow, RowDefinition> rows)
+        public PropertyPanelService(Dictionary<PropertyPanelRow, RowDefinition> rows)
         {
             _rows = rows;
         }
@@ -38,6 +38,8 @@ namespace MViewer.Классы.Пульт
         /// Skips all work when the requested set equals the visible one; only rows leaving the set
         /// are hidden, so unchanged rows are not rewritten.
         /// </summary>
+        public void ShowRows(params PropertyPanelRow[] rows) => ShowRows((IEnumerable<PropertyPanelRow>)rows);
+
         public void ShowRows(IEnumerable<PropertyPanelRow> rows)
         {
             if (rows == null)

@@ -1071,7 +1071,7 @@ namespace MViewer.Классы.Пульт
             }
         }
 
-        public Key KeyShortcut
+        public Key? KeyShortcut
         {
             get { return _keyShortCut; }
             set
@@ -1188,7 +1188,7 @@ namespace MViewer.Классы.Пульт
 
         private bool _isUseKeyShortCut;
 
-        private Key _keyShortCut;
+        private Key? _keyShortCut;
 
         /// <summary>
         /// Запись точек в файл Excel. Кол-во строк в Excel - 65536
