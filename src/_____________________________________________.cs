@@ -81,12 +81,6 @@ namespace MViewer
                 tag => ReturnTextBlockPattern(tag),
                 (name, control) => ReturnIndicatorPattern(name, ref control),
                 tag => ReturnToogleButtonPattern(tag),
-                control =>
-                {
-                    FrameworkElement? circularElement = ReturnCircularGaugePattern(control.Тэг);
-                    ArrowIndicatorPropertiesBinding(ref circularElement, control);
-                    return circularElement;
-                },
                 tag => ReturnToogleSwitchPattern(tag),
                 tag => ReturnButtonRotaryPattern(tag),
                 tag => ReturnTooglePowerPattern(tag),
@@ -95,6 +89,12 @@ namespace MViewer
                 tag => ReturnComboBoxPattern(tag),
                 tag => ReturnCheckedComboBoxPattern(tag),
                 tag => ReturnSignaturePattern(tag),
+                control =>
+                {
+                    FrameworkElement? circularElement = ReturnCircularGaugePattern(control.Тэг);
+                    ArrowIndicatorPropertiesBinding(ref circularElement, control);
+                    return circularElement;
+                },
                 control =>
                 {
                     if (control?.Тэг is null) return null;
@@ -112,7 +112,7 @@ namespace MViewer
                     TickBarPropertiesBinding(ref tickBar, control);
                     return tickBar;
                 },
-                ReturnCircularGaugeReactivePattern,
+                Рамка_группы_контрола,
                 control => control?.Тэг is null ? null : ReturnListBoxPattern(control.Тэг),
                 control =>
                 {
