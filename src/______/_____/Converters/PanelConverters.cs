@@ -338,4 +338,11 @@ namespace MViewer
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value is true;
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => value is true;
     }
+
+    /// <summary>Выбранный элемент не стирает значение источника пустым выбором.</summary>
+    public class Без_null_в_источник_Converter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value;
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => value ?? Binding.DoNothing;
+    }
 }
