@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using MViewer.Классы.Пульт;
 
 namespace MViewer;
 
@@ -393,7 +394,7 @@ public partial class Пульт
         }
         LogService.Logger.Debug("Переименовать вкладку");
         Классы.Приложение.Данные.Группа_личного_меню ??= new Классы.Устройство.Личное_меню.Добавление_группы_в_личное_меню();
-        Классы.Приложение.Данные.Группа_личного_меню.Переименовываемый_объект = Классы.Устройство.Личное_меню.Переименовываемые_объекты.Вкладка_пульта;
+        Классы.Приложение.Данные.Группа_личного_меню.Переименовываемый_объект = Переименовываемые_объекты.Вкладка_пульта;
         Классы.Приложение.Данные.Главное_окно?.Окно_переименовать?.Show();
     }
 
@@ -406,7 +407,7 @@ public partial class Пульт
         _tabs![index].Название_вкладки = lastTabItem;
         // The log uses the name stored in the rename group, not the previous header.
         LogService.Logger.Info($"Вкладка пульта \"{Классы.Приложение.Данные.Группа_личного_меню!.Название}\" переименована в {lastTabItem}");
-        ((TabItem)Классы.Пульт.MainWindow.Окно_пульта!.Вкладки_пульта!.Items[index]).Header = lastTabItem;
+        ((TabItem)MainWindow.Окно_пульта!.Вкладки_пульта!.Items[index]).Header = lastTabItem;
         Обновить_дерево_контролов();
     }
 
@@ -450,7 +451,7 @@ public partial class Пульт
         {
             // The file is re-encoded into the stream in the format of its extension; the stored
             // bytes are these, not the raw file contents.
-            Классы.Пульт.MainWindow.Применить_картинку_в_формате(System.Drawing.Image.FromFile(имя_файла), Формат, stream);
+            MainWindow.Применить_картинку_в_формате(System.Drawing.Image.FromFile(имя_файла), Формат, stream);
             байты = stream.ToArray();
         }
 

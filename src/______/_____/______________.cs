@@ -32,6 +32,7 @@ using Axis = OxyPlot.Axes.Axis;
 using DateTimeAxis = OxyPlot.Axes.DateTimeAxis;
 using LinearAxis = OxyPlot.Axes.LinearAxis;
 using HorizontalAlignment = NPOI.SS.UserModel.HorizontalAlignment;
+using TickStyle = OxyPlot.Axes.TickStyle;
 
 namespace MViewer.Классы.Пульт
 {
@@ -1070,7 +1071,7 @@ namespace MViewer.Классы.Пульт
             }
         }
 
-        public Key KeyShortcut
+        public Key? KeyShortcut
         {
             get { return _keyShortCut; }
             set
@@ -1187,7 +1188,7 @@ namespace MViewer.Классы.Пульт
 
         private bool _isUseKeyShortCut;
 
-        private Key _keyShortCut;
+        private Key? _keyShortCut;
 
         /// <summary>
         /// Запись точек в файл Excel. Кол-во строк в Excel - 65536
