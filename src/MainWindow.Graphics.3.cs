@@ -17,17 +17,12 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media;
-using static MViewer.Классы.Устройство.Параметр.ParameterModels;
 
 
 namespace MViewer
 {
     public partial class MainWindow
     {
-        /// <summary>
-        /// График, который открывается по нажатию на кнопку "Открыть окно графика"
-        /// </summary>
-        public График Окно_графика;
         /// <summary>
         /// Единственный экземпляр Параметра на графике для заданного индекса
         /// </summary>

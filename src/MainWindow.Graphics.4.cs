@@ -26,7 +26,7 @@ namespace MViewer
             // "Линия_" plus the index, or any device already has a parameter at that index.
             return Данные_графика?.Линии_графика?.Any(линия => Math.Abs(линия.ID - индекс) < 0.0001) == true ||
                 Данные_графика?.Кнопки_графика?.Any(кнопка => кнопка.Name == "Линия_" + индекс) == true ||
-            Устройства?.Any(устройство => устройство.Параметр_по_индексу_устройства_на_графике(индекс) != null) == true;
+            Данные.Устройства?.Any(устройство => устройство.Параметр_по_индексу_устройства_на_графике(индекс) != null) == true;
         }
 
         /// <summary>
@@ -196,10 +196,10 @@ namespace MViewer
                 return;
 
             var device = Главное_окно?.Устройство_по_индексу_на_графике(idPar);
-            if (device == null || (Устройства?.Count ?? 0) == 0)
+            if (device == null || (Данные.Устройства?.Count ?? 0) == 0)
                 return;
 
-            var deviceIndex = Устройства.IndexOf(device);
+            var deviceIndex = Данные.Устройства.IndexOf(device);
             // Only buttons belonging to device i are removed; the indexes are compared as text.
             if (deviceIndex < 0 || deviceIndex.ToString() != i.ToString())
                 return;

@@ -10,11 +10,9 @@ using OxyPlot;
 using OxyPlot.Wpf;
 using System.Windows.Media;
 using OxyPlot.Axes;
-using MViewer.Классы.Приложение.Таблица_параметров;
 using System.Linq;
 using MViewer.Классы.График;
 using System.Windows.Data;
-using MViewer.Классы.Приложение.Команды;
 using System.Collections.Generic;
 using MViewer.LogService;
 
@@ -22,8 +20,6 @@ namespace MViewer
 {
     public partial class MainWindow : Window
     {
-        public График Окно_графика;
-
         public void Перенос_параметров_из_ветвей(Классы.Дерево.Нод_коллекция Дерево,
             System.Collections.ObjectModel.ObservableCollection<Классы.Устройство.Параметр.Parameter> параметры, int номер_устройства)
         {
@@ -69,7 +65,7 @@ namespace MViewer
                 Bindings =
                 {
                     Привязка_названия_кнопки(Кнопка),
-                    Привязка_свойства_линии_графика(Линия)
+                    Привязка_свойства_линии_графика(Линия, nameof(Класс_линии_графика.Мин), null)
                 }
             };
         }
@@ -91,10 +87,10 @@ namespace MViewer
         {
             if (Серия == null || Кнопка == null || Линия == null) { return; }
 
-            System.Windows.Data.Binding привязка_цвета_линии = Привязка_свойства_линии_графика(Линия);
+            System.Windows.Data.Binding привязка_цвета_линии = Привязка_свойства_линии_графика(Линия, nameof(Класс_линии_графика.Цвет), null);
             Серия.SetBinding(OxyPlot.Wpf.Series.TitleProperty, Привязка_заголовка_линии_графика(Линия, Кнопка));
-            Серия.SetBinding(OxyPlot.Wpf.LineSeries.StrokeThicknessProperty, Привязка_свойства_линии_графика(Линия));
-            Серия.SetBinding(OxyPlot.Wpf.LineSeries.MarkerTypeProperty, Привязка_свойства_линии_графика(Линия));
+            Серия.SetBinding(OxyPlot.Wpf.LineSeries.StrokeThicknessProperty, Привязка_свойства_линии_графика(Линия, nameof(Класс_линии_графика.Толщина), null));
+            Серия.SetBinding(OxyPlot.Wpf.LineSeries.MarkerTypeProperty, Привязка_свойства_линии_графика(Линия, nameof(Класс_линии_графика.Маркеры), null));
             Серия.SetBinding(OxyPlot.Wpf.LineSeries.LineStyleProperty, Привязка_свойства_линии_графика(Линия, nameof(Класс_линии_графика.Тип_линии), new Тип_линии_Converter()));
             Серия.SetBinding(OxyPlot.Wpf.Series.ColorProperty, привязка_цвета_линии);
             Установить_привязки_цвета_оси(Ось, привязка_цвета_линии);
@@ -329,6 +325,18 @@ namespace MViewer
                 линия_графика.Добавить_точку(new DataPoint(OxyPlot.Axes.DateTimeAxis.ToDouble(new DateTime(DateTime.Now.Ticks - время_начала.Ticks)), DataPoint.Undefined.Y));
                 линия_графика.Добавить_точку_функции(new DataPoint(DataPoint.Undefined.X, DataPoint.Undefined.Y));
             }
+        }
+
+        /// <summary>
+        /// Параметр, снятый с графика, перестаёт читаться непрерывно, если устройство не обновляется целиком
+        /// и параметр не нужен пульту.
+        /// </summary>
+        public static void Убрать_у_параметра_свойство_Непрерывно(Parameter параметр, bool непрерывное_обновление_устройства)
+        {
+            if (параметр == null || непрерывное_обновление_устройства || параметр.На_пульте) { return; }
+
+            var считываемый = Классы.Приложение.Данные.Считываемые_параметры?.FirstOrDefault(с => с?.Параметр == параметр);
+            if (считываемый != null) { считываемый.Непрерывно = false; }
         }
 
         public void Убрать_из_считываемых_параметров_находящиеся_на_графике(Parameter исходный_параметр, Классы.Устройство.Устройство выбранное_устройство)

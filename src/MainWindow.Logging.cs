@@ -17,6 +17,11 @@ namespace MViewer
 {
     public partial class MainWindow
     {
+        /// <summary>
+        /// Окно карты сети
+        /// </summary>
+        public Карта_сети Окно_карта_сети;
+
         private static void Сохранить_данные_лога()
         {
             // The journal events are copied into the saved data only when the source list and the

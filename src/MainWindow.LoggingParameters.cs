@@ -13,6 +13,11 @@ namespace MViewer
 {
     public partial class MainWindow
     {
+        /// <summary>
+        /// 1 — журнал событий устройства нужно перечитать (его сбрасывает DeviceLogs_ViewModel)
+        /// </summary>
+        public static int goToRefreshJornal;
+
         private static void Удалить_ветку_лога(Классы.Дерево.Node? ветка)
         {
             if (ветка == null)
@@ -157,8 +162,8 @@ namespace MViewer
             if (параметр is not { Полный_параметр: System.Windows.Visibility.Visible } ||
                 параметр.Название is not { } Название_параметра ||
                 параметр.Номер_устройства < 0 ||
-                Устройства is null || Устройства.Count <= параметр.Номер_устройства ||
-                Устройства[параметр.Номер_устройства] is not { Название: { } Название_устройства, Connection: { } protocol } ||
+                Данные.Устройства is null || Данные.Устройства.Count <= параметр.Номер_устройства ||
+                Данные.Устройства[параметр.Номер_устройства] is not { Название: { } Название_устройства, Connection: { } protocol } ||
                 Данные.DeviceLog_VM?.Текущее_устройство?.ЖурналСобытий is not { } журнал)
                 return;
 

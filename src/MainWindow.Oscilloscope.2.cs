@@ -437,8 +437,8 @@ namespace MViewer
         }
         private void Привязка_кнопки_сохранить_проект()
         {
-            Кнопка_сохранить_проект?.SetBinding(IsEnabledProperty, Привязка_состояния_приложения("", null));
-            Кнопка_Закрыть_проект?.SetBinding(IsEnabledProperty, Привязка_состояния_приложения("", null));
+            Кнопка_сохранить_проект?.SetBinding(IsEnabledProperty, Привязка_состояния_приложения(nameof(Приложение.Состояние.Наличие_пути), null));
+            Кнопка_Закрыть_проект?.SetBinding(IsEnabledProperty, Привязка_состояния_приложения(nameof(Приложение.Состояние.Наличие_пути), null));
         }
 
         private void SetNewOpensProjectName()

@@ -10,6 +10,11 @@ namespace MViewer
 {
     public partial class MainWindow
     {
+        /// <summary>
+        /// Окно осциллографа, которое открывается по кнопке "Осциллограф"
+        /// </summary>
+        public Осциллограф Окно_осциллографа;
+
         private void Инициализация_окна_Осциллограф()
         {
             // Инициализация окна

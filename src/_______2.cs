@@ -3,6 +3,7 @@ using System.Windows.Interop;
 using MViewer.LogService;
 using MViewer.Классы;
 using MViewer.Классы.График;
+using Приложение = MViewer.Классы.Приложение;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;

@@ -1,4 +1,4 @@
-using MViewer.Классы.Приложение.Данные;
+using static MViewer.Классы.Приложение.Данные;
 using System.Xml.Serialization;
 
 namespace MViewer

@@ -32,7 +32,6 @@ using static MViewer.Core.Helpers.ProjectInformationHelper;
 using static MViewer.Классы.Осциллограф.Класс_кейса;
 using Point = OxyPlot.DataPoint;
 using MViewer.Core.Classes;
-using MViewer.Текстовые_файлы.Dfi;
 
 namespace MViewer
 {
@@ -67,7 +66,7 @@ namespace MViewer
 		{
 			switch (msg)
 			{
-				case Win32.WM_GETMINMAXINFO:
+				case Native.WM_GETMINMAXINFO:
 					Native.WmGetMinMaxInfo(hwnd, lParam, MinWidth, MinHeight);
 					handled = true;
 					break;
@@ -561,7 +560,7 @@ namespace MViewer
 			if (Текст_процент_осциллограф != null)
 			{
 				BindingOperations.SetBinding(Текст_процент_осциллограф, Label.ContentProperty,
-					Привязка_прогресса(nameof(Приложение.Прогресс_класс.Текст), прогресс));
+					Привязка_прогресса(nameof(Приложение.Прогресс_класс.Проценты), прогресс));
 				BindingOperations.SetBinding(Текст_процент_осциллограф, VisibilityProperty,
 					Привязка_прогресса(nameof(Приложение.Прогресс_класс.Видимость), прогресс));
 			}
@@ -703,12 +702,12 @@ namespace MViewer
 			if (Текст_коэффициент != null)
 			{
 				BindingOperations.SetBinding(Текст_коэффициент, DoubleUpDown.ValueProperty,
-					Биндинг_линии_кейса("", линия_кейса, null));
+					Биндинг_линии_кейса(nameof(линия_кейса.Коэффициент), линия_кейса, null));
 			}
 			if (Чек_знаковые != null)
 			{
 				BindingOperations.SetBinding(Чек_знаковые, CheckBox.IsCheckedProperty,
-					Биндинг_линии_кейса("", линия_кейса, null));
+					Биндинг_линии_кейса(nameof(линия_кейса.Знаковый), линия_кейса, null));
 			}
 			if (Чек_мин_макс != null)
 			{
@@ -718,12 +717,12 @@ namespace MViewer
 			if (Текст_толщина != null)
 			{
 				BindingOperations.SetBinding(Текст_толщина, DoubleUpDown.ValueProperty,
-					Биндинг_линии_кейса("", линия_кейса, null));
+					Биндинг_линии_кейса(nameof(линия_кейса.Толщина), линия_кейса, null));
 			}
 			if (Выбранный_цвет != null)
 			{
 				BindingOperations.SetBinding(Выбранный_цвет, ColorPicker.SelectedColorProperty,
-					Биндинг_линии_кейса("", линия_кейса, null));
+					Биндинг_линии_кейса(nameof(линия_кейса.Цвет), линия_кейса, null));
 			}
 		}
 
@@ -855,10 +854,10 @@ namespace MViewer
 			Logger.Info("Масштабирование осциллографа по оси " + (ось == 1 ? "X " : "Y ") + включено);
 		}
 
-		void Масштабирование_X_Checked(object sender, RoutedEventArgs e) => Включить_отключить_масштабирование_по_оси("", 1);
-		void Масштабирование_X_Unchecked(object sender, RoutedEventArgs e) => Включить_отключить_масштабирование_по_оси("", 1);
-		void Масштабирование_Y_Checked(object sender, RoutedEventArgs e) => Включить_отключить_масштабирование_по_оси("", 0);
-		void Масштабирование_Y_Unchecked(object sender, RoutedEventArgs e) => Включить_отключить_масштабирование_по_оси("", 0);
+		void Масштабирование_X_Checked(object sender, RoutedEventArgs e) => Включить_отключить_масштабирование_по_оси("включено", 1);
+		void Масштабирование_X_Unchecked(object sender, RoutedEventArgs e) => Включить_отключить_масштабирование_по_оси("отключено", 1);
+		void Масштабирование_Y_Checked(object sender, RoutedEventArgs e) => Включить_отключить_масштабирование_по_оси("включено", 0);
+		void Масштабирование_Y_Unchecked(object sender, RoutedEventArgs e) => Включить_отключить_масштабирование_по_оси("отключено", 0);
 
 #endregion
 

@@ -13,8 +13,6 @@ using MViewer.Классы.Приложение;
 
 using SharpCompress.Common;
 using SharpCompress.Writers;
-using MViewer.Классы.Данные.TableObjects;
-using MViewer.Классы.Данные;
 using MViewer.LogService;
 
 namespace MViewer

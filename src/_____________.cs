@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using MViewer.Классы.Приложение.Данные;
+using static MViewer.Классы.Приложение.Данные;
 
 namespace MViewer
 {

@@ -1,4 +1,4 @@
-using MViewer.Classes.Дерево;
+using MViewer.Классы.Дерево;
 using MViewer.Core.Helpers;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using MViewer.Классы.Дерево;
-using MViewer.Классы.Приложение.Данные;
+using static MViewer.Классы.Приложение.Данные;
 using MViewer.Классы.Устройство.Личное_меню;
 using MViewer.LogService;
 
@@ -32,8 +32,8 @@ namespace MViewer
 		{
 			return new Binding()
 			{
-				Source = Состояние_приложения.Группа_личного_меню,
-				Path = new PropertyPath(nameof(Состояние_приложения.Группа_личного_меню.Название)),
+				Source = Группа_личного_меню,
+				Path = new PropertyPath(nameof(Группа_личного_меню.Название)),
 				Mode = Режим,
 				UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
 				Converter = Конвертер
@@ -44,7 +44,7 @@ namespace MViewer
 		{
 			// Each dialog gets a fresh shared model, replacing whatever group object was there;
 			// the bindings below rely on it existing.
-			Состояние_приложения.Группа_личного_меню = new Добавление_группы_в_личное_меню();
+			Группа_личного_меню = new Добавление_группы_в_личное_меню();
 
 			Текст_название.SetBinding(
 				TextBox.TextProperty,
@@ -71,8 +71,8 @@ namespace MViewer
 		/// </summary>
 		public static Node Новый_нод(String Тэг, Int32 Номер)
 		{
-			if (Состояние_приложения.Группа_личного_меню == null) return null;
-			var Название = Состояние_приложения.Группа_личного_меню.Название;
+			if (Группа_личного_меню == null) return null;
+			var Название = Группа_личного_меню.Название;
 			if (String.IsNullOrWhiteSpace(Название)) return null;
 			if (String.IsNullOrWhiteSpace(Тэг)) return null;
 			if (Состояние_приложения.Главное_окно == null) return null;
@@ -125,7 +125,7 @@ namespace MViewer
             MViewer.LogService.Logger.Debug("Добавить группу Click");
             // The current tick count serves as the tag, so two quick adds give different tags.
             String тэг = DateTime.Now.Ticks.ToString();
-            var дерево = Состояние_приложения.Группа_личного_меню?.Дерево;
+            var дерево = Группа_личного_меню?.Дерево;
             if (дерево != null)
             {
                 // A selected node gets the group as a child; otherwise the group goes to the root
@@ -150,7 +150,7 @@ namespace MViewer
             // Text changes made while the window is hidden, for example from the binding, are
             // neither logged nor copied.
             if (!IsVisible) return;
-            var группа_меню = Состояние_приложения.Группа_личного_меню;
+            var группа_меню = Группа_личного_меню;
             var текст_название = this.Текст_название;
             if (группа_меню == null || текст_название == null) return;
             MViewer.LogService.Logger.Info($"В личном меню ветка \"{группа_меню.Название}\" переименована в \"{текст_название.Text}\"");

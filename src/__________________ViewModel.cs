@@ -45,6 +45,8 @@ using DateTimeAxis = OxyPlot.Axes.DateTimeAxis;
 using HorizontalAlignment = NPOI.SS.UserModel.HorizontalAlignment;
 using LineAnnotation = OxyPlot.Annotations.LineAnnotation;
 using VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment;
+using LineStyle = OxyPlot.LineStyle;
+using Timer = System.Timers.Timer;
 
 #endregion
 
@@ -2888,6 +2890,11 @@ public partial class Конфигуратор_лога_ViewModel : INotifyProper
 
         Состояние_календаря = первоначальное_состояние_календаря;
     }
+
+    /// <summary>
+    /// Все состояния календаря (месяц, год, десятилетие)
+    /// </summary>
+    private static IEnumerable<CalendarMode> Состояния_календаря() => (CalendarMode[])Enum.GetValues(typeof(CalendarMode));
 
     private void Обновить_календарь()
     {

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using MViewer.Классы.Дерево;
 using MViewer.Классы.Пульт;
 using MViewer.Классы.Устройство;
-using MViewer.Классы.Устройство.Converter.DeviceNameConverters;
+using static MViewer.Классы.Устройство.Converter.DeviceNameConverters;
 using MViewer.LogService;
 
 namespace MViewer
@@ -144,7 +144,7 @@ namespace MViewer
             // The undo entry is recorded before the header changes, because it needs the old
             // header text.
             UndoRedo.NewAction(TypeAction.ChangingHeaderTab, Выбранная_вкладка_пульта, index,
-                header_org_string: Выбранная_вкладка_пульта.Header.ToString(), header_new_string: new_name);
+                lastHeaderTab: Выбранная_вкладка_пульта.Header.ToString(), newHeaderTab: new_name);
 
             Выбранная_вкладка_пульта.Header = new_name;
             MainWindow.Окно_пульта?.Обновить_дерево_контролов();

@@ -1,5 +1,4 @@
 using MViewer.Классы.Устройство.Параметр;
-using MViewer.Классы.Устройство.Параметр_и_контейнеры;
 
 namespace MViewer.Классы.Журнал.Лог_MViewer
 {
