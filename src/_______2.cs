@@ -986,7 +986,7 @@ namespace MViewer
                 return;
             }
 
-            style.Alignment = HorizontalAlignment.Center;
+            style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
             var font = CreateColumnHeaderFont(workBook);
             style.SetFont(font);
             cell.CellStyle = style;
@@ -1036,7 +1036,7 @@ namespace MViewer
             }
 
             style.DataFormat = dataFormat.GetFormat(displayedFormat);
-            style.Alignment = AlignCenter ? HorizontalAlignment.Center : HorizontalAlignment.Right;
+            style.Alignment = AlignCenter ? NPOI.SS.UserModel.HorizontalAlignment.Center : NPOI.SS.UserModel.HorizontalAlignment.Right;
             return style;
         }
 

@@ -1277,7 +1277,7 @@ public partial class Конфигуратор_лога_ViewModel : INotifyProper
             Directory.CreateDirectory(ProjectInformationHelper.MyLogsDirectory);
         }
     }
-    public Конфигуратор_лога_ViewModel(string _model)
+    public Конфигуратор_лога_ViewModel(string _model = null)
     {
         Initialization();
     }
