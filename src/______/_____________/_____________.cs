@@ -20,7 +20,7 @@ namespace MViewer.Классы.Редактор_кода
         {
         }
 
-        public Класс_события(string наименование, string код, string настоящее_название, string название_Event, string подсказка, string аргументы, List<string> ссылки, string тип)
+        public Класс_события(string наименование, string код, string настоящее_название, string название_Event, string подсказка, string аргументы, List<string> ссылки, string тип = null)
         {
             Наименование = наименование;
             Код = код;
