@@ -379,7 +379,7 @@ namespace MViewer.Классы.График
             {
                 попытки = 0;
 
-                Binding привязка = Привязка_линии_графика(линия, "");
+                Binding привязка = Привязка_линии_графика(линия, nameof(Класс_линии_графика.Цвет));
 
                 BindingOperations.SetBinding(addedOsY, OxyPlot.Wpf.Axis.AxislineColorProperty, привязка);
                 BindingOperations.SetBinding(addedOsY, OxyPlot.Wpf.Axis.TextColorProperty, привязка);
