@@ -1,62 +1,52 @@
-using System.Runtime.CompilerServices;
+using System.Windows;
 using System.Windows.Input;
 
 namespace MViewer
 {
     /// <summary>
-    /// Перетаскивание окон без рамки за полосу заголовка (верхние <c>высота_заголовка</c> точек):
-    /// двойной щелчок разворачивает/восстанавливает окно, а развёрнутое окно при перетаскивании
-    /// восстанавливается под курсором и дальше тянется как обычное.
+    /// Перетаскивание окна без рамки за полосу заголовка: нажатие в верхней полосе двигает окно,
+    /// развёрнутое окно при этом сначала восстанавливается под курсором, а двойной щелчок
+    /// разворачивает или восстанавливает окно.
     /// </summary>
     public static class WindowDragRestoreBehavior
     {
-        private sealed class Состояние_окна
+        /// <summary>Подписывает окно на нажатие левой кнопки мыши.</summary>
+        public static void Attach(Window window, double captionHeight = 40)
         {
-            public double Высота_заголовка;
-            public bool Ждёт_восстановления;
+            if (window == null) return;
+            window.MouseLeftButtonDown += (_, e) => HandleMouseLeftButtonDown(window, e, captionHeight);
         }
 
-        private static readonly ConditionalWeakTable<Window, Состояние_окна> Состояния = new();
-
-        public static void Attach(Window окно, double высота_заголовка)
+        /// <summary>
+        /// Обрабатывает нажатие, если оно в полосе заголовка высотой captionHeight; обработанное
+        /// нажатие помечается, поэтому повторный вызов для того же нажатия ничего не делает.
+        /// </summary>
+        public static void HandleMouseLeftButtonDown(Window window, MouseButtonEventArgs e, double captionHeight)
         {
-            if (окно == null) return;
-            Состояния.GetOrCreateValue(окно).Высота_заголовка = высота_заголовка;
-            окно.MouseMove += Окно_MouseMove;
-            окно.MouseLeftButtonUp += (_, _) => Состояния.GetOrCreateValue(окно).Ждёт_восстановления = false;
-        }
-
-        public static void HandleMouseLeftButtonDown(Window окно, MouseButtonEventArgs e, double высота_заголовка)
-        {
-            if (окно == null || e == null || e.GetPosition(окно).Y > высота_заголовка) return;
+            if (window == null || e == null || e.Handled || e.GetPosition(window).Y > captionHeight)
+                return;
+            e.Handled = true;
 
             if (e.ClickCount == 2)
             {
-                if (окно.ResizeMode is ResizeMode.CanResize or ResizeMode.CanResizeWithGrip)
-                    окно.WindowState = окно.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
+                if (window.ResizeMode is ResizeMode.CanResize or ResizeMode.CanResizeWithGrip)
+                    window.WindowState = window.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
                 return;
             }
 
-            if (окно.WindowState == WindowState.Maximized)
-                Состояния.GetOrCreateValue(окно).Ждёт_восстановления = true;
-            else
-                окно.DragMove();
-        }
+            if (window.WindowState == WindowState.Maximized)
+            {
+                // Окно восстанавливается так, чтобы курсор остался над той же долей ширины заголовка.
+                var курсор = e.GetPosition(window);
+                var доля = window.ActualWidth > 0 ? курсор.X / window.ActualWidth : 0.5;
+                var экран = window.PointToScreen(курсор);
+                window.WindowState = WindowState.Normal;
+                window.Left = экран.X - window.RestoreBounds.Width * доля;
+                window.Top = экран.Y - курсор.Y;
+            }
 
-        private static void Окно_MouseMove(object sender, MouseEventArgs e)
-        {
-            if (sender is not Window окно || !Состояния.TryGetValue(окно, out var состояние) || !состояние.Ждёт_восстановления) return;
-            состояние.Ждёт_восстановления = false;
-            if (e.LeftButton != MouseButtonState.Pressed || окно.WindowState != WindowState.Maximized) return;
-
-            // The restored window keeps the cursor at the same share of its width and inside its title strip.
-            Point курсор = e.GetPosition(окно);
-            double доля = окно.ActualWidth > 0 ? курсор.X / окно.ActualWidth : 0.5;
-            Point на_экране = окно.PointToScreen(курсор);
-            окно.WindowState = WindowState.Normal;
-            окно.Left = на_экране.X - окно.RestoreBounds.Width * доля;
-            окно.Top = на_экране.Y - Math.Min(курсор.Y, состояние.Высота_заголовка / 2);
-            окно.DragMove();
+            if (Mouse.LeftButton == MouseButtonState.Pressed)
+                window.DragMove();
         }
     }
 }
