@@ -38,7 +38,7 @@ namespace MViewer
                     continue;
 
                 var idle = чтение
-                    ? (!Приложение.Данные.Обновление_параметров && operation.Режим == Режим_записи_чтения.Считывание_по_очереди)
+                    ? (!Приложение.Данные.Обновление_параметров && operation.Режим == Режим_записи_чтения.Считать_всё)
                     : operation.Режим == Режим_записи_чтения.Записать_всё;
                 if (!idle)
                     continue;
@@ -437,8 +437,8 @@ namespace MViewer
         }
         private void Привязка_кнопки_сохранить_проект()
         {
-            Кнопка_сохранить_проект?.SetBinding(IsEnabledProperty, Привязка_состояния_приложения("", null));
-            Кнопка_Закрыть_проект?.SetBinding(IsEnabledProperty, Привязка_состояния_приложения("", null));
+            Кнопка_сохранить_проект?.SetBinding(IsEnabledProperty, Привязка_состояния_приложения(nameof(Приложение.Состояние.Наличие_пути), null));
+            Кнопка_Закрыть_проект?.SetBinding(IsEnabledProperty, Привязка_состояния_приложения(nameof(Приложение.Состояние.Наличие_пути), null));
         }
 
         private void SetNewOpensProjectName()

@@ -45,6 +45,8 @@ using DateTimeAxis = OxyPlot.Axes.DateTimeAxis;
 using HorizontalAlignment = NPOI.SS.UserModel.HorizontalAlignment;
 using LineAnnotation = OxyPlot.Annotations.LineAnnotation;
 using VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment;
+using LineStyle = OxyPlot.LineStyle;
+using Timer = System.Timers.Timer;
 
 #endregion
 
@@ -1275,7 +1277,7 @@ public partial class Конфигуратор_лога_ViewModel : INotifyProper
             Directory.CreateDirectory(ProjectInformationHelper.MyLogsDirectory);
         }
     }
-    public Конфигуратор_лога_ViewModel(string _model)
+    public Конфигуратор_лога_ViewModel(string _model = null)
     {
         Initialization();
     }
@@ -1863,7 +1865,7 @@ public partial class Конфигуратор_лога_ViewModel : INotifyProper
         {
             Logger.Debug("Попытка сохранить график лога");
             Перекрасить_текст_графика(Оси_модели, OxyColors.Black);
-            Диалоговое_окно_сохренения_графика(Модель_графика_лога, "");
+            Диалоговое_окно_сохренения_графика(Модель_графика_лога, "лог");
         }
         catch (Exception ex)
         {
@@ -2888,6 +2890,11 @@ public partial class Конфигуратор_лога_ViewModel : INotifyProper
 
         Состояние_календаря = первоначальное_состояние_календаря;
     }
+
+    /// <summary>
+    /// Все состояния календаря (месяц, год, десятилетие)
+    /// </summary>
+    private static IEnumerable<CalendarMode> Состояния_календаря() => (CalendarMode[])Enum.GetValues(typeof(CalendarMode));
 
     private void Обновить_календарь()
     {
