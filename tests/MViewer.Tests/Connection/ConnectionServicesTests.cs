@@ -32,4 +32,22 @@ public class ConnectionServicesTests
         Assert.Throws<InvalidOperationException>(() => protocols.GetDeviceIdentifier(can));
         Assert.Null(new TransportService(null).CreateTransport(null, 1000));
     }
+
+    /// <summary> The connection lamp drops from green to yellow when no answer comes within the window; each answer restarts it. </summary>
+    [Fact]
+    public void TimeoutFiresOnceUnlessCancelledFirst()
+    {
+        var timeouts = new TimeoutService();
+        var fired = new CountdownEvent(1);
+        var cancelledFired = false;
+
+        using (timeouts.Start(50, () => fired.Signal()))
+        {
+            timeouts.Start(50, () => cancelledFired = true).Dispose();
+            Assert.True(fired.Wait(TimeSpan.FromSeconds(5)));
+        }
+        Thread.Sleep(100);
+
+        Assert.False(cancelledFired);
+    }
 }
