@@ -20,7 +20,7 @@ namespace MViewer.Классы.Редактор_кода
         {
         }
 
-        public Класс_события(string наименование, string код, string настоящее_название, string название_Event, string подсказка, string аргументы, List<string> ссылки, string тип)
+        public Класс_события(string наименование, string код, string настоящее_название, string название_Event, string подсказка, string аргументы, List<string> ссылки, string тип = null)
         {
             Наименование = наименование;
             Код = код;
@@ -210,7 +210,7 @@ namespace MViewer.Классы.Редактор_кода
             {
                 if (строка.IndexOf("{") >= 0 && строка.IndexOf("{") < строка.IndexOf("}"))
                 {
-                    вывод += строка.Remove(строка.IndexOf("{"));
+                    вывод += строка.Remove(строка.IndexOf("{") + 1);
                     строка = строка.Remove(0, строка.IndexOf("{") + 1);
                     открытые++;
                 }
