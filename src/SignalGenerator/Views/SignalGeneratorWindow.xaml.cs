@@ -35,7 +35,7 @@ public partial class SignalGeneratorWindow : ViewerWindow
 
         InitializeComponent();
         WindowDragRestoreBehavior.Attach(this);
-        Themes.MultipleAxesPlotCommands.SetDefaultMultipleAxesCommands(PreviewPlotView);
+        MultipleAxesPlotCommands.SetDefaultMultipleAxesCommands(PreviewPlotView);
 
         DataContext = viewModel;
     }
