@@ -1,4 +1,3 @@
-using System.ComponentModel.DataAnnotations;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 
@@ -12,19 +11,15 @@ public sealed class CyclogramPoint : ReactiveObject
 {
     /// <summary>Значение участка в единицах параметра.</summary>
     [Reactive]
-    [Display(Name = "Значение")]
     public double Value { get; set; }
 
     /// <summary>Длительность участка, секунды.</summary>
     [Reactive]
-    [Display(Name = "Время, с")]
     public double TimeSeconds { get; set; }
 
     [Reactive]
-    [Display(Name = "Интерполяция")]
     public CyclogramInterpolation Interpolation { get; set; }
 
     [Reactive]
-    [Display(Name = "Примечание")]
     public string Note { get; set; } = string.Empty;
 }

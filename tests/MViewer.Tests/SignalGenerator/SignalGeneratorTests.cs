@@ -47,6 +47,22 @@ public class SignalGeneratorTests : IDisposable
     }
 
     [Fact]
+    public void ARunningSnapshotIsNotChangedByLaterEditsOfTheProfile()
+    {
+        var profile = new SignalProfile { Type = SignalType.Cyclogram, SineAmplitude = 3 };
+        profile.Cyclogram.Add(null);
+        var snapshot = profile.CreateSnapshot();
+
+        profile.Cyclogram[0].Value = 99;
+        profile.SineAmplitude = 4;
+
+        Assert.Equal(2, snapshot.Cyclogram.Count);
+        Assert.Equal(0, snapshot.Cyclogram[0].Value);
+        Assert.Equal(3, snapshot.SineAmplitude);
+        Assert.Equal(SignalType.Cyclogram, snapshot.Type);
+    }
+
+    [Fact]
     public void CyclogramFilesOfAnotherFormatOrWithoutSegmentsAreRefused()
     {
         var files = new CyclogramFileService();
