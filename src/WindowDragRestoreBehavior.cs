@@ -1,55 +1,52 @@
+using System.Windows;
 using System.Windows.Input;
-using System.Windows.Media;
 
-namespace MViewer;
-
-/// <summary>
-/// Moving the program's borderless windows by their header: a press in the top strip drags the
-/// window; a maximized window is first restored under the cursor, keeping the grab point; a
-/// double click toggles maximized. Presses that a control in the strip handles are left alone.
-/// </summary>
-public static class WindowDragRestoreBehavior
+namespace MViewer
 {
-    public const double DefaultHeaderHeight = 40;
-
-    /// <summary>Handles header presses on the window itself.</summary>
-    public static void Attach(Window window, double headerHeight = DefaultHeaderHeight)
+    /// <summary>
+    /// Перетаскивание окна без рамки за полосу заголовка: нажатие в верхней полосе двигает окно,
+    /// развёрнутое окно при этом сначала восстанавливается под курсором, а двойной щелчок
+    /// разворачивает или восстанавливает окно.
+    /// </summary>
+    public static class WindowDragRestoreBehavior
     {
-        window.MouseLeftButtonDown += (_, e) =>
+        /// <summary>Подписывает окно на нажатие левой кнопки мыши.</summary>
+        public static void Attach(Window window, double captionHeight = 40)
         {
-            // A window that also calls HandleMouseLeftButtonDown from its own handler has already
-            // marked the press handled, so it is not dragged twice.
-            if (!e.Handled)
-                HandleMouseLeftButtonDown(window, e, headerHeight);
-        };
-    }
-
-    public static void HandleMouseLeftButtonDown(Window window, MouseButtonEventArgs e, double headerHeight = DefaultHeaderHeight)
-    {
-        Point position = e.GetPosition(window);
-        if (position.Y > headerHeight || e.ButtonState != MouseButtonState.Pressed)
-            return;
-
-        e.Handled = true;
-        if (e.ClickCount == 2)
-        {
-            window.WindowState = window.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
-            return;
+            if (window == null) return;
+            window.MouseLeftButtonDown += (_, e) => HandleMouseLeftButtonDown(window, e, captionHeight);
         }
 
-        if (window.WindowState == WindowState.Maximized)
+        /// <summary>
+        /// Обрабатывает нажатие, если оно в полосе заголовка высотой captionHeight; обработанное
+        /// нажатие помечается, поэтому повторный вызов для того же нажатия ничего не делает.
+        /// </summary>
+        public static void HandleMouseLeftButtonDown(Window window, MouseButtonEventArgs e, double captionHeight)
         {
-            double ratio = window.ActualWidth > 0 ? position.X / window.ActualWidth : 0.5;
-            Point cursor = window.PointToScreen(position);
-            Matrix fromDevice = PresentationSource.FromVisual(window)?.CompositionTarget?.TransformFromDevice ?? Matrix.Identity;
-            cursor = fromDevice.Transform(cursor);
+            if (window == null || e == null || e.Handled || e.GetPosition(window).Y > captionHeight)
+                return;
+            e.Handled = true;
 
-            window.WindowState = WindowState.Normal;
-            double width = window.RestoreBounds.IsEmpty ? window.Width : window.RestoreBounds.Width;
-            window.Left = cursor.X - width * ratio;
-            window.Top = cursor.Y - position.Y;
+            if (e.ClickCount == 2)
+            {
+                if (window.ResizeMode is ResizeMode.CanResize or ResizeMode.CanResizeWithGrip)
+                    window.WindowState = window.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
+                return;
+            }
+
+            if (window.WindowState == WindowState.Maximized)
+            {
+                // Окно восстанавливается так, чтобы курсор остался над той же долей ширины заголовка.
+                var курсор = e.GetPosition(window);
+                var доля = window.ActualWidth > 0 ? курсор.X / window.ActualWidth : 0.5;
+                var экран = window.PointToScreen(курсор);
+                window.WindowState = WindowState.Normal;
+                window.Left = экран.X - window.RestoreBounds.Width * доля;
+                window.Top = экран.Y - курсор.Y;
+            }
+
+            if (Mouse.LeftButton == MouseButtonState.Pressed)
+                window.DragMove();
         }
-
-        window.DragMove();
     }
 }
