@@ -1,13 +1,9 @@
 using Microsoft.Win32;
 using MViewer.Классы;
-using MViewer.Классы.Исключения;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Пульт;
 using MViewer.Классы.Пульт.Контролы;
 using MViewer.Классы.Пульт.Контролы.Фазовый_портрет;
-using MViewer.Классы.Редактор_схем;
-using MViewer.Классы.Редактор_схем.Вспомогательные_элементы;
-using MViewer.Классы.Редактор_схем.Графические_элементы;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
 using MViewer.LogService;
@@ -188,10 +184,10 @@ namespace MViewer
 				(кнопка_выбор_параметра, ContentControl.ContentProperty, привязка_выбранного_параметра);
 			System.Windows.Data.BindingOperations.SetBinding
 				(чек_чтение, System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty,
-				Привязка_параметра_фазового_портрета(параметр, nameof(параметр.Чтение)));
+				Привязка_параметра_фазового_портрета(параметр, nameof(параметр.Чтение_разрешено)));
 			System.Windows.Data.BindingOperations.SetBinding
 				(чек_запись, System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty,
-				Привязка_параметра_фазового_портрета(параметр, nameof(параметр.Запись)));
+				Привязка_параметра_фазового_портрета(параметр, nameof(параметр.Запись_разрешена)));
 		}
 
 		public void Привязка_свойств_текущего_параметра_фазового_портрета()
@@ -207,7 +203,7 @@ namespace MViewer
 
 			System.Windows.Data.BindingOperations.SetBinding
 				(Название_выбранного_параметра, TextBox.TextProperty,
-				Привязка_точки_фазового_портрета(выделенная_точка, nameof(выделенная_точка.Название)));
+				Привязка_точки_фазового_портрета(выделенная_точка, nameof(выделенная_точка.Заголовок)));
 
 			Привязка_названия_и_чтения_фазового_портрета(выделенная_точка.Параметр_x, Кнопка_выбор_параметра_X, Чтение_X, Запись_X);
 			Привязка_названия_и_чтения_фазового_портрета(выделенная_точка.Параметр_y, Кнопка_выбор_параметра_Y, Чтение_Y, Запись_Y);
@@ -369,8 +365,6 @@ namespace MViewer
 
 		#region Реализация интерфейсов команд
 
-		private RelayCommand клик_по_кнопке_x;
-
 		/// <summary>
 		/// Выделить параметр X в списке точек фазового портрета
 		/// </summary>
@@ -385,8 +379,6 @@ namespace MViewer
 				}));
 			}
 		}
-
-		private RelayCommand клик_по_кнопке_y;
 
 		/// <summary>
 		/// Выделить параметр Y в списке точек фазового портрета
@@ -403,8 +395,6 @@ namespace MViewer
 			}
 		}
 
-		private RelayCommand точка_вверх;
-
 		/// <summary>
 		/// Переместить выделенный параметр выше по списку параметров фиксированного и меняющегося фазовых портретов
 		/// </summary>
@@ -418,8 +408,6 @@ namespace MViewer
 				}));
 			}
 		}
-
-		private RelayCommand точка_вниз;
 
 		/// <summary>
 		/// Переместить выделенный параметр ниже по списку параметров фиксированного и меняющегося фазовых портретов
@@ -436,8 +424,6 @@ namespace MViewer
 			}
 		}
 
-		private RelayCommand изображение_вверх;
-
 		/// <summary>
 		/// Переместить выделенное изображение выше по списку изображений контрола-анимации
 		/// </summary>
@@ -451,8 +437,6 @@ namespace MViewer
 				}));
 			}
 		}
-
-		private RelayCommand изображение_вниз;
 
 		/// <summary>
 		/// Переместить выделенное изображение ниже по списку изображений контрола-анимации
@@ -468,8 +452,6 @@ namespace MViewer
 				}));
 			}
 		}
-
-		private RelayCommand выбор_параметра;
 
 		/// <summary>
 		///  Выбрать параметр X или Y в динамической точке фазового портрета
