@@ -22,6 +22,7 @@ public class BootloaderCommandsTests
         private readonly byte[] _registers = new byte[2 * 400];
         public readonly byte[] Memory = new byte[4096];
         public bool Opens = true;
+        public bool Aborted;
         public ushort StatusValue;
         private bool _reading;
 
@@ -71,7 +72,7 @@ public class BootloaderCommandsTests
                 case Command:
                     switch (Word(Command))
                     {
-                        case 1: StatusValue = 0; break;
+                        case 1: Aborted = true; StatusValue = 0; break;
                         case 2: StatusValue = 0x0040; break;
                         case 3: StatusValue = 0x0080; break;
                         case 7: _reading = false; StatusValue = 0x0002; break;
@@ -165,5 +166,25 @@ public class BootloaderCommandsTests
 
         Assert.IsAssignableFrom<OperationCanceledException>(result.Exception);
         Assert.Equal(ushort.MaxValue, result.BootVersion);
+    }
+
+    [Fact]
+    public async Task CancelledUploadStopsAndTellsTheBoardToAbort()
+    {
+        var device = new FakeBootloader();
+        var firmware = new FirmwareCommand();
+        using var cancel = new CancellationTokenSource();
+        using var _ = firmware.ProgressChanged.Subscribe(sent =>
+        {
+            if (sent > 0) cancel.Cancel();
+        });
+
+        var result = await firmware.ExecuteAsync(
+            new FlashCommandEventArgs(new ApplicationProtocolAdapter(device), FakeBootloader.Addresses(), 100, new MemoryStream(Image(1000))),
+            cancel.Token);
+
+        Assert.IsAssignableFrom<OperationCanceledException>(result.Exception);
+        Assert.True(device.Aborted);
+        Assert.All(device.Memory.Skip(100).Take(900), b => Assert.Equal(0, b));
     }
 }

@@ -76,8 +76,8 @@ namespace MViewer.Bootloader.Services.Commands
             }
             catch (Exception exception)
             {
-                if (exception is not OperationCanceledException)
-                    statuses = await Abort(args);
+                // The board is told to stop here too when the user cancels; Abort waits on its own time.
+                statuses = await Abort(args);
                 return new CommandResult(exception, statuses) { Diagnostics = Diagnostics(sent, repeats, elapsed) };
             }
         }
