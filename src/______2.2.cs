@@ -1,11 +1,7 @@
 using MViewer.Классы.Пульт;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
-using MViewer.Классы.Устройство.Регистры;
 using MViewer.Классы.Приложение;
-using MViewer.Пульт.Views;
-using MViewer.Протоколы.Modbus;
-using MViewer.Протоколы.Modbus.Modbus_RTU;
 using OxyPlot;
 using System;
 using System.Collections.Generic;
@@ -20,6 +16,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using Xceed.Wpf.Toolkit;
 using OxyPlot.Wpf;
+using UIElement = System.Windows.UIElement;
 namespace MViewer
 {
     public partial class Пульт : Window, INotifyPropertyChanged, IComponentConnector
@@ -602,7 +599,7 @@ namespace MViewer
             };
         }
         
-        private static Binding Привязка_состояния_приложения(string property, BindingMode mode, IValueConverter converter)
+        private static Binding Привязка_состояния_приложения(string property, BindingMode mode = BindingMode.Default, IValueConverter converter = null)
         {
             // The source is the application state at the time the binding is made; a later
             // replacement of that object is not followed.

@@ -3,6 +3,7 @@ using System.Windows.Interop;
 using MViewer.LogService;
 using MViewer.Классы;
 using MViewer.Классы.График;
+using Приложение = MViewer.Классы.Приложение;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
@@ -985,7 +986,7 @@ namespace MViewer
                 return;
             }
 
-            style.Alignment = HorizontalAlignment.Center;
+            style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
             var font = CreateColumnHeaderFont(workBook);
             style.SetFont(font);
             cell.CellStyle = style;
@@ -1035,7 +1036,7 @@ namespace MViewer
             }
 
             style.DataFormat = dataFormat.GetFormat(displayedFormat);
-            style.Alignment = AlignCenter ? HorizontalAlignment.Center : HorizontalAlignment.Right;
+            style.Alignment = AlignCenter ? NPOI.SS.UserModel.HorizontalAlignment.Center : NPOI.SS.UserModel.HorizontalAlignment.Right;
             return style;
         }
 
