@@ -220,6 +220,7 @@ namespace MViewer
 					// Используем найденное окно или создаем новое
 					DeviceInformationWindow окно = Application.Current.Windows.OfType<DeviceInformationWindow>().FirstOrDefault()
 						?? new DeviceInformationWindow();
+					окно.DataContext = устройство.Information;
 					окно.Owner = this;
 					окно.ShowDialog();
 					return;

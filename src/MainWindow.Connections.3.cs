@@ -1,6 +1,4 @@
 using Microsoft.Win32;
-using MViewer.Classes;
-using MViewer.Helpers;
 using MViewer.LogService;
 using System;
 using System.Collections;
@@ -13,18 +11,13 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using static MViewer.Helpers.Extensions;
 using MViewer.Services.Protocols;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using MViewer.Classes.Приложение;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
-using MViewer.Классы.Приложение.Состояние_хост_приложения;
-using MViewer.Классы.ViewModels.ProtocolCommands;
-using static MViewer.Classes.DataManager;
 
 namespace MViewer
 {

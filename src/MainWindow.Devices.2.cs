@@ -1,16 +1,7 @@
 using MViewer.DeviceLogs.Models;
 using MViewer.Design.Styles.Controls;
-using MViewer.Infrastructure.DI;
-using MViewer.Interface;
-using MViewer.Interface.ConnectDevice_Methods;
-using MViewer.Interface.Controler;
-using MViewer.Interface.Window;
-using MViewer.Interface.Window.DeviceInformationWindow;
-using MViewer.Interface.Window.ParameterUI;
 using MViewer.LogService;
-using MViewer.ReactiveTest;
 using MViewer.Services.Protocols;
-using MViewer.Windows.DeviceLogsWindow;
 using MViewer.Классы.Дерево;
 using MViewer.Классы.Осциллограф;
 using MViewer.Классы.Приложение;
@@ -35,7 +26,6 @@ using System.Windows.Media.TextFormatting;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using static MViewer.Microsoft_Edit.DevicesViewControl;
 using static MViewer.MainWindow;
 
 namespace MViewer

@@ -21,8 +21,6 @@ using NPOI.SS.UserModel;
 namespace MViewer {
 	public partial class MainWindow {
 		#region Свойства
-		public Устройство Выделенное_устройство { get; set; }
-
 		public График Окно_графика;			//Отдельное окно с графиком и кнопками переключения
 
 		SolidColorBrush Оранжевый_цвет = Brushes.Orange;

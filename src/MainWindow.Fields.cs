@@ -32,5 +32,12 @@ namespace MViewer
             private static readonly Random _random = new Random();
             public static string Папка_лога = RootDirectory() + "Лог параметров";
             public static string Папка_файлов_кода = RootDirectory() + "Редактор кода";
+
+            // Windows the main window creates once (Инициализация_окон) and shows from its menu;
+            // other windows reach the hot-key help through MainWindow.HotKey.
+            public static HotKeyWindow HotKey;
+            private AppVersionWindow AppVersion;
+            private MViewer.Settings.Views.SettingsWindow settingsWindow;
+            private Constructor.View.ConstructorWindow _headerSelectionWindow;
     }
 }

@@ -28,7 +28,6 @@ using MessageBox = System.Windows.MessageBox;
 using System.Windows.Threading;
 using OxyPlot;
 using Microsoft.Extensions.DependencyInjection;
-using Запись_графиков.Классы.Генератор_временных_рядов;
 using MViewer.Классы.Сохраняемые_данные;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Устройство;

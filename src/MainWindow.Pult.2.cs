@@ -3,10 +3,8 @@ using MViewer.Классы;
 using MViewer.Классы.Дерево;
 using MViewer.Классы.Пульт;
 using MViewer.Классы.Пульт.Контролы;
-using MViewer.Классы.Пульт.Параметры_контрола;
 using MViewer.Классы.Редактор_кода;
 using MViewer.Классы.Сохраняемые_данные;
-using MViewer.Классы.Параметры.Программа;
 using MViewer.Классы.Приложение;
 using NuGet.Packaging;
 using System;
@@ -26,18 +24,7 @@ using static MViewer.Классы.Пульт.Класс_контрола;
 
 using MViewer.Design.CustomControls;
 
-using Messages = MViewer.Классы.Приложение.Все_сообщения;
 
-using ОбщиеСообщения = MViewer.Классы.Приложение.Все_сообщения.Общие_сообщения;
-using Сообщение_об_ошибке = MViewer.Классы.Приложение.Данные.КлассДляСообщенийОшибок;
-using Тип_события = MViewer.Классы.Журнал.Класс_экземпляра_сообщения.Тип_события;
-using Сообщение_MViewer_нужен_администратор_пульта = MViewer.Классы.Приложение.Все_сообщения.Журнал_MViewer.Нужен_администратор_пульта;
-using Сообщение_MViewer_нужен_администратор_проекта = MViewer.Классы.Приложение.Все_сообщения.Журнал_MViewer.Нужен_администратор_проекта;
-using Сообщение_MViewer_вход_администратора_проекта = MViewer.Классы.Приложение.Все_сообщения.Журнал_MViewer.Вход_администратора_проекта;
-using Сообщение_MViewer_Подключение = MViewer.Классы.Приложение.Все_сообщения.Журнал_MViewer.Подключение;
-using Сообщение_MViewer_параметр_найден_в_доп_панели = MViewer.Классы.Приложение.Все_сообщения.Журнал_MViewer.Параметр_найден_в_доп_панели;
-using ProjectsClasses = MViewer.Классы.Сохраняемые_данные.КлассВсегоФайлов;
-using ProjectVersion = MViewer.Классы.Сохраняемые_данные.ProjectData.ProjectVersion;
 using System.Xml.Linq;
 
 namespace MViewer

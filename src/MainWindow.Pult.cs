@@ -1,7 +1,4 @@
 using MViewer.LogService;
-using MViewer.Utils.Excel;
-using MViewer.Utils.Local;
-using MViewer.Utils.Pult;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Пульт;
 using MViewer.Классы.Пульт.Контролы;
@@ -14,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using static MViewer.RememberLastUser.RememberUserForm;
 
 namespace MViewer
 {
@@ -426,6 +422,12 @@ namespace MViewer
             foreach (var item in selected)
                 Добавить_выделенный_параметр_на_пульт(item as Parameter, Таблица_устройства_главного_окна);
         }
+
+        /// <summary>
+        /// "Копировать" из контекстного меню таблицы: выделенные ячейки в буфер обмена, как по Ctrl+C
+        /// </summary>
+        private void Контекст_таблицы_копировать_Click(object sender, RoutedEventArgs e) =>
+            ApplicationCommands.Copy.Execute(null, Таблица_устройства_главного_окна);
         #endregion
 
         #region Сохранение пульта

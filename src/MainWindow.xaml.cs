@@ -7,28 +7,18 @@ using MViewer.SignalGenerator.Models;
 using MViewer.SignalGenerator.Services;
 using MViewer.SignalGenerator.ViewModels;
 using MViewer.SignalGenerator.Views;
-using MViewer.Классы.История;
 using MViewer.Классы.Приложение;
-using MViewer.Классы.Род_работы;
 using MViewer.Классы.Сервер;
-using MViewer.Классы.Устройства_правая_часть;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Личное_меню;
 using MViewer.Классы.Устройство.Параметр;
-using MViewer.Классы.Устройство.Перемещение_параметров;
 using MViewer.Core.Classes;
 using MViewer.Core.Helpers;
-using MViewer.DataBase.Models.Template;
-using MViewer.Models.Project;
-using MViewer.Models.Settings;
 using MViewer.Settings.Views;
 using MViewer.Окно_заставка.Viev;
 using MViewer.О_программе.Viev;
 using MViewer.Properties;
-using MViewer.Review;
 using MViewer.Services;
-using MViewer.Services.Abstractions;
-using MViewer.Services.Json;
 using Microsoft.Win32;
 using NPOI.HSSF.Record;
 using System;
@@ -62,7 +52,6 @@ using Screen = System.Windows.Forms.Screen;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
 using MViewer.Классы.График;
-using BR = MViewer.Классы.Граф.Сеть.База_сети;
 
 namespace MViewer
 {
@@ -353,6 +342,8 @@ namespace MViewer
 
     #region (панель. выбора) Устройство окна Работа с устройством
 
+    private Классы.Устройство.Устройство _выделенноеУстройство;
+
     public Классы.Устройство.Устройство Выделенное_устройство
     {
       get => _выделенноеУстройство;
@@ -641,36 +632,36 @@ namespace MViewer
     private IEnumerable<(MenuItem контекст, Binding привязка)> Массив_привязок_контекстного_меню_дерева(Класс_личного_меню личное_меню)
     {
       Binding enableWhenDeviceOrGroupSelected = Биндинг_активности_пункта_контекстного_меню(
-        nameof(Классы.Граф.Связь.Устройство.IEC101_1.Выделенное_устройство_для_кэ101),
+        "Вырезать",
         личное_меню);
       Binding enableForAnySelection = Биндинг_активности_пункта_контекстного_меню(
-        nameof(Классы.Граф.Связь.Устройство.IEC101_1.Выделенное_устройство_для_кэ101),
+        "Добавить",
         личное_меню);
 
       return new[]
       {
         (Контекст_дерева_вырезать, enableWhenDeviceOrGroupSelected),
         (Контекст_дерева_копировать, Привязка_активности_пункта_контекстного_меню(
-          nameof(Классы.Граф.Связь.Устройство.IEC101_1.Выделенное_устройство_или_группа_устройств_из_дерева),
+          "Копировать",
           личное_меню)),
         (Контекст_дерева_вставить, Привязка_активности_пункта_контекстного_меню(
-          nameof(Классы.Граф.Связь.Устройство.IEC101_1.Выделенное_устройство_или_группа_устройств_из_дерева),
+          "Вставить",
           личное_меню)),
         (Контекст_дерева_удалить, enableWhenDeviceOrGroupSelected),
         (Контекст_дерева_удалить_всё, enableForAnySelection),
         (Контекст_дерева_переименовать, enableWhenDeviceOrGroupSelected),
         (Контекст_дерева_добавить_группу, enableForAnySelection),
         (Контекст_дерева_на_график, Привязка_активности_пункта_контекстного_меню(
-          nameof(Классы.Граф.Связь.Устройство.IEC101_1.Выделенный_пак_устройств),
+          "Добавить на график",
           личное_меню)),
         (Контекст_дерева_на_пульт, Привязка_активности_пункта_контекстного_меню(
-          nameof(Классы.Граф.Связь.Устройство.IEC101_1.Выделенный_пак_устройств),
+          "Добавить на пульт",
           личное_меню)),
         (Контекст_дерева_в_журнал, Привязка_активности_пункта_контекстного_меню(
-          nameof(Классы.Граф.Связь.Устройство.IEC101_1.Выделенный_пак_устройств),
+          "Добавить в журнал устройства",
           личное_меню)),
         (Контекст_дерева_в_лог, Привязка_активности_пункта_контекстного_меню(
-          nameof(Классы.Граф.Связь.Устройство.IEC101_1.Выделенный_пак_устройств),
+          "Добавить в журнал параметров",
           личное_меню))
       };
     }

@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using MViewer.Главное_окно.SecondaryWindows.ViewModels;
 
 namespace MViewer;
 
@@ -18,6 +19,8 @@ public static partial class Locator
     internal static ServiceProvider Построить_контейнер()
     {
         var службы = new ServiceCollection();
+        // Сведения своего устройства у каждого Устройство (его конструктор берёт их отсюда).
+        службы.AddTransient<DeviceInformationViewModel>();
         Службы_связи(службы);
         Службы_загрузчика(службы);
         Службы_Bluetooth(службы);

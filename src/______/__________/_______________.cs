@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using MViewer.Base;
-using MViewer.Designer;
 using MViewer.DeviceLogs.Models;
 using MViewer.Design.Styles.Controls;
 using MViewer.Главное_окно.SecondaryWindows.ViewModels;
@@ -14,7 +13,6 @@ using MViewer.Классы.Дерево;
 using MViewer.Классы.Осциллограф;
 using MViewer.Классы.Устройство.Личное_меню;
 using MViewer.Главное_окно.SecondaryWindows;
-using MViewer.Maybe;
 
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;

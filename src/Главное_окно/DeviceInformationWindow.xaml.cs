@@ -1,0 +1,10 @@
+namespace MViewer.Главное_окно.SecondaryWindows.Views;
+
+/// <summary>Окно «Об устройстве»: показывает сведения, прочитанные из устройства.</summary>
+public partial class DeviceInformationWindow : Window
+{
+    public DeviceInformationWindow()
+    {
+        InitializeComponent();
+    }
+}
