@@ -1,6 +1,5 @@
 using MViewer.Core.Classes;
 using MViewer.Core.Helpers;
-using MViewer.DeviceLogs.Views;
 using MViewer.Services;
 using MViewer.Окно_заставка.Viev;
 using MViewer.Классы.Приложение;
@@ -27,6 +26,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using OxyPlot;
 using OxyPlot.Axes;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
+using VerticalAlignment = System.Windows.VerticalAlignment;
+using UIElement = System.Windows.UIElement;
+using FontWeights = System.Windows.FontWeights;
 using ReactiveUI;
 using MViewer.LogService;
 using Application = System.Windows.Application;

@@ -59,7 +59,7 @@ namespace MViewer {
 				var sheet = (HSSFSheet)workbook.GetSheetAt(0);
 				var cellForHeadStyle = CommonRowCellStyle(ref workbook);
 				var cellForStringStyle = CommonRowCellStyle(ref workbook);
-				cellForStringStyle.Alignment = HorizontalAlignment.Left;
+				cellForStringStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Left;
 				sheet.CreateFreezePane(0, 1, 0, 1);     // 0,1 означает только 1 строку — заголовок
 				FillTableCommonCells(parameters, ref sheet, cellForHeadStyle, cellForStringStyle);
 

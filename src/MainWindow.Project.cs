@@ -27,6 +27,8 @@ using ToolTip = System.Windows.Controls.ToolTip;
 using MessageBox = System.Windows.MessageBox;
 using System.Windows.Threading;
 using OxyPlot;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 using Microsoft.Extensions.DependencyInjection;
 using MViewer.Классы.Сохраняемые_данные;
 using MViewer.Классы.Приложение;
@@ -655,7 +657,7 @@ public partial class MainWindow
     {
         // Applies only to phase-portrait controls with a parameter list; points are reset to an
         // empty collection before being refilled.
-        if (контрол?.Данные_фазового_портрета?.Лист_параметров == null || контрол.Тип != MViewer.Классы.Пульт.Тип_контрола.Фазовый_портрет)
+        if (контрол?.Данные_фазового_портрета?.Лист_параметров == null || контрол.Тип != Тип_контрола.Фазовый_портрет)
             return;
 
         контрол.Данные_фазового_портрета.Точки = new ObservableCollection<OxyPlot.DataPoint>();

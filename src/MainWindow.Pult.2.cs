@@ -6,6 +6,7 @@ using MViewer.Классы.Пульт.Контролы;
 using MViewer.Классы.Редактор_кода;
 using MViewer.Классы.Сохраняемые_данные;
 using MViewer.Классы.Приложение;
+using Приложение = MViewer.Классы.Приложение;
 using NuGet.Packaging;
 using System;
 using System.Collections.Generic;
@@ -196,7 +197,7 @@ namespace MViewer
             return new()
             {
                 Source = Приложение.Данные.Состояние_приложения,
-                Path = new PropertyPath(nameof(Состояние_приложения.Редактирование_пульта)),
+                Path = new PropertyPath(nameof(Состояние.Редактирование_пульта)),
                 Mode = BindingMode.TwoWay,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
             };

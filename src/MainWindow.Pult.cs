@@ -134,7 +134,7 @@ namespace MViewer
                 case Тип_контрола.Текстовый_индикатор:
                     // A text indicator accepts a parameter only in По_параметрам mode, and then
                     // only one.
-                    if (Данные.Текущий_контрол.Текстовый_индикатор == Режим_текстового_контрола.По_параметрам && Данные.Текущий_контрол.Параметры_контрола is { Count: 0 } && (sender as DataGrid)?.SelectedItems.Count is null or 1) return true;
+                    if (Данные.Текущий_контрол.Текстовый_индикатор == Тип_текстового_индикатора.Параметр && Данные.Текущий_контрол.Параметры_контрола is { Count: 0 } && (sender as DataGrid)?.SelectedItems.Count is null or 1) return true;
                     break;
                 default: return false;
             }

@@ -27,6 +27,7 @@ using MViewer.Design.CustomControls;
 using MViewer.Классы.Пульт;
 using MViewer.Классы.Пульт.Контролы;
 using OxyPlot;
+using UIElement = System.Windows.UIElement;
 using System.Windows.Threading;
 using System.Windows.Media.Media3D;
 using MViewer.ParametersTableEditor.Views;

@@ -8,6 +8,6 @@ namespace MViewer.WriteParameters;
 public enum WriteNodeState
 {
     None,
-    Written,
+    Success,
     Failed
 }

@@ -1,4 +1,3 @@
-using MViewer.Classes.Device;
 using MViewer.Themes;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Устройство;

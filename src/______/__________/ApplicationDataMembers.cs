@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Reactive.Disposables;
 
 namespace MViewer.Классы.Приложение
 {
