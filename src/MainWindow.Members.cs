@@ -26,6 +26,12 @@ namespace MViewer
         /// <summary>Address of the MViewer server; the connect request goes to its "connect".</summary>
         private const string Путь_сервера_MViewer = "https://server.example/api/v1/viewer/";
 
+        /// <summary>
+        /// Graph updates wait while this worker is busy; it is the main window's and idle unless
+        /// something is run on it.
+        /// </summary>
+        public BackgroundWorker Поток_конструктора { get; } = new BackgroundWorker();
+
         private SolidColorBrush Белый_цвет;
 
         /// <summary>Project to open once the window has loaded (command line or last project).</summary>

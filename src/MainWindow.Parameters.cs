@@ -25,10 +25,17 @@ namespace MViewer
         /// Queues a value for writing to the parameter (a table cell, or a script's
         /// В_очередь_на_запись) and starts the write worker.
         /// </summary>
-        public static void Записать_чек_параметр(string значение, Parameter параметр)
+        public static void Записать_чек_параметр(string значение, Parameter параметр) =>
+            Записать_значение_параметра(параметр, значение, false);
+
+        /// <summary>
+        /// A value for the parameter through the write queue (control panel, signal generator);
+        /// the generator's frequent writes go without a write log entry.
+        /// </summary>
+        public static void Записать_значение_параметра(Parameter параметр, string значение, bool без_лога_записи)
         {
             if (параметр == null || значение == null || Данные.Записываемые_параметры == null) return;
-            Данные.Записываемые_параметры.Add(Новый_записываемый_параметр(значение, параметр, false));
+            Данные.Записываемые_параметры.Add(Новый_записываемый_параметр(значение, параметр, без_лога_записи));
             Данные.Обновление_параметров = true;
             if (Поток_записи != null && !Поток_записи.IsBusy)
                 Поток_записи.RunWorkerAsync();
