@@ -22,13 +22,12 @@ using MViewer.Connection.ViewModels.Transport;
 using MViewer.Core.Classes;
 using MViewer.Core.Helpers;
 using MViewer.LogService;
-using MViewer.Tools.Project;
 using MViewer.Устройства.Models;
 using MViewer.Устройства.Services;
 using MViewer.Классы.Дерево;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Устройство;
-using MViewer.Классы.Устройство.Converter.DeviceNameConverters;
+using static MViewer.Классы.Устройство.Converter.DeviceNameConverters;
 using MoreLinq;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
@@ -102,10 +101,10 @@ public class SettingsWindowViewModel : ReactiveValidationObject
         // The flag starts false and returns to false only when _resetChangeTracker fires after a
         // save or cancel; DistinctUntilChanged keeps repeated edits from raising HasChanged again.
         _hasChanged = OAPHCreationHelperMixin.ToProperty(
-            source: Observable.Merge(hasChanged, _resetChangeTracker.Select(_ => false))
+            target: Observable.Merge(hasChanged, _resetChangeTracker.Select(_ => false))
                 .StartWith([false])
                 .DistinctUntilChanged(),
-            owner: this,
+            source: this,
             property: x => x.HasChanged).DisposeWith(_cleanup);
     }
 

@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using MViewer.Классы.Сохраняемые_данные;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.IO;
 using System.Text;
 using System.Xml.Serialization;
 using MViewer.Классы.Приложение;
@@ -30,7 +31,7 @@ namespace MViewer.Устройства.Models
                 if (read.Contains("utf-8") || read.Contains("utf-16"))
                 {
                     fileStream.Position = 0;
-                    var encoding = !read.Contains("utf-16")
+                    Encoding encoding = !read.Contains("utf-16")
                         ? new UTF8Encoding(false)
                         : new UnicodeEncoding(false, false);
                     
