@@ -1,7 +1,6 @@
 using MViewer.Design.CustomControls;
 using MViewer.LogService;
 using MViewer.WriteParameters;
-using MViewer.Главное_окно.SecondaryWindows.Views;
 using MViewer.Классы.Дерево;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Пульт.Контролы;

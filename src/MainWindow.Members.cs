@@ -46,11 +46,11 @@ namespace MViewer
         private static string _parameterWriteError;
 
         /// <summary>Longest journal line of the last device asked (bytes), as text.</summary>
-        private string maxDeviceConfigurationStringSize;
+        internal static string maxDeviceConfigurationStringSize;
 
         private static XmlSerializer _сериализатор_проекта;
 
-        private Переименовать_группу Окно_переименовать;
+        internal Переименовать_группу Окно_переименовать;
         private Добавить_группу Новая_группа;
 
         private SignalGenerator.Views.SignalGeneratorWindow Окно_генератор_сигналов;

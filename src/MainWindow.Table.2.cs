@@ -92,7 +92,7 @@ namespace MViewer
         }
 
         /// <summary>The root of a device's copy in the control panel's parameter tree.</summary>
-        private static Node Заготовка_копии_дерева_параметров(Устройство устройство) =>
+        internal static Node Заготовка_копии_дерева_параметров(Устройство устройство) =>
             new Node(string.Empty, устройство.Название)
             {
                 Номер = Данные.Устройства?.IndexOf(устройство) ?? 0
@@ -102,7 +102,7 @@ namespace MViewer
         /// The panel's tree repeats the device's branches around the same parameters, so a
         /// control picked from it shows the device's live values.
         /// </summary>
-        private static void Скопировать_ветви_в_дерево_параметров(Нод_коллекция ветви, Нод_коллекция копия)
+        internal static void Скопировать_ветви_в_дерево_параметров(Нод_коллекция ветви, Нод_коллекция копия)
         {
             if (ветви == null || копия == null) return;
             foreach (var ветвь in ветви)

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using MViewer.Главное_окно.SecondaryWindows.ViewModels;
 
 namespace MViewer;
 

@@ -1,4 +1,4 @@
-namespace MViewer.Главное_окно.SecondaryWindows.ViewModels;
+namespace MViewer;
 
 /// <summary>
 /// Сведения об устройстве, которые главное окно читает командой 11 (Запрос_информации_устройства)

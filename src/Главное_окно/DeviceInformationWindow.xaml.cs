@@ -1,4 +1,4 @@
-namespace MViewer.Главное_окно.SecondaryWindows.Views;
+namespace MViewer;
 
 /// <summary>Окно «Об устройстве»: показывает сведения, прочитанные из устройства.</summary>
 public partial class DeviceInformationWindow : Window

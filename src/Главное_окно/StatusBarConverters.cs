@@ -46,16 +46,4 @@ namespace MViewer
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
             Binding.DoNothing;
     }
-
-    /// <summary>
-    /// Передаёт значение как есть, но не пишет null в источник: выбор в комбобоксе ячейки
-    /// сбрасывается в null, когда меняется его список, и текущий элемент параметра не теряется.
-    /// </summary>
-    public class Без_null_в_источник_Converter : IValueConverter
-    {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value;
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
-            value ?? Binding.DoNothing;
-    }
 }

@@ -7,12 +7,10 @@ using System.Xml.Serialization;
 using MViewer.Base;
 using MViewer.DeviceLogs.Models;
 using MViewer.Design.Styles.Controls;
-using MViewer.Главное_окно.SecondaryWindows.ViewModels;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Дерево;
 using MViewer.Классы.Осциллограф;
 using MViewer.Классы.Устройство.Личное_меню;
-using MViewer.Главное_окно.SecondaryWindows;
 
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;

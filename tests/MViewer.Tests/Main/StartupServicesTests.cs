@@ -1,6 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using MViewer;
-using MViewer.Главное_окно.SecondaryWindows.ViewModels;
 using Xunit;
 
 namespace MViewer.Tests.Main;
