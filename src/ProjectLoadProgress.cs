@@ -39,7 +39,7 @@ namespace MViewer
             время.TotalSeconds.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " с";
 
         /// <summary>Начинает новый этап; окно успевает перерисоваться до его работы.</summary>
-        public Task Этап(string этап, int процент)
+        public Task Этап(string этап, double процент)
         {
             Закрыть_этап();
             _текущий_этап = этап;
@@ -48,7 +48,7 @@ namespace MViewer
         }
 
         /// <summary>Шаг внутри этапа: меняет только показ.</summary>
-        public Task Шаг(string шаг, int процент) => Показать($"{_текущий_этап}: {шаг}", процент);
+        public Task Шаг(string шаг, double процент) => Показать($"{_текущий_этап}: {шаг}", процент);
 
         public string Итог()
         {
@@ -70,10 +70,10 @@ namespace MViewer
             _текущий_этап = null;
         }
 
-        private async Task Показать(string текст, int процент)
+        private async Task Показать(string текст, double процент)
         {
             if (_окно == null) return;
-            _окно.Title = $"{_заголовок} — {_файл}: {текст} ({Math.Max(0, Math.Min(100, процент))}%)";
+            _окно.Title = $"{_заголовок} — {_файл}: {текст} ({Math.Max(0, Math.Min(100, процент)):0}%)";
             await Dispatcher.Yield(DispatcherPriority.Background);
         }
     }
