@@ -1,7 +1,6 @@
 using MViewer.Design.CustomControls;
 using MViewer.LogService;
 using MViewer.WriteParameters;
-using MViewer.Главное_окно.SecondaryWindows.Views;
 using MViewer.Классы.Дерево;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Пульт.Контролы;
@@ -220,6 +219,7 @@ namespace MViewer
 					// Используем найденное окно или создаем новое
 					DeviceInformationWindow окно = Application.Current.Windows.OfType<DeviceInformationWindow>().FirstOrDefault()
 						?? new DeviceInformationWindow();
+					окно.DataContext = устройство.Information;
 					окно.Owner = this;
 					окно.ShowDialog();
 					return;

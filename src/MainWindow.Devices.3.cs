@@ -21,8 +21,6 @@ using NPOI.SS.UserModel;
 namespace MViewer {
 	public partial class MainWindow {
 		#region Свойства
-		public Устройство Выделенное_устройство { get; set; }
-
 		public График Окно_графика;			//Отдельное окно с графиком и кнопками переключения
 
 		SolidColorBrush Оранжевый_цвет = Brushes.Orange;
@@ -61,7 +59,7 @@ namespace MViewer {
 				var sheet = (HSSFSheet)workbook.GetSheetAt(0);
 				var cellForHeadStyle = CommonRowCellStyle(ref workbook);
 				var cellForStringStyle = CommonRowCellStyle(ref workbook);
-				cellForStringStyle.Alignment = HorizontalAlignment.Left;
+				cellForStringStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Left;
 				sheet.CreateFreezePane(0, 1, 0, 1);     // 0,1 означает только 1 строку — заголовок
 				FillTableCommonCells(parameters, ref sheet, cellForHeadStyle, cellForStringStyle);
 

@@ -1,7 +1,4 @@
 using MViewer.LogService;
-using MViewer.Utils.Excel;
-using MViewer.Utils.Local;
-using MViewer.Utils.Pult;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Пульт;
 using MViewer.Классы.Пульт.Контролы;
@@ -14,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using static MViewer.RememberLastUser.RememberUserForm;
 
 namespace MViewer
 {
@@ -138,7 +134,7 @@ namespace MViewer
                 case Тип_контрола.Текстовый_индикатор:
                     // A text indicator accepts a parameter only in По_параметрам mode, and then
                     // only one.
-                    if (Данные.Текущий_контрол.Текстовый_индикатор == Режим_текстового_контрола.По_параметрам && Данные.Текущий_контрол.Параметры_контрола is { Count: 0 } && (sender as DataGrid)?.SelectedItems.Count is null or 1) return true;
+                    if (Данные.Текущий_контрол.Текстовый_индикатор == Тип_текстового_индикатора.Параметр && Данные.Текущий_контрол.Параметры_контрола is { Count: 0 } && (sender as DataGrid)?.SelectedItems.Count is null or 1) return true;
                     break;
                 default: return false;
             }
@@ -426,6 +422,12 @@ namespace MViewer
             foreach (var item in selected)
                 Добавить_выделенный_параметр_на_пульт(item as Parameter, Таблица_устройства_главного_окна);
         }
+
+        /// <summary>
+        /// "Копировать" из контекстного меню таблицы: выделенные ячейки в буфер обмена, как по Ctrl+C
+        /// </summary>
+        private void Контекст_таблицы_копировать_Click(object sender, RoutedEventArgs e) =>
+            ApplicationCommands.Copy.Execute(null, Таблица_устройства_главного_окна);
         #endregion
 
         #region Сохранение пульта
@@ -563,13 +565,10 @@ namespace MViewer
         private async Task Восстановить_окно_настроек_пульта_и_графика(string имя_файла, ProjectLoadProgress ход)
         {
             ход.Restore = true;
-            // Восстановление окна настроек пульта и графика
+            // Восстановление графика и пульта
             // Фазовый портрет добавляется последним, т.к. избавляет от исключений, связанных с добавлением на график параметра точки фазового портрета.
-            Окно_настроек_пульта.Восстановление_окна_настроек_пульта(Данные.Сохраняемые_данные);
-            await Окно_настроек_графика.Восстановление_окна_настроек_графика(имя_файла, Данные.Сохраняемые_данные);
-
-            // Установка вкладки графика как текущей
-            Окно_настроек_графика.Панель_настроек_графика.SelectedItem = Окно_настроек_графика.Параметры_графика;
+            Перенос_данных_графика();
+            await Перенос_данных_пульта(ход);
             ход.Выполнено = 2;
         }
     }

@@ -18,6 +18,8 @@ public static partial class Locator
     internal static ServiceProvider Построить_контейнер()
     {
         var службы = new ServiceCollection();
+        // Сведения своего устройства у каждого Устройство (его конструктор берёт их отсюда).
+        службы.AddTransient<DeviceInformationViewModel>();
         Службы_связи(службы);
         Службы_загрузчика(службы);
         Службы_Bluetooth(службы);
