@@ -195,7 +195,7 @@ namespace MViewer
             if (!double.TryParse(toggle.Name.Replace("Линия_", ""), out var idPar))
                 return;
 
-            var device = Главное_окно?.Устройство_по_индексу_на_графике(idPar);
+            var device = Данные.Главное_окно?.Устройство_по_индексу_на_графике(idPar);
             if (device == null || (Данные.Устройства?.Count ?? 0) == 0)
                 return;
 
@@ -220,7 +220,7 @@ namespace MViewer
                 Удалить_кнопку_серию_и_линию_графика_по_индексу(i, z);
             }
 
-            var plot = Главное_окно?.Окно_графика?.Чарт_график;
+            var plot = Данные.Главное_окно?.Окно_графика?.Чарт_график;
             // Redraws only when the axes are not being updated, so the redraw does not overlap
             // that update.
             if (plot != null && Данные_графика != null && !Данные_графика.Обновление_осей)

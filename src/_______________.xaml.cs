@@ -75,7 +75,7 @@ namespace MViewer
 			var Название = Группа_личного_меню.Название;
 			if (String.IsNullOrWhiteSpace(Название)) return null;
 			if (String.IsNullOrWhiteSpace(Тэг)) return null;
-			if (Главное_окно == null) return null;
+			if (Классы.Приложение.Данные.Главное_окно == null) return null;
 
 			return new Node()
 			{
