@@ -130,9 +130,7 @@ namespace MViewer.Классы.Осциллограф
         }
         [XmlIgnore] public String Название_6
         {
-            // Uses == 6 where the others use >=, so a list longer than six returns empty for the
-            // sixth name.
-            get { return (_lineNames.Count == 6) ? _lineNames[5] : string.Empty; }
+            get { return (_lineNames.Count >= 6) ? _lineNames[5] : string.Empty; }
             set
             {
                 _lineNames[5] = value;
