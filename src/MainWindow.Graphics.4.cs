@@ -157,7 +157,7 @@ namespace MViewer
             }
         }
 
-        private static void Сохранить_данные_графика()
+        internal static void Сохранить_данные_графика()
         {
             if (Данные.Сохраняемые_данные == null)
             {

@@ -10,7 +10,7 @@ using System.Windows.Markup;
 
 namespace MViewer
 {
-	public partial class Пульт : Window, INotifyPropertyChanged, IComponentConnector
+	public partial class Пульт : Window, INotifyPropertyChanged
 	{
 		/// <summary>
 		/// Property names compared ordinally, so case and culture never merge two names; a name

@@ -19,7 +19,7 @@ using OxyPlot.Wpf;
 using UIElement = System.Windows.UIElement;
 namespace MViewer
 {
-    public partial class Пульт : Window, INotifyPropertyChanged, IComponentConnector
+    public partial class Пульт : Window, INotifyPropertyChanged
     {
         private void Записать_значение_текстового_контрола(FrameworkElement sender)
         {

@@ -40,6 +40,11 @@ namespace ReactiveUI.Fody
             var setter = property.SetMethod;
             var store = setter?.Body.Instructions.SingleOrDefault(i => i.OpCode == OpCodes.Stfld);
             var field = store?.Operand as FieldReference;
+            if (store == null && setter != null && setter.Body.Instructions.Any(i => i.OpCode == OpCodes.Call || i.OpCode == OpCodes.Callvirt))
+            {
+                // A hand-written setter (such as one calling RaiseAndSetIfChanged itself) is left as it is.
+                return;
+            }
             if (field == null || !field.Name.EndsWith("k__BackingField") || setter.IsStatic || !IsReactiveObject(type))
             {
                 WriteError($"[Reactive] {type.FullName}.{property.Name}: only an instance auto-property with a setter of a ReactiveObject can be woven");
