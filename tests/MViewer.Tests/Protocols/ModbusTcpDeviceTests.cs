@@ -116,7 +116,7 @@ public sealed class ModbusTcpDeviceTests : IDisposable
     public void SilentDeviceTimesOutAfterEveryRetry()
     {
         _device.Silent = true;
-        var protocol = Connect(timeout: 200, retries: 2);
+        var protocol = Connect(timeout: 500, retries: 2);
         Exception reported = null;
         protocol.OperationComplete.Subscribe(e => reported = e.Exception);
 
@@ -126,7 +126,7 @@ public sealed class ModbusTcpDeviceTests : IDisposable
         Assert.IsType<TimeoutException>(reported);
         Assert.Equal(6, _device.Requests);
         Assert.Equal(CommunicationErrorCategory.Timeout, error.Category);
-        Assert.Equal("Таймаут 0.2 с", CommunicationErrorFormatter.Format(error, 200));
+        Assert.Equal("Таймаут 0.5 с", CommunicationErrorFormatter.Format(error, 500));
     }
 
     [Fact]
