@@ -47,8 +47,8 @@ public class ContainerServicesTests
         Thread.Sleep(700);
         Assert.Equal(whileConnected, Volatile.Read(ref attempts));
 
-        state = ConnectionViewModel.ConnectionStates.ConnectionError;
         loop.Dispose();
+        state = ConnectionViewModel.ConnectionStates.ConnectionError;
         Thread.Sleep(700);
         Assert.Equal(whileConnected, Volatile.Read(ref attempts));
     }
