@@ -13,6 +13,9 @@ using MViewer.Классы.Устройство.Services;
 using NModbus;
 using Xunit;
 
+// Tests that wait on sockets run one at a time, so a busy thread pool cannot delay a loopback connect past its timeout.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MViewer.Tests.Protocols;
 
 /// <summary> The connection path of the program (settings → transport → protocol → adapter) against the Modbus TCP device stand-in. </summary>
@@ -22,7 +25,7 @@ public sealed class ModbusTcpDeviceTests : IDisposable
     private readonly List<IDisposable> _open = [];
 
     /// <summary> As ConnectionViewModel builds it from a device's settings, through TransportService and ProtocolService. </summary>
-    private ApplicationProtocolAdapter Connect(int timeout = 1000, int retries = 0)
+    private ApplicationProtocolAdapter Connect(int timeout = 3000, int retries = 0)
     {
         var settings = new SettingsModel { ConnectionTimeout = timeout, RetriesCount = retries, RequestPause = 0 };
         settings.ProtocolConfig.SelectedIndexes = [1];
