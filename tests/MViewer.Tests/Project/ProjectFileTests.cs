@@ -1,0 +1,55 @@
+using System.Collections.ObjectModel;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using MViewer.Классы.Приложение;
+using MViewer.Классы.Пульт;
+using MViewer.Классы.Сохраняемые_данные;
+using MViewer.Классы.Устройство;
+using MViewer.Классы.Устройство.Параметр;
+using Xunit;
+
+namespace MViewer.Tests.Project;
+
+/// <summary>
+/// A project is saved as .mv and opened again through the main window's serializer.
+/// </summary>
+public class ProjectFileTests
+{
+    [Fact]
+    public void Проект_из_двух_устройств_с_пультом_сохраняется_и_открывается() => WpfLoadContext.Run(typeof(ProjectFileTests), nameof(Сохранение_и_открытие));
+
+    private static void Сохранение_и_открытие()
+    {
+        var окно = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));
+        var ток = new Parameter("Ток", "I", 0);
+        Данные.Устройства = new ObservableCollection<Устройство>
+        {
+            new("Привод") { Параметры = new ObservableCollection<Parameter> { ток, new("Напряжение", "U", 1) } },
+            new("Датчик") { Параметры = new ObservableCollection<Parameter> { new("Температура", "T", 0) } },
+        };
+        var контрол = new Класс_контрола(Тип_контрола.Число) { Название = "Ток двигателя", Позиция_x = 40 };
+        Данные.Контролы_пульта = new ObservableCollection<Класс_контрола> { контрол };
+        Данные.Данные_для_пульта = new Класс_файла { Лист_вкладок = new List<string> { "Общая", "Привод" } };
+        string файл = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mv");
+        try
+        {
+            bool создание = false;
+            окно.SaveData(файл, ref создание);
+            Данные.Сохраняемые_данные = null;
+            typeof(MainWindow).GetMethod("Deserialize", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, new object[] { файл });
+
+            var проект = Данные.Сохраняемые_данные;
+            Assert.NotNull(проект);
+            Assert.Equal(new[] { "Привод", "Датчик" }, проект.Устройства.Select(у => у.Название));
+            Assert.Equal(new[] { "Ток", "Напряжение" }, проект.Устройства[0].Параметры.Select(п => п.Название));
+            Assert.Equal("T", проект.Устройства[1].Параметры[0].Тэг);
+            var открытый = Assert.Single(проект.Контролы_пульта);
+            Assert.Equal(("Ток двигателя", Тип_контрола.Число, 40.0), (открытый.Название, открытый.Тип, открытый.Позиция_x));
+            Assert.Equal(new[] { "Общая", "Привод" }, проект.Данные_для_пульта.Лист_вкладок);
+        }
+        finally
+        {
+            File.Delete(файл);
+        }
+    }
+}
