@@ -684,11 +684,10 @@ namespace MViewer
 
         private static Binding Привязка_значения_прогресса(Прогресс_класс прогресс)
         {
-            // The value is bound to the property whose name is in Нескрываемый_столбец.
             return new Binding()
             {
                 Source = прогресс,
-                Path = new PropertyPath(Нескрываемый_столбец),
+                Path = new PropertyPath(nameof(Прогресс_класс.Значение)),
                 Mode = BindingMode.OneWay,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             };
