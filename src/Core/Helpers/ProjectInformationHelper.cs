@@ -4,16 +4,17 @@ using System.Reflection;
 namespace MViewer.Core.Helpers;
 
 /// <summary>
-/// Папки программы и её версия. Все папки лежат в папке MViewer локальных данных пользователя:
-/// сама она (LocalDirectory) держит журнал работы (Logs) и шаблон пульта (MVGUI), а в Documents
-/// лежат файлы пользователя: устройства, проекты, журналы параметров, макросы и прочее.
+/// Папки программы и её версия. Папка MViewer локальных данных пользователя (LocalDirectory) держит
+/// журнал работы (Logs) и шаблон пульта (MVGUI), а папка MViewer в Документах пользователя держит
+/// его файлы: устройства (туда же их пишет конструктор), проекты, журналы параметров, макросы и прочее.
 /// </summary>
 public static class ProjectInformationHelper
 {
     public static string LocalDirectory { get; } =
         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "MViewer");
 
-    public static string MyDocumentsDirectory { get; } = Path.Combine(LocalDirectory, "Documents");
+    public static string MyDocumentsDirectory { get; } =
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "MViewer");
 
     public static string MyBinFilesDirectory { get; } = Path.Combine(MyDocumentsDirectory, "BinFiles");
 
