@@ -533,7 +533,6 @@ namespace MViewer.Connection.Views
             try
             {
                 connectionSettings.AddDevice(_resultDevice, true);
-                connectionSettings.SaveSettingsWithNotify();
                 // The held BLE transport is passed to the new device only over Bluetooth, and the
                 // field is cleared so OnClosed does not dispose it.
                 if (_bleTransportHold != null)
@@ -548,8 +547,10 @@ namespace MViewer.Connection.Views
                 }
 
                 // Marked as checked because the map was just read over this connection; this also
-                // ranks the device first in FindSerialSettingsInUse.
+                // ranks the device first in FindSerialSettingsInUse. The mark and the held transport
+                // come before the save, whose message makes the main window connect marked devices.
                 _resultDevice.Connection.HasCheckedConnect = true;
+                connectionSettings.SaveSettingsWithNotify();
                 DialogResult = true;
             }
             catch (Exception exception)
