@@ -50,8 +50,6 @@ namespace MViewer
         private FrameworkElement Контрол;
         public Классы.Дерево.Нод_коллекция Дерево_параметров;
 
-        private RowDefinition Строка_вкладок_пульта;
-
         private Timer Таймер_системного_времени;
 
         private PropertyPanelService _propertyPanelService;
