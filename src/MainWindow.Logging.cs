@@ -214,6 +214,7 @@ namespace MViewer
         {
             Данные.DeviceLog_VM = new DeviceLogs_ViewModel();
             Данные.Модель_лога = new Конфигуратор_лога_ViewModel();
+            Данные.Календарь_лога = new Класс_календаря();
 
             Данные.Окно_лог = new Конфигуратор_лога
             {

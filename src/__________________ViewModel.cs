@@ -1251,6 +1251,8 @@ public partial class Конфигуратор_лога_ViewModel : INotifyProper
     {
         номер_второй_записи = 1;
         Номер_первой_записи = 1;
+        Новые_строки_таблицы = new List<Строка_лога>();
+        Заголовки_колонок_лога = new List<string> { "Дата", "Время", "Параметр", "Значение", "Событие" };
     }
 
     private void DeviceAndEventsInitialization()
