@@ -1,42 +1,78 @@
-using EFCore.BulkExtensions;
-using MViewer.Properties;
+using System.ComponentModel;
+using System.Reflection;
 using MViewer.Классы.Журнал.Лог_MViewer;
+using MViewer.Классы.Приложение;
+using NPOI.HSSF.UserModel;
 using Xunit;
 
 namespace MViewer.Tests.Tools;
 
 /// <summary>
-/// The parameter log writes a day's rows into a copy of the LogBase template and reads them back
-/// for its table (Лог_Context, Строка_лога).
+/// "Журнал параметров": rows written to the day's log are shown by the viewer for the chosen date,
+/// its filter narrows them, and the .xls export starts with its header row.
 /// </summary>
 public class ParameterLogTests
 {
+    private const BindingFlags Скрытые = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic;
+
     [Fact]
-    public void Строки_дня_пишутся_в_копию_шаблона_LogBase_и_читаются_обратно()
+    public void Записанные_строки_дня_видны_в_таблице_фильтруются_и_выгружаются_с_заголовком() => WpfLoadContext.Run(typeof(ParameterLogTests), nameof(Журнал_дня));
+
+    private static void Журнал_дня()
     {
-        string файл = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-        File.WriteAllBytes(файл, Resources.LogBase);
+        Данные.Состояние_приложения = new Состояние();
+        string ток = "Ток_" + Guid.NewGuid().ToString("N"), напряжение = "Напряжение_" + Guid.NewGuid().ToString("N");
+        string файл_дня;
+        bool новый;
+        DateTime день_лога = DateTime.Today;
+        using (var день = new Лог_Context())
+        {
+            файл_дня = (string)typeof(Лог_Context).GetField("Путь_к_файлу", Скрытые)!.GetValue(день)!;
+            новый = !день.LogData.Any();
+        }
+        string xls = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xls");
         try
         {
-            var правка = new Строка_лога { Дата = "06.05.2024", Время = "14:05:09.123", Событие = "Редактирование", Параметр = "Ток", Значение = "5" };
-            var конец = Строка_лога.Новая_строка_завершения_логирования(new DateTime(2024, 5, 6, 14, 5, 10, 7));
-            using (var db = new Лог_Context(файл))
-                db.BulkInsert(new List<Строка_лога> { правка, конец });
+            Assert.True(Запись_лога.Записать(new Строка_лога(DateTime.Now, new Логируемый_параметр { Название_параметра = ток, Значение = "5" }), "тест"));
+            Assert.True(Запись_лога.Записать(new Строка_лога(DateTime.Now, new Логируемый_параметр { Название_параметра = напряжение, Значение = "220" }), "тест"));
 
-            using (var db = new Лог_Context(файл))
+            try
             {
-                var строки = db.LogData.ToList();
-                Assert.Equal(2, строки.Count);
-                Assert.Equal(("06.05.2024", "14:05:09.123", "Редактирование", "Ток", "5"),
-                    (строки[0].Дата, строки[0].Время, строки[0].Событие, строки[0].Параметр, строки[0].Значение));
-                Assert.False(строки[0].Это_завершение_логирования);
-                Assert.True(строки[1].Это_завершение_логирования);
-                Assert.Equal("14:05:10.007", строки[1].Время);
+                typeof(MainWindow).GetMethod("Инициализация_окна_Лога", Скрытые)!.Invoke(null, null);
             }
+            // The МРП journal's window, built last there, cannot be built without WPF's own styles.
+            catch (TargetInvocationException e) when (e.InnerException is TypeInitializationException) { }
+            var журнал = Данные.Модель_лога;
+            // What "Обзор" keeps after the folder is chosen.
+            typeof(Конфигуратор_лога_ViewModel).GetField("имена_файлов", Скрытые)!.SetValue(журнал, new[] { файл_дня });
+            журнал.Выбранная_дата = день_лога;
+            Assert.Equal(new[] { "5", "220" }, журнал.Строки_таблицы.Where(с => с.Параметр == ток || с.Параметр == напряжение).Select(с => с.Значение));
+
+            var парсер = (BackgroundWorker)typeof(Конфигуратор_лога_ViewModel).GetField("Поток_парсера", Скрытые)!.GetValue(журнал)!;
+            using var готово = new ManualResetEventSlim();
+            парсер.RunWorkerCompleted += (_, _) => готово.Set();
+            // The lambda that "#Параметр# == ..." stands for: Roslyn, which compiles the filter text, loads
+            // the program again in its own load context here, so its lambda would not fit this one.
+            typeof(Конфигуратор_лога_ViewModel).GetField("Лямбда", Скрытые)!.SetValue(журнал, new Func<Строка_лога, bool>(с => с.Параметр == напряжение));
+            typeof(Конфигуратор_лога_ViewModel).GetMethod("Запустить_поток_парсера", Скрытые)!.Invoke(журнал, null);
+            Assert.True(готово.Wait(TimeSpan.FromSeconds(60)));
+            Assert.Equal((напряжение, "220"), (Assert.Single(журнал.Строки_таблицы).Параметр, журнал.Строки_таблицы[0].Значение));
+            Assert.Contains(день_лога, Данные.Календарь_лога.Даты_фильтра);
+
+            журнал.CurrentTableExportType = "Стандартный вывод";
+            typeof(Конфигуратор_лога_ViewModel).GetField("Путь_к_файлу", Скрытые)!.SetValue(журнал, xls);
+            typeof(Конфигуратор_лога_ViewModel).GetField("Формат_лога", Скрытые)!.SetValue(журнал, "xls");
+            typeof(Конфигуратор_лога_ViewModel).GetMethod("Экспорт_таблицы_лога", Скрытые)!.Invoke(журнал, null);
+            using var поток = File.OpenRead(xls);
+            var лист = new HSSFWorkbook(поток).GetSheetAt(0);
+            Assert.Equal(new[] { "Дата", "Время", "Параметр", "Значение", "Событие" }, лист.GetRow(0)?.Cells.Select(ячейка => ячейка.StringCellValue));
+            Assert.Equal(напряжение, лист.GetRow(1).GetCell(2).StringCellValue);
         }
         finally
         {
-            File.Delete(файл);
+            File.Delete(xls);
+            if (новый)
+                File.Delete(файл_дня);
         }
     }
 }
