@@ -1230,6 +1230,9 @@ public partial class Конфигуратор_лога_ViewModel : INotifyProper
         Цвета_графика = new ObservableCollection<Xceed.Wpf.Toolkit.ColorPicker>();
         Линии_графика = new List<Класс_линии_графика>();
         Аннотации_графика = new ObservableCollection<OxyPlot.Wpf.LineAnnotation>();
+        Кнопки_графика_лога = new ObservableCollection<Класс_элемента_лога>();
+        рандом = new Random();
+        Модель_графика_лога = new PlotModel();
     }
 
     private void Сброс_времени_прогресса()

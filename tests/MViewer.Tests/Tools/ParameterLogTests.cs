@@ -9,7 +9,8 @@ namespace MViewer.Tests.Tools;
 
 /// <summary>
 /// "Журнал параметров": rows written to the day's log are shown by the viewer for the chosen date,
-/// its filter narrows them, and the .xls export starts with its header row.
+/// its filter narrows them, a parameter's button puts its line on the chart, and the .xls export
+/// starts with its header row.
 /// </summary>
 public class ParameterLogTests
 {
@@ -58,6 +59,9 @@ public class ParameterLogTests
             Assert.True(готово.Wait(TimeSpan.FromSeconds(60)));
             Assert.Equal((напряжение, "220"), (Assert.Single(журнал.Строки_таблицы).Параметр, журнал.Строки_таблицы[0].Значение));
             Assert.Contains(день_лога, Данные.Календарь_лога.Даты_фильтра);
+            var кнопка = Assert.Single(журнал.Кнопки_графика_лога);
+            кнопка.IsChecked = true;
+            Assert.Equal(220, Assert.IsType<OxyPlot.Series.LineSeries>(Assert.Single(журнал.Модель_графика_лога.Series)).ItemsSource.Cast<OxyPlot.DataPoint>().Single().Y);
 
             журнал.CurrentTableExportType = "Стандартный вывод";
             typeof(Конфигуратор_лога_ViewModel).GetField("Путь_к_файлу", Скрытые)!.SetValue(журнал, xls);
