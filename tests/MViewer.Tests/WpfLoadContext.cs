@@ -19,9 +19,10 @@ public sealed class WpfLoadContext : AssemblyLoadContext
     private static readonly string[] Wpf = { "WindowsBase", "PresentationCore", "PresentationFramework", "System.Xaml", "System.Windows.Forms", "System.Drawing" };
     private static readonly string[] Runtime = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")!).Split(Path.PathSeparator).Select(Path.GetFileNameWithoutExtension).ToArray()!;
     private static readonly string Reference = typeof(WpfLoadContext).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "Net481ReferenceAssemblies").Value!;
-    // Taken from the default context: xunit, and ReactiveUI, which finds its platform assembly among
-    // all loaded ones and so must be loaded once.
-    private static readonly string[] Shared = { "xunit", "ReactiveUI", "Splat", "System.Reactive", "DynamicData" };
+    // Taken from the default context: xunit, ReactiveUI, which finds its platform assembly among
+    // all loaded ones and so must be loaded once, and ConfigurationManager, to which the runtime's
+    // System.Configuration facade there forwards the program's settings classes.
+    private static readonly string[] Shared = { "xunit", "ReactiveUI", "Splat", "System.Reactive", "DynamicData", "System.Configuration.ConfigurationManager" };
     private static readonly Lazy<WpfLoadContext> Instance = new(() => new WpfLoadContext());
     private readonly string _output = AppContext.BaseDirectory;
     private readonly string _copies = Path.Combine(Path.GetTempPath(), "mviewer-wpf-" + typeof(WpfLoadContext).Assembly.ManifestModule.ModuleVersionId);

@@ -1,0 +1,78 @@
+using System.ComponentModel;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using ModbusDevice;
+using MViewer.Connection.Models;
+using MViewer.Классы.Журнал.Лог_MViewer;
+using MViewer.Классы.Приложение;
+using MViewer.Классы.Устройство;
+using MViewer.Классы.Устройство.Параметр;
+using Xunit;
+
+namespace MViewer.Tests.Main;
+
+/// <summary>
+/// The parameter table against the device stand-in, through the main window's read and write paths.
+/// </summary>
+public class ParameterTableTests
+{
+    [Fact]
+    public void Группа_читается_в_значения_а_правка_пишется_в_регистры_в_пределах_мин_макс() => WpfLoadContext.Run(typeof(ParameterTableTests), nameof(Чтение_и_запись));
+
+    private static Parameter Параметр(string адрес, string формат, double мин = double.NaN, double макс = double.NaN)
+    {
+        var параметр = new Parameter(формат, формат, 0) { Адрес = адрес, Мин = мин, Макс = макс };
+        параметр.Вид.Текущий_элемент = "DEC";
+        параметр.Порядок_байт.Текущий_элемент = "Прямой";
+        параметр.Значение_и_формат.Формат.Текущий_элемент = формат;
+        параметр.UpdateByTypeAndFormat(); // the format sets the size: 2 or 4 bytes
+        return параметр;
+    }
+
+    private static void Чтение_и_запись()
+    {
+        using var прибор = new ModbusTcpDevice(unitId: 7);
+        прибор.HoldingRegisters[100] = 0xFFFE;
+        прибор.HoldingRegisters[101] = 0x0002;
+        прибор.HoldingRegisters[102] = 0x0001;
+        var настройки = new SettingsModel { ConnectionTimeout = 3000, RequestPause = 0 };
+        настройки.ProtocolConfig.SelectedIndexes = [1];
+        var модель = (ModbusTcpConfigModel)настройки.ProtocolConfig.GetSelectedModel();
+        модель.UnitId = 7;
+        модель.EthernetConfig.Address = "127.0.0.1";
+        модель.EthernetConfig.Port = (ushort)прибор.Port;
+        var ток = Параметр("100", "INT16", -100, 100);
+        var счётчик = Параметр("101", "UINT32");
+        var устройство = new Устройство("Привод", new ConnectionViewModel(настройки)) { Параметры = [ток, счётчик] };
+        Данные.Устройства = [устройство];
+        MainWindow.Поток_чтения = new BackgroundWorker();
+        var окно = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));
+        try
+        {
+            устройство.Connection.Connect();
+            Assert.True(SpinWait.SpinUntil(() => устройство.Connection.HasCheckedConnect, 5000));
+
+            var группа = new List<Читаемый_Записываемый_параметр> { new() { Параметр = ток }, new() { Параметр = счётчик } };
+            var лог = new List<Логируемый_параметр>();
+            double процент = 0;
+            var аргументы = new object[] { группа, лог, процент, 100.0 };
+            typeof(MainWindow).GetMethod("Считать_группу", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(окно, аргументы);
+            // "Прямой" order: the low word comes first.
+            Assert.Equal(("-2", "65538"), (ток.Значение_и_формат.Значение.Текущий_элемент, счётчик.Значение_и_формат.Значение.Текущий_элемент));
+
+            var запись = typeof(MainWindow).GetMethod("Запись_параметров", BindingFlags.Instance | BindingFlags.NonPublic)!;
+            Данные.Записываемые_параметры = [new() { Параметр = ток, Строковое_значение = "-5" }];
+            Assert.True((bool)запись.Invoke(окно, new object[] { ток, устройство.Connection })!);
+            Assert.Equal(0xFFFB, прибор.HoldingRegisters[100]);
+            Данные.Записываемые_параметры = [new() { Параметр = ток, Строковое_значение = "101" }];
+            Assert.False((bool)запись.Invoke(окно, new object[] { ток, устройство.Connection })!);
+            Assert.Equal(0xFFFB, прибор.HoldingRegisters[100]);
+        }
+        finally
+        {
+            устройство.Connection.Dispose();
+            MainWindow.Поток_чтения = null;
+            Данные.Записываемые_параметры = null;
+        }
+    }
+}
