@@ -255,7 +255,7 @@ namespace MViewer.DeviceLogs.ViewModels
             // sizes do.
             Array.Copy(Массив_байт.Select(a => (byte?)a).ToArray(), индекс_массива, Массив_с_одним_параметром, 0, Размер);
             индекс_массива += Размер;
-            var (value_text, numericValue) = Данные.Главное_окно?.Получение_значения_из_массива(параметр_события, Массив_с_одним_параметром) ?? ("нет данных", double.NaN);
+            var (value_text, numericValue) = Данные.Главное_окно?.Получение_значения_из_массива(параметр_события, Массив_с_одним_параметром, true) ?? ("нет данных", double.NaN);
             strings.Add(value_text);
             numericValues.Add(numericValue);
             numericExports.Add(ShouldExportAsNumber(параметр_события, numericValue));
@@ -359,7 +359,7 @@ namespace MViewer.DeviceLogs.ViewModels
             byte?[] Массив_с_одним_параметром = new byte?[Размеры[индекс_id_addr_val]];
             Array.Copy(Массив_байт.Select(a => (byte?)a).ToArray(), Индекс_строки, Массив_с_одним_параметром, 0, Размеры[индекс_id_addr_val]);
 
-            return Данные.Главное_окно?.Получение_значения_из_массива(параметр, Массив_с_одним_параметром) ?? ("нет данных", double.NaN);
+            return Данные.Главное_окно?.Получение_значения_из_массива(параметр, Массив_с_одним_параметром, true) ?? ("нет данных", double.NaN);
         }
 
         private ObservableCollection<string> Заполнить_столбцы_Устройство_параметр_значение(byte[] Массив_байт, List<byte> Размеры, ObservableCollection<string> strings, ObservableCollection<double> numericValues, int[] индексы_id_addr_val, ObservableCollection<bool> numericExports)
