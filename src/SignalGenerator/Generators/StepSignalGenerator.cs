@@ -19,7 +19,7 @@ namespace MViewer.SignalGenerator.Generators
             var stepCount = CalculateStepCount(profile);
             var direction = profile.StepEndValue >= profile.StepStartValue ? 1 : -1;
             var stepIndex = Math.Min(
-                Math.Max(0, (int)Math.Floor(elapsed.TotalSeconds / holdSeconds)),
+                Math.Max(0, (int)Math.Floor((elapsed.TotalSeconds + 0.000000001d) / holdSeconds)),
                 stepCount);
 
             if (stepIndex >= stepCount)
@@ -41,7 +41,7 @@ namespace MViewer.SignalGenerator.Generators
             var holdSeconds = Math.Max(profile.StepHoldSeconds, MinimumHoldSeconds);
             var stepCount = CalculateStepCount(profile);
             // Equal start and end give zero steps, so it completes immediately.
-            return elapsed.TotalSeconds >= stepCount * holdSeconds;
+            return elapsed.TotalSeconds + 0.000000001d >= stepCount * holdSeconds;
         }
 
         private static int CalculateStepCount(SignalProfile profile)

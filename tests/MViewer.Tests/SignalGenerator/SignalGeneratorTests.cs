@@ -132,12 +132,14 @@ public class SignalGeneratorTests : IDisposable
         Assert.Equal(100, At(squareGen, square, 3.5));
         Assert.Equal(0, At(squareGen, square, 8));
 
-        // Step: an uneven last step is clamped to the end value.
-        var step = new SignalProfile { StepStartValue = 0, StepEndValue = 10, StepValue = 3, StepHoldSeconds = 1 };
+        // Step: an uneven last step is clamped to the end value, reached at the run's last planned
+        // point although 0.6 / 0.2 is 2.999... in binary.
+        var step = new SignalProfile { Type = SignalType.Step, StepStartValue = 0, StepEndValue = 7, StepValue = 3, StepHoldSeconds = 0.2 };
         var stepGen = new StepSignalGenerator();
-        Assert.Equal(9, At(stepGen, step, 3.5));
-        Assert.Equal(10, At(stepGen, step, 4));
-        Assert.True(stepGen.IsCompleted(TimeSpan.FromSeconds(4), step));
+        var lastPoint = SignalScheduler.BuildPlannedElapses(step).Last();
+        Assert.Equal(6, At(stepGen, step, 0.5));
+        Assert.Equal(7, stepGen.GetValue(lastPoint, step));
+        Assert.True(stepGen.IsCompleted(lastPoint, step));
 
         // Saw falling: every period restarts at the maximum and ends at the minimum.
         var saw = new SignalProfile { SawMin = 0, SawMax = 100, SawPeriodSeconds = 10, SawCycles = 2, SawDirection = SawDirection.Down };
