@@ -182,7 +182,9 @@ public class ConnectionViewModel : ReactiveObject, IDisposable
                 }
                 catch
                 {
-                    ConnectionState = ConnectionStates.ConnectionError;
+                    // A connect that Disconnect cancelled leaves the lamp grey.
+                    if (!connectionToken.IsCancellationRequested)
+                        ConnectionState = ConnectionStates.ConnectionError;
                     StartReconnectLoop();
                 }
                 finally
@@ -474,9 +476,9 @@ public class ConnectionViewModel : ReactiveObject, IDisposable
             .WhenAnyValue(x => x.ConnectionState)
             .Subscribe(x =>
             {
-                // Any state other than NotConnected is refused unless the connection has been
-                // confirmed, so the lamp cannot show a live link after Disconnect.
-                if (!HasCheckedConnect && x != ConnectionStates.NotConnected)
+                // A live link is refused unless the connection has been confirmed, so the lamp
+                // cannot show one after Disconnect; a failed connect shows its error.
+                if (!HasCheckedConnect && x != ConnectionStates.NotConnected && x != ConnectionStates.ConnectionError)
                 {
                     ConnectionState = ConnectionStates.NotConnected;
                     return;
