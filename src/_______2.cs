@@ -38,12 +38,16 @@ namespace MViewer
 
         /// <summary>
         /// Exports oscilloscope lines instead of monitor lines; X values are written as sample
-        /// numbers rather than times. Nothing is written when there is no current device or
-        /// oscilloscope.
+        /// numbers rather than times. The lines take the chosen case's names, as its channel
+        /// buttons show them. Nothing is written when there is no current device or oscilloscope.
         /// </summary>
         private void ExportingOscilloscopeLinesToXLSFormat(string pathToFile)
         {
-            ExportingChartLinesToXLS(Приложение.Данные.Текущее_устройство?.Осцилл?.Линии_осциллографа, pathToFile, true);
+            var осциллограф = Приложение.Данные.Текущее_устройство?.Осцилл;
+            var названия = осциллограф?.Текущий_кейс?.LineNames;
+            for (var i = 0; названия != null && i < Math.Min(названия.Count, осциллограф.Линии_осциллографа.Count); i++)
+                осциллограф.Линии_осциллографа[i].Название = названия[i];
+            ExportingChartLinesToXLS(осциллограф?.Линии_осциллографа, pathToFile, true);
         }
 
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
