@@ -1,0 +1,40 @@
+using System.Collections.ObjectModel;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Windows.Controls;
+using MViewer.Классы.Приложение;
+using MViewer.Классы.Пульт;
+using Xunit;
+
+namespace MViewer.Tests.Pult;
+
+/// <summary>
+/// A control moved through the panel's X field is undone and redone as Ctrl+Z and Ctrl+Shift+Z reach it.
+/// </summary>
+public class UndoRedoTests
+{
+    [Fact]
+    public void Перемещённый_контрол_отменяется_и_возвращается() => WpfLoadContext.Run(typeof(UndoRedoTests), nameof(Отмена_и_повтор_перемещения));
+
+    private static void Отмена_и_повтор_перемещения()
+    {
+        var пульт = new Пульт();
+        foreach (var поле in new[] { "ActionHistoryTextBox", "RedoActionHistoryTextBox" })
+            typeof(Пульт).GetField(поле, BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(пульт, new TextBox());
+        MainWindow.Окно_пульта = пульт;
+        Данные.Состояние_приложения = new Состояние { Редактирование_пульта = true };
+        var контрол = new Класс_контрола(Тип_контрола.Число) { Тэг = "Число 1", Позиция_x = 40, Позиция_y = 20, Выделенный = true };
+        Данные.Контролы_пульта = new ObservableCollection<Класс_контрола> { контрол };
+
+        void Вызвать(string метод, params object[] аргументы) =>
+            typeof(Пульт).GetMethod(метод, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(пульт, аргументы);
+        Вызвать("Позиция_x_контрола_GotFocus", null, null);
+        контрол.Позиция_x = 120;
+        Вызвать("Позиция_x_контрола_LostFocus", null, null);
+
+        Вызвать("Кнопка_отменить_вернуть_действие", false);
+        Assert.Equal((40.0, 20.0), (контрол.Позиция_x, контрол.Позиция_y));
+        Вызвать("Кнопка_отменить_вернуть_действие", true);
+        Assert.Equal((120.0, 20.0), (контрол.Позиция_x, контрол.Позиция_y));
+    }
+}
