@@ -27,6 +27,7 @@ public class DeviceParameterWriterTests
         typeof(ConnectionViewModel).GetField("<HasCheckedConnect>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(устройство.Connection, true);
         Данные.Устройства = new ObservableCollection<Устройство> { устройство };
         Данные.Записываемые_параметры = new List<Читаемый_Записываемый_параметр>();
+        MainWindow.Поток_записи = null; // no write worker takes the queue
         var планировщик = new SignalScheduler(new ISignalGenerator[] { new StepSignalGenerator() },
             new DeviceParameterWriter(), new SignalValidationService(), new SignalLogService());
         var остановлен = new TaskCompletionSource<string>();
