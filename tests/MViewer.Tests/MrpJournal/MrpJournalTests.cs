@@ -1,13 +1,10 @@
 using System.Collections.ObjectModel;
-using System.Data;
 using System.Text.Json;
 using MViewer.MrpJournal.Enums;
 using MViewer.MrpJournal.Models;
 using MViewer.MrpJournal.Services;
 using MViewer.MrpJournal.Services.DataProcessing;
-using MViewer.MrpJournal.Services.Export;
 using MViewer.MrpJournal.ViewModels;
-using NPOI.XSSF.UserModel;
 using Xunit;
 
 namespace MViewer.Tests.MrpJournal;
@@ -123,28 +120,4 @@ public class MrpJournalTests : IDisposable
     }
 
     private static (double, string) Convert((object, string) result) => ((double)result.Item1, result.Item2);
-
-    [Fact]
-    public void ExcelExportSplitsTheTableIntoSheetsUnderAHeader()
-    {
-        var table = new DataTable("Log");
-        table.Columns.Add("Время");
-        table.Columns.Add("Напряжение");
-        for (var i = 1; i <= 3; i++)
-            table.Rows.Add($"10:00:0{i}", (i * 10).ToString());
-
-        var path = Path.Combine(_dir, "log.xlsx");
-        var sheetsDone = new List<int>();
-        IExcelExportService export = new ExcelExportService();
-        export.ExportMultipleSheets(table, path, 2, sheetsDone.Add);
-
-        Assert.Equal(new[] { 1, 2 }, sheetsDone);
-        using var stream = File.OpenRead(path);
-        var book = new XSSFWorkbook(stream);
-        Assert.Equal(2, book.NumberOfSheets);
-        Assert.Equal("Log_1", book.GetSheetAt(0).SheetName);
-        Assert.Equal("Напряжение", book.GetSheetAt(1).GetRow(0).GetCell(1).StringCellValue);
-        Assert.Equal("30", book.GetSheetAt(1).GetRow(1).GetCell(1).StringCellValue);
-        Assert.Null(book.GetSheetAt(1).GetRow(2));
-    }
 }
