@@ -74,6 +74,22 @@ public sealed class WpfLoadContext : AssemblyLoadContext
             }
             body.Instructions.Add(Instruction.Create(OpCodes.Ret));
         }
+        // File dialogs answer with the file a test sets as AppContext data "WpfLoadContext.FileName".
+        foreach (var method in module.GetTypes().Where(t => t.FullName is "Microsoft.Win32.CommonDialog" or "Microsoft.Win32.FileDialog")
+                     .SelectMany(t => t.Methods).Where(m => m.HasBody && m.Name is "ShowDialog" or "get_FileName"))
+        {
+            var il = method.Body.Instructions;
+            il.Clear();
+            il.Add(Instruction.Create(OpCodes.Ldstr, "WpfLoadContext.FileName"));
+            il.Add(Instruction.Create(OpCodes.Call, module.ImportReference(typeof(AppContext).GetMethod(nameof(AppContext.GetData)))));
+            il.Add(method.Name == "get_FileName" ? Instruction.Create(OpCodes.Isinst, module.TypeSystem.String) : Instruction.Create(OpCodes.Ldnull));
+            if (method.Name == "ShowDialog")
+            {
+                il.Add(Instruction.Create(OpCodes.Cgt_Un));
+                il.Add(Instruction.Create(OpCodes.Newobj, module.ImportReference(typeof(bool?).GetConstructor(new[] { typeof(bool) }))));
+            }
+            il.Add(Instruction.Create(OpCodes.Ret));
+        }
         string temporary = target + "." + Guid.NewGuid();
         module.Write(temporary);
         File.Move(temporary, target, true);

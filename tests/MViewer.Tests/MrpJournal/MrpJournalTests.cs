@@ -1,10 +1,13 @@
 using System.Collections.ObjectModel;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
 using MViewer.MrpJournal.Enums;
 using MViewer.MrpJournal.Models;
 using MViewer.MrpJournal.Services;
 using MViewer.MrpJournal.Services.DataProcessing;
 using MViewer.MrpJournal.ViewModels;
+using NPOI.XSSF.UserModel;
 using Xunit;
 
 namespace MViewer.Tests.MrpJournal;
@@ -120,4 +123,48 @@ public class MrpJournalTests : IDisposable
     }
 
     private static (double, string) Convert((object, string) result) => ((double)result.Item1, result.Item2);
+
+    /// <summary> The window's export of the selected device's rows after a journal file is processed. </summary>
+    [Fact]
+    public void ProcessedJournalIsExportedByTheWindowToExcel() => WpfLoadContext.Run(typeof(MrpJournalTests), nameof(Export));
+
+    private static async Task Export()
+    {
+        var dir = Directory.CreateTempSubdirectory("mrp").FullName;
+        try
+        {
+            var journalPath = Path.Combine(dir, "17.12.2025_CAN.csv");
+            File.WriteAllText(journalPath, Journal);
+            // The window's model without its constructor, which reads the program's settings.
+            var window = (MrpJournalViewModel)RuntimeHelpers.GetUninitializedObject(typeof(MrpJournalViewModel));
+            var device = new MrpDeviceDataViewModel(JsonSerializer.Deserialize<List<DeviceData>>(Config)[0]);
+            await new CsvDataProcessor().ProcessFileAsync(journalPath, [device], null);
+            typeof(MrpJournalViewModel).GetField("_selectedMrpDevice", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(window, device);
+
+            // The save dialog answers with this file.
+            var path = Path.Combine(dir, "outputMRP.xlsx");
+            AppContext.SetData("WpfLoadContext.FileName", path);
+            try
+            {
+                typeof(MrpJournalViewModel).GetMethod("SaveDataTableInExcel", BindingFlags.Instance | BindingFlags.NonPublic, [typeof(List<DataRow>)])!
+                    .Invoke(window, [device.DataRows]);
+            }
+            finally
+            {
+                AppContext.SetData("WpfLoadContext.FileName", null);
+            }
+
+            using var stream = File.OpenRead(path);
+            var sheet = new XSSFWorkbook(stream).GetSheet("МРП-1_1");
+            Assert.Equal(new[] { "№", "Время", "Напряжение (V)", "Счётчик", "Состояние" }, sheet.GetRow(0).Cells.Select(c => c.StringCellValue));
+            var row = sheet.GetRow(2);
+            Assert.Equal((2d, "10:00:01.250", 257d), (row.GetCell(0).NumericCellValue, row.GetCell(1).StringCellValue, row.GetCell(2).NumericCellValue));
+            Assert.Equal("(5) Авария", row.GetCell(4).StringCellValue);
+            Assert.Equal(3, sheet.LastRowNum);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
 }
