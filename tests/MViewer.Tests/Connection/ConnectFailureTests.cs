@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using MViewer.Connection.Models;
 using MViewer.Design.Styles.Controls;
 using MViewer.Классы.Устройство;
+using MViewer.Tests.Protocols;
 using Xunit;
 
 namespace MViewer.Tests.Connection;
@@ -19,11 +20,7 @@ public class ConnectFailureTests
         listener.Start(0);
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
 
-        var settings = new SettingsModel { ConnectionTimeout = 500, RequestPause = 0 };
-        settings.ProtocolConfig.SelectedIndexes = [1];
-        var model = (ModbusTcpConfigModel)settings.ProtocolConfig.GetSelectedModel();
-        model.EthernetConfig.Address = "127.0.0.1";
-        model.EthernetConfig.Port = (ushort)port;
+        var settings = TcpSettings.For(port, timeout: 500);
         var connection = new ConnectionViewModel(settings);
         try
         {

@@ -9,6 +9,7 @@ using MViewer.Классы.Журнал.Журнал_устройства;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
+using MViewer.Tests.Protocols;
 using Xunit;
 
 namespace MViewer.Tests.DeviceLogs;
@@ -36,12 +37,7 @@ public class DeviceJournalReadTests
         using var прибор = new ModbusTcpDevice(unitId: 7);
         прибор.SetFileRecord(1, [0xFF, 0xF6, 0x00, 0x65, 0xFF, 0xFE]);
         прибор.SetFileRecord(2, [0x00, 0x19, 0x00, 0x65, 0x00, 0x07]);
-        var настройки = new SettingsModel { ConnectionTimeout = 3000, RequestPause = 0 };
-        настройки.ProtocolConfig.SelectedIndexes = [1];
-        var модель = (ModbusTcpConfigModel)настройки.ProtocolConfig.GetSelectedModel();
-        модель.UnitId = 7;
-        модель.EthernetConfig.Address = "127.0.0.1";
-        модель.EthernetConfig.Port = (ushort)прибор.Port;
+        var настройки = TcpSettings.For(прибор.Port);
         var устройство = new Устройство("Привод", new ConnectionViewModel(настройки)) { Параметры = [Параметр("Скорость", "INT16", "101")] };
         устройство.ЖурналСобытий.Количество_записей_журнала = 2;
         Данные.Устройства = [устройство];

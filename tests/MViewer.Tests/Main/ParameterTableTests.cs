@@ -7,6 +7,7 @@ using MViewer.Классы.Журнал.Лог_MViewer;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
+using MViewer.Tests.Protocols;
 using Xunit;
 
 namespace MViewer.Tests.Main;
@@ -35,12 +36,7 @@ public class ParameterTableTests
         прибор.HoldingRegisters[100] = 0xFFFE;
         прибор.HoldingRegisters[101] = 0x0002;
         прибор.HoldingRegisters[102] = 0x0001;
-        var настройки = new SettingsModel { ConnectionTimeout = 3000, RequestPause = 0 };
-        настройки.ProtocolConfig.SelectedIndexes = [1];
-        var модель = (ModbusTcpConfigModel)настройки.ProtocolConfig.GetSelectedModel();
-        модель.UnitId = 7;
-        модель.EthernetConfig.Address = "127.0.0.1";
-        модель.EthernetConfig.Port = (ushort)прибор.Port;
+        var настройки = TcpSettings.For(прибор.Port);
         var ток = Параметр("100", "INT16", -100, 100);
         var счётчик = Параметр("101", "UINT32");
         var устройство = new Устройство("Привод", new ConnectionViewModel(настройки)) { Параметры = [ток, счётчик] };

@@ -5,6 +5,7 @@ using ModbusDevice;
 using MViewer.Connection.Models;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Устройство;
+using MViewer.Tests.Protocols;
 using Xunit;
 
 namespace MViewer.Tests.Oscilloscope;
@@ -26,12 +27,7 @@ public class OscilloscopeCaptureTests
             прибор.HoldingRegisters[300 + i] = (ushort)(1000 - i);
         }
         прибор.HoldingRegisters[12] = 1;
-        var настройки = new SettingsModel { ConnectionTimeout = 3000, RequestPause = 0 };
-        настройки.ProtocolConfig.SelectedIndexes = [1];
-        var модель = (ModbusTcpConfigModel)настройки.ProtocolConfig.GetSelectedModel();
-        модель.UnitId = 7;
-        модель.EthernetConfig.Address = "127.0.0.1";
-        модель.EthernetConfig.Port = (ushort)прибор.Port;
+        var настройки = TcpSettings.For(прибор.Port);
         string папка = Directory.CreateTempSubdirectory().FullName;
         File.WriteAllLines(Path.Combine(папка, "Привод.dfi"),
         [

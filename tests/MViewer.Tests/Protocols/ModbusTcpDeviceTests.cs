@@ -27,12 +27,8 @@ public sealed class ModbusTcpDeviceTests : IDisposable
     /// <summary> As ConnectionViewModel builds it from a device's settings, through TransportService and ProtocolService. </summary>
     private ApplicationProtocolAdapter Connect(int timeout = 3000, int retries = 0)
     {
-        var settings = new SettingsModel { ConnectionTimeout = timeout, RetriesCount = retries, RequestPause = 0 };
-        settings.ProtocolConfig.SelectedIndexes = [1];
+        var settings = TcpSettings.For(_device.Port, timeout, retries);
         var model = (ModbusTcpConfigModel)settings.ProtocolConfig.GetSelectedModel();
-        model.UnitId = 7;
-        model.EthernetConfig.Address = "127.0.0.1";
-        model.EthernetConfig.Port = (ushort)_device.Port;
 
         var protocols = new ProtocolService();
         var transport = new TransportService(null).CreateTransport(
