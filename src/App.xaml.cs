@@ -209,9 +209,12 @@ public partial class App
         var updaterServerAddress = Updater.GetServerAddress();
 
         // With no update model present, the method returns before the download is started. No
-        // completion callback then runs, so StartupSettings is not reached along this path.
+        // completion callback then runs, so StartupSettings is called directly along this path.
         if (Данные.Обновление_программы == null)
+        {
+            StartupSettings(arguments);
             return;
+        }
         
         Данные.Обновление_программы.Клиент = new WebClient();
         Данные.Обновление_программы.Клиент.DownloadStringCompleted += DownloadStringCompleted;
@@ -358,7 +361,7 @@ public partial class App
         string fileText = ReadFileText(FileName);
 
         //Добавление новой ошибки
-        fileText += "\r\n\r\n[" + DateTime.Now + "]" + "\r\n" + ex;
+        fileText += "\r\n\r\n[" + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "]" + "\r\n" + ex;
 
         // Перезаписываем файл
         File.WriteAllText(FileName, fileText);

@@ -1,5 +1,9 @@
+using System.Globalization;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Extensions.DependencyInjection;
 using MViewer;
+using MViewer.Core.Helpers;
 using Xunit;
 
 namespace MViewer.Tests.Main;
@@ -32,5 +36,35 @@ public class StartupServicesTests
         Assert.True(замер.Wait(TimeSpan.FromSeconds(5)));
         Assert.True(CpuLoader.IsActive);
         Assert.InRange(значение, 0f, 100f);
+    }
+
+    [Fact]
+    public void An_error_logged_under_another_culture_survives_the_next_one() => WpfLoadContext.Run(typeof(StartupServicesTests), nameof(Two_errors_under_en_US));
+
+    private static void Two_errors_under_en_US()
+    {
+        var app = (App)RuntimeHelpers.GetUninitializedObject(typeof(App));
+        var write = typeof(App).GetMethod("WriteErrorLog", BindingFlags.Instance | BindingFlags.NonPublic)!;
+        string path = Path.Combine(ProjectInformationHelper.LocalDirectory, "Logs", "Debug", "ErrorLogs", "errorLog.log");
+        string? before = File.Exists(path) ? File.ReadAllText(path) : null;
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("en-US");
+        try
+        {
+            if (before != null) File.Delete(path);
+            write.Invoke(app, new object[] { "first" });
+            write.Invoke(app, new object[] { "second" });
+
+            // Pruning keeps entries whose time stamp it can read; the first one is recent.
+            string text = File.ReadAllText(path);
+            Assert.Contains("first", text);
+            Assert.Contains("second", text);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+            if (before != null) File.WriteAllText(path, before);
+            else if (File.Exists(path)) File.Delete(path);
+        }
     }
 }
