@@ -218,9 +218,9 @@ namespace MViewer.Bluetooth.Device
                 if (characteristics.Count == 0)
                     throw new Exception("Не удалось получить GATT-характеристики");
                 
-                // The dictionary is keyed by pattern priority. Two characteristics that use the
-                // same pattern make Add throw, and the catch below then ends the whole load.
-                var viewModelsWithPriority = new Dictionary<int, ICharacteristicViewModel>();
+                // Each view model is paired with its pattern priority. Characteristics that use the
+                // same pattern keep the order in which they were found.
+                var viewModelsWithPriority = new List<KeyValuePair<int, ICharacteristicViewModel>>();
 
                 var deviceId = AdvertisementViewModel.GetDeviceId(advertisement);
                 var tokenSource = new CancellationTokenSource();
@@ -274,7 +274,7 @@ namespace MViewer.Bluetooth.Device
                     viewModel.Header = dbCharacteristic.Name;
                     viewModel.Uuid = characteristic.Uuid;
                     viewModel.BleService = _bleService;
-                    viewModelsWithPriority.Add(pattern.Priority, viewModel);
+                    viewModelsWithPriority.Add(new KeyValuePair<int, ICharacteristicViewModel>(pattern.Priority, viewModel));
                 }
 
                 var viewModelsSorted = viewModelsWithPriority
@@ -326,15 +326,24 @@ namespace MViewer.Bluetooth.Device
         /// </summary>
         private async Task GetCharacteristicsValues(ServiceViewModel? serviceViewModel = null)
         {
-            // When no service is selected, IsBusy is set and the method returns without clearing
-            // it.
+            // IsBusy is cleared on every path, including when no service is selected.
             IsBusy = true;
-            serviceViewModel ??= SelectedService;
-            if (serviceViewModel == null)
-                return;
-            
-            await GetCharacteristicsValues(serviceViewModel.Characteristics);
-            IsBusy = false;
+            try
+            {
+                serviceViewModel ??= SelectedService;
+                if (serviceViewModel == null)
+                    return;
+                
+                await GetCharacteristicsValues(serviceViewModel.Characteristics);
+            }
+            catch (Exception ex)
+            {
+                Locator.Logger.Debug("{message}", ex.Message);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         /// <summary>
