@@ -96,10 +96,11 @@ public class DeviceSearcherViewModel : ViewModelBase
         Locator.Logger.Debug("Запуск сканирования Bluetooth устройств");
         AdvertisementDevices.Clear();
 
-        IsScanningBusy = true;
-        // Dispose the previous source before replacing it so each scan has its own 10 second
-        // timer.
+        // Cancel and dispose the previous source before replacing it so each scan has its own 10
+        // second timer.
+        TokenSource?.Cancel();
         TokenSource?.Dispose();
+        IsScanningBusy = true;
         TokenSource = new();
         TokenSource.CancelAfter(10000); // 10 секунд сканирования
         // Clears the busy flag at the timeout or on an earlier cancel, whether or not the
@@ -169,7 +170,11 @@ public class DeviceSearcherViewModel : ViewModelBase
         var provider = _provider.GetRequiredService<BleDeviceViewModel>();
         // The subscription is kept so the callback can dispose it after the first result.
         _disposable = provider.Pair(deviceData.Advertisement)
-            .Subscribe(OnPairingResultCallback, e => WarningMessage = e.Message);
+            .Subscribe(OnPairingResultCallback, e =>
+            {
+                IsBusy = false;
+                WarningMessage = e.Message;
+            });
     }
 
     private void OnPairingResultCallback(DevicePairingResultWithException pairing)
