@@ -54,14 +54,14 @@ namespace MViewer.Bluetooth.Services
 
             return Observable.Create<(BluetoothLEDevice, DevicePairingResult)>(async (observer, ct) =>
             {
-                // The timeout source is linked to the subscription token, but only ct is passed to
-                // FromIdAsync, so the timeout does not bound that call.
+                // The timeout source is linked to the subscription token and its token is passed
+                // to FromIdAsync, so the timeout bounds that call.
                 var cts = new CancellationTokenSource(timeout);
                 ct.Register(() => cts.Cancel());
 
                 try
                 {
-                    _device = await BluetoothLEDevice.FromIdAsync(deviceId).AsTask(ct);
+                    _device = await BluetoothLEDevice.FromIdAsync(deviceId).AsTask(cts.Token);
                     // A missing device is reported as a (null, null) value rather than an error,
                     // so subscribers must check the tuple.
                     if (_device == null || ct.IsCancellationRequested)
@@ -164,6 +164,7 @@ namespace MViewer.Bluetooth.Services
                     // First throws when the list is empty; the exception is reported through
                     // OnError.
                     _service = serviceResult.Services.First();
+                    _characteristic = null;
 
                     var accessStatus = await _service.RequestAccessAsync();
                     if (accessStatus != DeviceAccessStatus.Allowed)
@@ -200,6 +201,7 @@ namespace MViewer.Bluetooth.Services
             // null and characteristic calls return false until a service is set again.
             _service?.Dispose();
             _service = null;
+            _characteristic = null;
 
             var servicesResult = await _device.GetGattServicesForUuidAsync(service, BluetoothCacheMode.Cached);
             if (servicesResult.Status != GattCommunicationStatus.Success)
@@ -218,8 +220,8 @@ namespace MViewer.Bluetooth.Services
                 return false;
             }
 
-            // Reuses the cached characteristic when the UUID matches; after switching services, a
-            // characteristic with the same UUID is not looked up again in the new service.
+            // Reuses the cached characteristic when the UUID matches; switching services clears
+            // the cache, so the characteristic is looked up again in the new service.
             if (_characteristic?.Uuid == characteristic)
             {
                 return true;
