@@ -29,5 +29,8 @@ namespace Windows.Devices.Bluetooth.Advertisement
 
         /// <summary>Starts listening; no device is heard here.</summary>
         public void Start() { }
+
+        /// <summary>Stops listening.</summary>
+        public void Stop() { }
     }
 }
