@@ -27,7 +27,7 @@ public class UsartSettingsViewModel : ViewModelBase, ICharacteristicViewModel
         StopBits = StopBits.One;
 
         // Write stays disabled until CanWrite first emits.
-        WriteCommand = ReactiveCommand.Create(Write, CanWrite);
+        WriteCommand = ReactiveCommand.CreateFromTask(Write, CanWrite);
 
         // WhenAnyValue also fires with the initial values, so Write is enabled from the start; any
         // later change enables it again.
