@@ -119,8 +119,17 @@ public static class BootloaderExtensions
         // Recorded before the file is read, so it is set even if the read fails.
         data.Device.Information.FirmwareName = fileName;
 
-        using var streamReader = File.OpenRead(fileName);
-        await streamReader.CopyToAsync(dataStream);
+        try
+        {
+            using var streamReader = File.OpenRead(fileName);
+            await streamReader.CopyToAsync(dataStream);
+        }
+        catch
+        {
+            dataStream.Dispose();
+            vm.IsBusy = false;
+            throw;
+        }
         // Rewound so the caller reads the image from the start.
         dataStream.Seek(0, SeekOrigin.Begin);
         vm.IsBusy = false;
