@@ -308,9 +308,17 @@ namespace MViewer.Bootloader.Services
             // For example, a short needs 1 register, an int or float needs 2, and a double needs
             // 4. A single byte still takes 1 register.
             var regCount = (ushort)((Marshal.SizeOf<T>() + 1) / 2);
-            // Exceptions thrown by the read itself propagate to the caller. Only decoding failures
-            // come back in the tuple.
-            var buffer = protocol.ReadHoldingRegisters(address, regCount);
+            // Brief read faults and decoding failures come back in the tuple. Other exceptions
+            // thrown by the read itself propagate to the caller.
+            byte[] buffer;
+            try
+            {
+                buffer = protocol.ReadHoldingRegisters(address, regCount);
+            }
+            catch (Exception ex) when (IsTransientFailure(ex))
+            {
+                return Task.FromResult((default(T), ex));
+            }
             try
             {
                 return Task.FromResult((DeserializeFromBytes<T>(buffer, isBigEndian), (Exception)null));
