@@ -153,15 +153,12 @@ namespace MViewer.Bootloader.Services
 
                     // Connection settings are ignored until an interface line names a known
                     // protocol.
-                    if (selectedProtocol is null)
-                        continue;
-
                     var maxBytesCountRegex = Regex.Match(line, MaxBytesCountPattern);
 
                     // The value must fit a byte, so counts above 255 are silently dropped. The
                     // count is stored per protocol, so a device can hold a different value for
                     // each interface.
-                    if (maxBytesCountRegex.Success &&
+                    if (selectedProtocol is not null && maxBytesCountRegex.Success &&
                         byte.TryParse(maxBytesCountRegex.Groups.Last().Value, out var maxBytesCount))
                     {
                         // When this matches, the switch below still runs; it finds no pattern of

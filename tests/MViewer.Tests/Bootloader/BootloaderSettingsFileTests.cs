@@ -52,4 +52,27 @@ public class BootloaderSettingsFileTests
             File.Delete(path);
         }
     }
+
+    [Fact]
+    public void AddressesLoadBackWhenTheDeviceHasNoInterface()
+    {
+        var project = new ProjectModel("Стенд");
+        project.Devices.Add(new DeviceModel("ПЧ-1"));
+        project.BootAddresses.SetAddress("Статус", 7);
+        project.BootAddresses.SetAddress("Команды", 9);
+        var path = Path.GetTempFileName();
+        try
+        {
+            new[] { project }.SaveUniqueIniFile(path);
+
+            var loaded = Assert.Single(LoadFileService.LoadUniqueIniFile(path));
+
+            Assert.Equal(7, loaded.BootAddresses.GetAddress("Статус"));
+            Assert.Equal(9, loaded.BootAddresses.GetAddress("Команды"));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
 }
