@@ -72,14 +72,14 @@ namespace MViewer.Bootloader.Services.StateMachine.States
             }
 
             // Chunk size: default 100, 4 for CAN configurations, overridden by PackageSize when
-            // one is set, then rounded down to even. PackageSize 7 gives 6; PackageSize 1 gives 0,
-            // which would divide by zero below.
+            // one is set, then rounded down to even. PackageSize 7 gives 6; a PackageSize below 2
+            // keeps the default.
             byte maxChunkSize = 100;
             if (Context.Data.Device.SelectedProtocol?.Protocol is CanConfigBaseViewModel)
             {
                 maxChunkSize = 4;
             }
-            maxChunkSize = Context.Data.Device.SelectedProtocol?.PackageSize ?? maxChunkSize;
+            maxChunkSize = Context.Data.Device.SelectedProtocol?.PackageSize is byte packageSize and >= 2 ? packageSize : maxChunkSize;
             if (maxChunkSize % 2 != 0)
             {
                 maxChunkSize--;
@@ -166,7 +166,10 @@ namespace MViewer.Bootloader.Services.StateMachine.States
             catch (OperationCanceledException)
             {
                 Logger.LogWarning("Загрузка программного обеспечения на устройство \"{deviceName}\" прервана.", deviceName);
-                await StateMachine.SetState<CancelOperationState>();
+                if (StateMachine.CurrentState == this)
+                {
+                    await StateMachine.SetState<CancelOperationState>();
+                }
             }
             catch (Exception e)
             {

@@ -87,8 +87,8 @@ public class VerificationState : FiniteState<StateContext>
             return;
         }
         
-        // Default of 100 bytes, 4 for CAN configurations; a package size set on the selected
-        // protocol overrides both.
+        // Default of 100 bytes, 4 for CAN configurations; a package size of 2 or more set on the
+        // selected protocol overrides both.
         byte chunkSize = 100;
 
         if (this.Context.Data.Device.SelectedProtocol?.Protocol is CanConfigBaseViewModel)
@@ -96,7 +96,7 @@ public class VerificationState : FiniteState<StateContext>
             chunkSize = 4;
         }
 
-        chunkSize = this.Context.Data.Device.SelectedProtocol?.PackageSize ?? chunkSize;
+        chunkSize = this.Context.Data.Device.SelectedProtocol?.PackageSize is byte packageSize and >= 2 ? packageSize : chunkSize;
 
         // The chunk size is forced even, for example 7 becomes 6.
         if (chunkSize % 2 != 0)
