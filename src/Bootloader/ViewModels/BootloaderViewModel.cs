@@ -317,6 +317,10 @@ public class BootloaderViewModel : ViewModelBase
         {
             DevicesManager.ChangeCollection(new[] { new DeviceData(selectedProject, selectedProject.SelectedDevice) });
         }
+        else
+        {
+            DevicesManager.ChangeCollection(Array.Empty<DeviceData>());
+        }
     }
  
 }
