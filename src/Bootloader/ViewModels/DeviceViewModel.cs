@@ -51,9 +51,8 @@ public class DeviceViewModel : ViewModelBase, IReadOnlyViewModel<DeviceModel>, I
 
             if (protocol == null)
             {
-                // This return ends the whole constructor, not just this iteration, so any selected
-                // protocols after an unrecognised one are never added.
-                return;
+                // An unrecognised protocol is skipped; selected protocols after it are still added.
+                continue;
             }
 
             // A protocol with no stored size gets a package size of 100 bytes.

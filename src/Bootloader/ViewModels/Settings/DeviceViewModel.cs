@@ -58,7 +58,7 @@ public class DeviceViewModel : ViewModelBase, IViewModel<DeviceModel>, IDisposab
 
             if (protocol == null)
             {
-                // Unlike the runtime view, an unrecognised protocol is skipped and the loop goes
+                // As in the runtime view, an unrecognised protocol is skipped and the loop goes
                 // on.
                 continue;
             }
