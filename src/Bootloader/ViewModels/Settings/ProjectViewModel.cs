@@ -76,6 +76,9 @@ namespace MViewer.Bootloader.ViewModels.Settings
             if (Devices.Count == 0)
                 CreateDevice();
 
+            _itemsSource.AddRange(Devices);
+            _itemsSnapshot.AddRange(Devices);
+
             // Subscribed after the initial fill, so only later edits are mirrored into
             // _itemsSource.
             Devices.ObserveCollectionChanges()
@@ -203,8 +206,8 @@ namespace MViewer.Bootloader.ViewModels.Settings
                 }
 
                 // After Clear the selection may point to a device no longer listed or be null;
-                // only null is reset here.
-                if (SelectedDevice == null)
+                // both cases are reset here.
+                if (SelectedDevice == null || !Devices.Contains(SelectedDevice))
                     SelectedDevice = Devices.FirstOrDefault();
             }
         }
