@@ -26,7 +26,7 @@ public partial class BootloaderWindow : ViewerWindow
         try
         {
             // Any failure while opening the folder is swallowed so the window stays usable.
-            System.Diagnostics.Process.Start(ProjectInformationHelper.MyBootLoaderDirectory);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(ProjectInformationHelper.MyBootLoaderDirectory) { UseShellExecute = true });
         }
         catch
         {
