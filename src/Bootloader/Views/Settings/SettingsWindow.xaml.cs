@@ -34,7 +34,7 @@ public partial class SettingsWindow : ViewerWindow
             
             // Opening a bare file path relies on the shell association, and every failure here is
             // swallowed.
-            Process.Start(ProjectInformationHelper.BootLoaderIniFile);
+            Process.Start(new ProcessStartInfo(ProjectInformationHelper.BootLoaderIniFile) { UseShellExecute = true });
         }
         catch
         {
