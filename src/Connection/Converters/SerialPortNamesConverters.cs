@@ -17,7 +17,7 @@ public static class SerialPortNamesConverters
         var comMatch = Regex.Match(x ?? string.Empty, @"(COM[0-9]+)\s*\.*");
         if (!comMatch.Success) return string.Empty;
 
-        var comPortNumber = comMatch.Groups[0].Value.Trim();
+        var comPortNumber = comMatch.Groups[1].Value.Trim();
 
         // The trailing space stops COM1 from matching COM10.
         return SerialPortExtensions.ComNames.FirstOrDefault(comName => comName.Contains($"{comPortNumber} ")) ?? $"{comPortNumber} (Не доступен)";
@@ -31,7 +31,7 @@ public static class SerialPortNamesConverters
         var comMatch = Regex.Match(x ?? string.Empty, @"(COM[0-9]+)\s*\.*");
         if (!comMatch.Success) return string.Empty;
 
-        var comPortNumber = comMatch.Groups[0].Value.Trim();
+        var comPortNumber = comMatch.Groups[1].Value.Trim();
 
         return SerialPortExtensions.Ports.FirstOrDefault(portName => portName.Contains($"{comPortNumber} ")) ?? comPortNumber;
     });
