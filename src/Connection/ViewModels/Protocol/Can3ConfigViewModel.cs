@@ -23,16 +23,16 @@ public class Can3ConfigViewModel : CanConfigBaseViewModel, IViewModel<Can3Config
     public new Can3ConfigModel Model { get; }
 
     /// <summary>
-    /// Hides rather than overrides, so calls through the base type or IProtocolViewModel skip
+    /// Overrides the base, so calls through the base type or IProtocolViewModel include
     /// ChannelNumber.
     /// </summary>
-    public new void ChangeModel()
+    public override void ChangeModel()
     {
         base.ChangeModel();
         Model.ChannelNumber = ChannelNumber;
     }
 
-    public new void RevertModel()
+    public override void RevertModel()
     {
         base.RevertModel();
         ChannelNumber = Model.ChannelNumber;

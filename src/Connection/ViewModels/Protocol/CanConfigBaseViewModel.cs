@@ -92,7 +92,7 @@ public abstract class CanConfigBaseViewModel : ReactiveValidationObject, IViewMo
     public CanConfigModel Model { get; }
     IProtocolModel IReadOnlyViewModel<IProtocolModel>.Model => Model;
 
-    public void ChangeModel()
+    public virtual void ChangeModel()
     {
         Model.BusSpeed = BusSpeed;
         Model.RequestIdHex = RequestIdHex;
@@ -107,7 +107,7 @@ public abstract class CanConfigBaseViewModel : ReactiveValidationObject, IViewMo
             transport?.ChangeModel();
     }
 
-    public void RevertModel()
+    public virtual void RevertModel()
     {
         BusSpeed = Model.BusSpeed;
         RequestIdHex = Model.RequestIdHex;
