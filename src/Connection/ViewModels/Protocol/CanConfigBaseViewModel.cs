@@ -87,6 +87,7 @@ public abstract class CanConfigBaseViewModel : ReactiveValidationObject, IViewMo
     [Reactive]
     public bool IsExtendedId { get; set; }
 
+    [Reactive]
     public ITransportViewModel SelectedTransport { get; set; }
 
     public CanConfigModel Model { get; }
