@@ -198,6 +198,7 @@ public class SettingsWindowViewModel : ReactiveValidationObject
             // the new first item is selected, and with no items left the selection is cleared.
             var index = Devices.IndexOf(removedItem) - 1;
             Devices.Remove(removedItem);
+            SetValidationRules();
 
             if (index < 0)
             {
