@@ -45,9 +45,10 @@ public class SerialPortConfigViewModel : ReactiveValidationObject, IViewModel<Se
 		BaudRate = Model.BaudRate;
 		StopBits = (StopBits)Model.StopBitsIndex;
 		
-		// Fires once at construction with the model values, so a view with a port name seeds or
-		// overwrites the shared entry before WithSharedConfig runs.
+		// Only views that called WithSharedConfig push their values to the shared entry and to
+		// other views of the same port.
 		this.WhenAnyValue(x => x.BaudRate, x => x.Parity, x => x.StopBits)
+			.Where(_ => IsShared)
 			.Subscribe(_ => UpdateSharedSettings())
 			.DisposeWith(_disposables);
 
@@ -130,9 +131,12 @@ public class SerialPortConfigViewModel : ReactiveValidationObject, IViewModel<Se
 		// view last set for it.
 		if (SharedConfigs.TryGetValue(portName, out var settings))
 		{
-			BaudRate = settings.BaudRate;
-			Parity = settings.Parity;
-			StopBits = settings.StopBits;
+			var sharedBaudRate = settings.BaudRate;
+			var sharedParity = settings.Parity;
+			var sharedStopBits = settings.StopBits;
+			BaudRate = sharedBaudRate;
+			Parity = sharedParity;
+			StopBits = sharedStopBits;
 			
 			return;
 		}
