@@ -44,11 +44,11 @@ namespace MViewer.Connection.Views
         {
             try
             {
-                // Any failure to open the folder is swallowed, so a missing directory leaves the
-                // window open with no error shown.
+                // Any failure to open the folder is shown in a message box, and the window stays
+                // open.
                 System.Diagnostics.Process.Start(ProjectInformationHelper.MyDevicesDirectory);
             }
-            catch (System.Exception) { }
+            catch (System.Exception ex) { MessageBox.Show(this, ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error); }
         }
 
         public void ShowAddDeviceDialog()
