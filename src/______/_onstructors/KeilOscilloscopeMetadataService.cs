@@ -261,15 +261,15 @@ namespace MViewer.Классы.Сonstructors
             foreach (Класс_кейса currentCase in oscilloscope.Кейсы)
             {
                 int lineIndex = 0;
-                // The bound counts non-empty names but indexes from the start, so an empty name in
-                // the middle shifts which names are written.
-                while (lineIndex < currentCase.LineNames.Count(ln => ln != string.Empty))
+                // Empty names are skipped; the index stays positional.
+                while (lineIndex < currentCase.LineNames.Count)
                 {
                     // Example: case 3 with names "U", "I" gives "Scr[3.0] = U" and "Scr[3.1] = I".
-                    fileList.Add(string.Format("Scr[{0}.{1}] = {2}",
-                        currentCase.Номер_кейса,
-                        lineIndex,
-                        currentCase.LineNames[lineIndex]));
+                    if (currentCase.LineNames[lineIndex] != string.Empty)
+                        fileList.Add(string.Format("Scr[{0}.{1}] = {2}",
+                            currentCase.Номер_кейса,
+                            lineIndex,
+                            currentCase.LineNames[lineIndex]));
                     lineIndex++;
                 }
             }

@@ -10,6 +10,28 @@ namespace MViewer.Tests.Constructor;
 /// </summary>
 public class ConstructorBuildTests
 {
+    /// <summary> A screen whose second signal has no name still writes its third signal to the DFI file. </summary>
+    [Fact]
+    public void Dfi_пишет_все_названные_сигналы() => WpfLoadContext.Run(typeof(ConstructorBuildTests), nameof(Запись_dfi));
+
+    private static void Запись_dfi()
+    {
+        var сохранение = ConstructorItemsBuilderHelper.InitializeSaveObject();
+        var устройство = сохранение.Устройства[0];
+        устройство.Название = "ПЧ";
+        устройство.Осцилл = new MViewer.Классы.Осциллограф.Класс_осциллографа { Кейсы = [new MViewer.Классы.Осциллограф.Класс_кейса(3, ["U", "", "I"])] };
+        var путь = Path.GetTempFileName();
+        try
+        {
+            Assert.True(DfiWriterService.WriteDfi(путь, сохранение, "1"));
+            Assert.Equal(new[] { "Scr[3.0] = U", "Scr[3.2] = I" }, File.ReadAllLines(путь).Where(строка => строка.StartsWith("Scr[")));
+        }
+        finally
+        {
+            File.Delete(путь);
+        }
+    }
+
     [Fact]
     public void Проект_Keil_собирается_в_mvd_и_читается_обратно() => WpfLoadContext.Run(typeof(ConstructorBuildTests), nameof(Сборка_и_чтение));
 

@@ -131,12 +131,12 @@ public static class DfiWriterService
         foreach (var cases in oscilloscope.Кейсы)
         {
             var sigInCase = 0;
-            // The count ignores empty names but the index is positional, so an empty name ahead of
-            // a filled one is still written and the last names are cut off.
-            while (sigInCase < cases.LineNames.Where(ln => ln != String.Empty).Count())
+            // Empty names are skipped; the index stays positional.
+            while (sigInCase < cases.LineNames.Count())
             {
-                result.Add(
-                    $"Scr[{cases.Номер_кейса}.{sigInCase}] = {cases.LineNames[sigInCase]}");
+                if (cases.LineNames[sigInCase] != String.Empty)
+                    result.Add(
+                        $"Scr[{cases.Номер_кейса}.{sigInCase}] = {cases.LineNames[sigInCase]}");
                 sigInCase++;
             }
         }
