@@ -234,9 +234,8 @@ public abstract class DeviceParser
             }
 
             Directory.CreateDirectory(Path.GetDirectoryName(savePath)!);
-            // OpenOrCreate does not truncate. When the new workbook is shorter than an existing
-            // file, the old trailing bytes remain.
-            using var stream = new FileStream(savePath, FileMode.OpenOrCreate, FileAccess.Write);
+            // FileMode.Create truncates an existing file, so the new workbook replaces the old one.
+            using var stream = new FileStream(savePath, FileMode.Create, FileAccess.Write);
             workbook.Write(stream);
             MessageBox.Show("Параметры устройства успешно записаны в excel файл.", "Конструктор устройства", MessageBoxButton.OK, MessageBoxImage.Information);
             Logger.Info("Параметры устройства успешно записаны в excel файл " + savePath);
