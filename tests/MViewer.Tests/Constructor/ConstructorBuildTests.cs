@@ -1,5 +1,7 @@
 using MViewer.Constructor.Service.DeviceParser;
+using MViewer.Constructor.Service.DeviceParser.Strategy;
 using MViewer.Устройства.Models;
+using NPOI.HSSF.UserModel;
 using Xunit;
 
 namespace MViewer.Tests.Constructor;
@@ -73,6 +75,53 @@ public class ConstructorBuildTests
         {
             проект.Delete(true);
             if (папка_устройства != null) Directory.Delete(папка_устройства, true);
+        }
+    }
+
+    /// <summary>
+    /// A MexBios table is found beside an xls with an empty sheet, its loose parameter and its group
+    /// get distinct tags, and "1,5" is read as one and a half.
+    /// </summary>
+    [Fact]
+    public void Таблица_MexBios_читается() => WpfLoadContext.Run(typeof(ConstructorBuildTests), nameof(Чтение_MexBios));
+
+    private static async Task Чтение_MexBios()
+    {
+        var проект = Directory.CreateTempSubdirectory("mexbios");
+        try
+        {
+            var пустая = new HSSFWorkbook();
+            пустая.CreateSheet();
+            using (var поток = File.Create(Path.Combine(проект.FullName, "a.xls"))) пустая.Write(поток);
+            var книга = new HSSFWorkbook();
+            var лист = книга.CreateSheet();
+            string[][] строки =
+            [
+                ["Имя", "Значение", "Ед.изм.", "Формат", "Точность", "Минимум", "Максимум", "Адрес", "Группа", "Свойства"],
+                ["Скорость", "1,5", "", "Float", "", "", "", "3", "", ""],
+                ["Ток", "2", "", "Integer", "", "", "", "4", "Г", ""],
+            ];
+            for (var i = 0; i < строки.Length; i++)
+            {
+                var строка = лист.CreateRow(i);
+                for (var j = 0; j < строки[i].Length; j++) строка.CreateCell(j).SetCellValue(строки[i][j]);
+            }
+            var путь = Path.Combine(проект.FullName, "b.xls");
+            using (var поток = File.Create(путь)) книга.Write(поток);
+
+            var парсер = new MexBiosParser();
+            var (найдено, файлы) = парсер.TryParse(проект.FullName);
+            Assert.True(найдено);
+            Assert.Equal(путь, Assert.Single(файлы));
+
+            var ветви = (await парсер.ParseAsync(путь)).Устройство.Ветви;
+            Assert.Equal(new[] { "0", "1" }, ветви.Select(ветвь => ветвь.Параметр.Тэг));
+            Assert.Equal("1.0", ветви[1].Nodes[0].Параметр.Тэг);
+            Assert.Equal(1.5, ветви[0].Параметр.Заводские);
+        }
+        finally
+        {
+            проект.Delete(true);
         }
     }
 }

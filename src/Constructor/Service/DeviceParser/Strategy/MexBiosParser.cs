@@ -36,6 +36,8 @@ public class MexBiosParser : Model.DeviceParser, IDeviceParser
             var parameterFiles = new List<string>();
             foreach (var filePath in xlsFiles)
             {
+                try
+                {
                 // This reader is opened next to the stream below and is never read from; the
                 // workbook is built from fileStream alone.
                 using var reader = new StreamReader(filePath);
@@ -43,8 +45,8 @@ public class MexBiosParser : Model.DeviceParser, IDeviceParser
                 var workbook = new HSSFWorkbook(fileStream);
 
                 // Only the first row of the first sheet is checked. An empty sheet gives a null
-                // row, and the exception falls to the catch below, which fails the whole scan
-                // rather than skipping the file.
+                // row, and the exception falls to the catch at the end of this loop, which skips
+                // the file and keeps scanning.
                 var row = workbook.GetSheetAt(0).GetRow(0);
                 // The header must match exactly, in Russian and in this column order. The same
                 // indices 0..9 are read back in ParseParameter, so reordering the columns breaks
@@ -61,6 +63,10 @@ public class MexBiosParser : Model.DeviceParser, IDeviceParser
                     "Свойства" == GetCellValueAsString(row.GetCell(9)))
                 {
                     parameterFiles.Add(filePath);
+                }
+                }
+                catch (Exception)
+                {
                 }
             }
 
@@ -118,11 +124,9 @@ public class MexBiosParser : Model.DeviceParser, IDeviceParser
             var groupName = GetCellValueAsString(row.GetCell(8));
             if (string.IsNullOrWhiteSpace(groupName))
             {
-                // Ungrouped parameters take the current top-level branch count as their tag, so
-                // they share one numbering with groups. Group tags come from groupIndex instead,
-                // so the two can collide, e.g. a loose parameter tagged "0" added before the first
-                // group, which is also tagged "0".
-                parameter.Тэг = context.Устройство.Ветви.Count.ToString();
+                // Ungrouped parameters take their tag from groupIndex, so they share one numbering
+                // with groups and every top-level node gets a distinct tag.
+                parameter.Тэг = (groupIndex++).ToString();
                 context.Устройство.Ветви.Add(new Node(parameter));
             }
             else
@@ -177,9 +181,8 @@ public class MexBiosParser : Model.DeviceParser, IDeviceParser
         if (cellValue.Equals("MAXDOUBLE", StringComparison.OrdinalIgnoreCase)) return double.MaxValue;
         if (cellValue.Equals("-MAXDOUBLE", StringComparison.OrdinalIgnoreCase)) return double.MinValue;
 
-        // The invariant culture means a comma decimal separator, as in "1,5", is not read as a
-        // fraction.
-        if (double.TryParse(cellValue, NumberStyles.Any, CultureInfo.InvariantCulture, out double result))
+        // A comma decimal separator, as in "1,5", is read as a decimal point.
+        if (double.TryParse(cellValue.Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out double result))
         {
             return result;
         }
