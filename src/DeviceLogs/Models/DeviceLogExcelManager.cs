@@ -489,7 +489,7 @@ namespace MViewer.DeviceLogs.Models
                     // A non-white foreground marks a highlighted value. Such cells get the red
                     // style, which RecordingJournalInExcel builds only when colorChangedValues is
                     // set.
-                    if (onlyRowValues.Cells[j - 1].Foreground.Color != Colors.White)
+                    if (colorChangedValues && onlyRowValues.Cells[j - 1].Foreground.Color != Colors.White)
                     {
                         cell.CellStyle = _numericCellStyleColor;
                     }
@@ -511,7 +511,7 @@ namespace MViewer.DeviceLogs.Models
                         // column holds text.
                         cell.SetCellValue(onlyRowValues.Cells[j - 1].NumericValue);
 
-                        if (onlyRowValues.Cells[j - 1].Foreground.Color != Colors.White)
+                        if (colorChangedValues && onlyRowValues.Cells[j - 1].Foreground.Color != Colors.White)
                         {
                             cell.CellStyle = _numericCellStyleColor;
                         }
@@ -534,7 +534,7 @@ namespace MViewer.DeviceLogs.Models
                 sheetJournal.SetColumnWidth(j, Convert.ToInt32(sheetJournal.GetColumnWidth(j)) + 512);
             }
 
-            if (chartParameters != null && chartParameters.Count != 0)
+            if (chartParameters != null && chartParameters.Count != 0 && workbook is XSSFWorkbook)
             {
                 Dictionary<string, int> namesNumbers = new Dictionary<string, int>();
                 rowForJournal = sheetJournal.GetRow(0);
