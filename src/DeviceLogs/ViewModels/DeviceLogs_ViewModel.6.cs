@@ -309,6 +309,9 @@ namespace MViewer.DeviceLogs.ViewModels
         private void ConfigurationReadWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Конфигурация_читается = false;
+            Данные.Обновление_параметров = true;
+            if (Данные.Главное_окно?.Кнопка_непрерывное_обновление.IsChecked == true)
+                Данные.Главное_окно.Включить_непрерывное_обновление(Данные.Главное_окно.Выделенное_устройство);
 
             if (e.Cancelled)
             {
@@ -451,13 +454,15 @@ namespace MViewer.DeviceLogs.ViewModels
         /// <summary>
         /// Очистка журнала без окна
         /// </summary>
-        private void Очистка_журнала()
+        private bool Очистка_журнала()
         {
             Logger.Info("Попытка очистить журнал");
             // The table is cleared only if the device confirmed the command; otherwise the rows on
             // screen are kept.
-            if (Отправить_команду_применить_конфигурацию())
-                Очистка_таблицы();
+            if (!Отправить_команду_применить_конфигурацию())
+                return false;
+            Очистка_таблицы();
+            return true;
         }
 
         /// <summary>
@@ -492,7 +497,12 @@ namespace MViewer.DeviceLogs.ViewModels
             if (MessageBox.Show(Данные.DeviceLogWindow, "Удалить все строки журнала событий из памяти устройства?", "Журнал устройств",
                     MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                 return;
-            Очистка_журнала();
+            if (!Очистка_журнала())
+            {
+                Logger.Warn("Не удалось очистить журнал");
+                MessageBox.Show(Данные.DeviceLogWindow, "Не удалось очистить журнал", "Журнал устройств", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             Logger.Debug("Журнал очищен");
             MessageBox.Show(Данные.DeviceLogWindow, "Журнал очищен", "Журнал устройств", MessageBoxButton.OK, MessageBoxImage.Information);
         }
