@@ -396,17 +396,11 @@ namespace MViewer.DeviceLogs.ViewModels
                     Количество_записей + " записей. Диапазон будет исправлен для корректного считывания строк.",
                     "Журнал устройств", MessageBoxButton.OK,
                     MessageBoxImage.Warning);
-                // Clamps whichever bound is the larger one to the record count, keeping the range
+                // Clamps each bound that exceeds the record count to that count, keeping the range
                 // in the journal. The return is still false, so reading goes ahead with the
                 // corrected range.
-                if (Номер_первой_записи > Номер_второй_записи)
-                {
-                    Номер_первой_записи = Количество_записей;
-                }
-                else
-                {
-                    Номер_второй_записи = Количество_записей;
-                }
+                Номер_первой_записи = Math.Min(Номер_первой_записи, Количество_записей);
+                Номер_второй_записи = Math.Min(Номер_второй_записи, Количество_записей);
                 return false;
             }
             return false;
