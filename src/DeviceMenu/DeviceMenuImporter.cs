@@ -27,7 +27,8 @@ namespace MViewer.DeviceMenu
 			{
 				// The strict decoder throws on invalid UTF-8 instead of silently substituting
 				// characters, so a corrupted file fails here.
-				document = JObject.Parse(new UTF8Encoding(false, true).GetString(json));
+				int offset = json.Length >= 3 && json[0] == 0xEF && json[1] == 0xBB && json[2] == 0xBF ? 3 : 0;
+				document = JObject.Parse(new UTF8Encoding(false, true).GetString(json, offset, json.Length - offset));
 			}
 			catch (Exception ex)
 			{

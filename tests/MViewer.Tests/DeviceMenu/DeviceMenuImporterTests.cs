@@ -33,6 +33,16 @@ public class DeviceMenuImporterTests
         Assert.Null(error.InnerException);
     }
 
+    /// <summary> A map that starts with the UTF-8 byte order mark is read, not refused as corrupted. </summary>
+    [Fact]
+    public void AMapWithAByteOrderMarkIsRead()
+    {
+        var json = Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes("{\"format\":2,\"tree\":[]}")).ToArray();
+
+        var error = Assert.Throws<FormatException>(() => DeviceMenuImporter.Import(json));
+        Assert.Equal("Формат JSON-карты не поддерживается.", error.Message);
+    }
+
     [Fact]
     public void TheNameReadFromTheDeviceWinsOverTheMapsOwn()
     {
