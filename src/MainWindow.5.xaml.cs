@@ -191,6 +191,7 @@ namespace MViewer
             catch (Exception exception)
             {
                 Logger.Error($"Не удалось сериализовать данные. Ошибка: {exception}");
+                createDevice = true;
             }
         }
         private void Сохранить_размеры_окна()

@@ -18,6 +18,19 @@ public class ProjectFileTests
     [Fact]
     public void Проект_из_двух_устройств_с_пультом_сохраняется_и_открывается() => WpfLoadContext.Run(typeof(ProjectFileTests), nameof(Сохранение_и_открытие));
 
+    [Fact]
+    public void Несохранённый_проект_помечается_ошибкой() => WpfLoadContext.Run(typeof(ProjectFileTests), nameof(Сохранение_в_отсутствующую_папку));
+
+    private static void Сохранение_в_отсутствующую_папку()
+    {
+        var окно = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));
+        Данные.Устройства = new ObservableCollection<Устройство> { new("Привод") { Параметры = new ObservableCollection<Parameter> { new("Ток", "I", 0) } } };
+        // The folder does not exist, so nothing can be written; the flag tells the caller.
+        bool ошибка = false;
+        окно.SaveData(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "Проект.mv"), ref ошибка);
+        Assert.True(ошибка);
+    }
+
     private static void Сохранение_и_открытие()
     {
         var окно = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));
