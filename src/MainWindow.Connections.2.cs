@@ -199,10 +199,10 @@ namespace MViewer
 
 		private static byte[] Массив_записи_INT(string строка, Parameter текущий_параметр, string формат)
 		{
-			// The decimal point is replaced by a comma, so parsing depends on the current culture
-			// accepting a comma. Limits are checked on the entered value before scaling, and a NaN
+			// A comma is replaced by a decimal point and the value is parsed with the invariant
+			// culture. Limits are checked on the entered value before scaling, and a NaN
 			// limit means that side has no bound.
-			if (string.IsNullOrWhiteSpace(строка) || !Double.TryParse(строка.Replace(".", ","), out double Значение) ||
+			if (string.IsNullOrWhiteSpace(строка) || !Double.TryParse(строка.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out double Значение) ||
 				текущий_параметр == null || (!double.IsNaN(текущий_параметр.Макс) && !(Значение <= текущий_параметр.Макс)) ||
 				(!double.IsNaN(текущий_параметр.Мин) && !(Значение >= текущий_параметр.Мин)))
 				return null;

@@ -876,10 +876,10 @@ namespace MViewer
 
         private static byte[] Массив_записи_IQ(string строка, string формат, Parameter текущий_параметр)
         {
-            // Range checks use the value parsed with ',' as the decimal separator in the current
-            // culture. The value actually written is parsed with InvariantCulture.
+            // Range checks and the value written both parse the text with InvariantCulture,
+            // a comma being taken as the decimal point.
             if (string.IsNullOrWhiteSpace(строка) ||
-                !float.TryParse(строка.Replace('.', ','), out float float_значение) ||
+                !float.TryParse(строка.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float float_значение) ||
                 string.IsNullOrWhiteSpace(формат) ||
                 формат.Length <= 2 ||
                 формат.Remove(2) != "IQ" ||

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Globalization;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using ModbusDevice;
@@ -19,6 +20,9 @@ public class ParameterTableTests
 {
     [Fact]
     public void Группа_читается_в_значения_а_правка_пишется_в_регистры_в_пределах_мин_макс() => WpfLoadContext.Run(typeof(ParameterTableTests), nameof(Чтение_и_запись));
+
+    [Fact]
+    public void Дробная_правка_с_точкой_пишется_с_учётом_коэффициента() => WpfLoadContext.Run(typeof(ParameterTableTests), nameof(Дробная_запись));
 
     private static Parameter Параметр(string адрес, string формат, double мин = double.NaN, double макс = double.NaN)
     {
@@ -66,6 +70,35 @@ public class ParameterTableTests
         }
         finally
         {
+            устройство.Connection.Dispose();
+            MainWindow.Поток_чтения = null;
+            Данные.Записываемые_параметры = null;
+        }
+    }
+
+    private static void Дробная_запись()
+    {
+        using var прибор = new ModbusTcpDevice(unitId: 7);
+        var уставка = Параметр("100", "INT16");
+        уставка.Коэффициент = 1; // 1.5 is stored as 15
+        var устройство = new Устройство("Привод", new ConnectionViewModel(TcpSettings.For(прибор.Port))) { Параметры = [уставка] };
+        Данные.Устройства = [устройство];
+        MainWindow.Поток_чтения = new BackgroundWorker();
+        var окно = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));
+        var культура = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("en-US");
+        try
+        {
+            устройство.Connection.Connect();
+            Assert.True(SpinWait.SpinUntil(() => устройство.Connection.HasCheckedConnect, 5000));
+            Данные.Записываемые_параметры = [new() { Параметр = уставка, Строковое_значение = "1.5" }];
+            var запись = typeof(MainWindow).GetMethod("Запись_параметров", BindingFlags.Instance | BindingFlags.NonPublic)!;
+            Assert.True((bool)запись.Invoke(окно, new object[] { уставка, устройство.Connection })!);
+            Assert.Equal(15, прибор.HoldingRegisters[100]);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = культура;
             устройство.Connection.Dispose();
             MainWindow.Поток_чтения = null;
             Данные.Записываемые_параметры = null;
