@@ -386,11 +386,8 @@ namespace MViewer
 					}
 					catch (Exception ex)
 					{
-						// A failed group restarts the whole pass from the first group: after the
-						// increment below, i becomes 1, so the group at index 0 is not read again
-						// in this pass, and any log values gathered so far are dropped.
-						i = 0;
-						Логируемые_параметры = new();
+						// A failed group is logged and the pass moves on to the next group,
+						// keeping the log values gathered so far.
 						Logger.Error($"Не удалось считать группу параметров. Исключение: {ex}");
 					}
 				}
@@ -580,6 +577,10 @@ namespace MViewer
 					}
 
 					Ошибка_потока_записи_параметров(ex, Текущий_параметр);
+					if (Данные.Записываемые_параметры != null && Данные.Записываемые_параметры.Count > 0)
+					{
+						Данные.Записываемые_параметры.RemoveAt(0);
+					}
 				}
 
 				Thread.Sleep(Выбранное_устройство.Connection.Properties.RequestPause);
