@@ -552,6 +552,8 @@ namespace MViewer
                 case "2":
                     // If the bit string is empty or not numeric, the decimal text is left as it
                     // was.
+                    if (binary != null && binary.Length > 16)
+                        binary = binary.Substring(binary.Length - 16);
                     if (!long.TryParse(binary, out _))
                         break;
                     Строковое_значение = Convert.ToInt64(binary).ToString("0000 0000 0000 0000");
