@@ -35,7 +35,7 @@ namespace MViewer
             // binding.
             if (относится_к_монитору) return null;
             else
-                return Данные.Устройства?.FirstOrDefault(устройство => устройство?.Параметры is System.Collections.ObjectModel.ObservableCollection<Parameter> параметры)?.Параметры?.FirstOrDefault(параметр => параметр?.Индекс_на_графике == Индекс_параметра);
+                return Данные.Устройства?.Where(устройство => устройство?.Параметры is System.Collections.ObjectModel.ObservableCollection<Parameter> параметры).SelectMany(устройство => устройство.Параметры).FirstOrDefault(параметр => параметр?.Индекс_на_графике == Индекс_параметра);
         }
         /// <summary>
         /// Привязка состояния кнопки графика к найденному параметру на графике
