@@ -123,13 +123,12 @@ namespace MViewer
             события.RemoveAll(событие => событие == null || событие.Номер_устройства == i);
             Данные.Модель_лога.Список_событий = new ObservableCollection<Класс_события>(события);
 
-            // Renumbering starts at list position i, treating the device number as if it were a
-            // list index. Events before position i keep their numbers even if they belong to a
-            // later device.
-            for (int j = i; j < Данные.Модель_лога.Список_событий.Count; j++)
+            // Events of devices numbered after the removed one have their device numbers shifted
+            // down by one, wherever they stand in the list.
+            for (int j = 0; j < Данные.Модель_лога.Список_событий.Count; j++)
             {
                 Класс_события? событие = Данные.Модель_лога.Список_событий[j];
-                if (событие != null)
+                if (событие != null && событие.Номер_устройства > i)
                 {
                     событие.Номер_устройства--;
                 }
