@@ -175,10 +175,9 @@ namespace MViewer
             {
                 id = modbus.UnitId;
             }
-            // The check happens before adding, so the last parameter allowed can take the total
-            // past the limit; for example, with a limit of 10 and a total of 8, a parameter of
-            // size 4 is still added, making 12.
-            if (журнал.Максимальный_размер_строки_журнала > Суммарный_размер_строки_журнала(Данные.DeviceLog_VM.Список_событий))
+            // The check counts the new parameter's size, so the total never goes past the limit.
+            var размер_параметра = int.TryParse(параметр.Размер?.Текущий_элемент, out var size) ? size : 0;
+            if (журнал.Максимальный_размер_строки_журнала >= Суммарный_размер_строки_журнала(Данные.DeviceLog_VM.Список_событий) + размер_параметра)
             {
                 Добавить_событие_в_журнал(параметр, Название_устройства, Новое_событие_журнала(параметр, id, Название_устройства, параметр.Размер), Данные.DeviceLog_VM.Список_событий);
             }
