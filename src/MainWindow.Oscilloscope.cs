@@ -216,11 +216,13 @@ namespace MViewer
 
             область_осциллографа.AddRange(точки);
 
+            if (!область_осциллографа.Any()) return;
+
             // When Текущее is zero, the range starts over from the current points; otherwise it
             // widens the range kept from earlier reads.
             if (строки.Текущее == 0)
             {
-                // If the area has no points, Max throws an exception.
+                // The area is not empty here, so Max and Min have points to work on.
                 строки.Макс = область_осциллографа.Max(точка => точка.Y);
                 строки.Мин = область_осциллографа.Min(точка => точка.Y);
             }
@@ -261,6 +263,7 @@ namespace MViewer
                 // state below is still updated.
                 if (Данные.Состояние_приложения != null && Данные.Состояние_приложения.CPLoadValue > 90f)
                 {
+                    Обновить_состояние_кнопок_оциллографа(Текущий_осциллограф);
                     return;
                 }
                 
