@@ -17,7 +17,7 @@ namespace MViewer.MrpJournal.Services
             // An empty array throws here; a null array throws earlier inside Any.
             if (!data.Any()) throw new ArgumentException("Data array is empty or null");
             // Reverses the caller's array in place, so the same array must not be converted twice.
-            if (dataItem.ByteOrder == ByteOrder.LittleEndian)
+            if (dataItem.ByteOrder != ByteOrder.LittleEndian)
                 Array.Reverse(data);
 
             // Делаем буфер на 4 байта для дальнейшей конвертации
@@ -35,7 +35,7 @@ namespace MViewer.MrpJournal.Services
             switch (dataItem.DataType)
             {
                 case DataType.INT8:
-                    first = tmp[0] - dataItem.Offset;
+                    first = (sbyte)tmp[0] - dataItem.Offset;
                     result = first * (dataItem.Coefficient ?? 1);
                     // Units "" and "-" print no suffix; for example raw 50, offset 0, coefficient
                     // 0.1 and unit "V" give "5 V".

@@ -104,7 +104,7 @@ public class MrpJournalTests : IDisposable
     {
         // IQ8: the signed 32-bit number divided by 2^8; the offset is not applied.
         var iq8 = new DataItem { DataType = DataType.IQ8, ByteOrder = ByteOrder.BigEndian, Offset = 100, Unit = "A" };
-        Assert.Equal((2d, "2 A"), Convert(DataConverter.ConvertBytes([0x00, 0x02, 0x00, 0x00], iq8)));
+        Assert.Equal((2d, "2 A"), Convert(DataConverter.ConvertBytes([0x00, 0x00, 0x02, 0x00], iq8)));
 
         // UNION: each set bit names its own line, undefined bits say so.
         var union = new DataItem
