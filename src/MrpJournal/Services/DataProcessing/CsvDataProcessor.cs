@@ -103,7 +103,9 @@ namespace MViewer.MrpJournal.Services.DataProcessing
         private void ProcessLine(List<string> columns, Dictionary<uint, MrpDeviceDataViewModel> deviceMap)
         {
             // Ids above 0x1FFFFFFF, the 29-bit limit, and non-hex ids are skipped. A line with
-            // fewer than two fields throws.
+            // fewer than two fields is skipped.
+            if (columns.Count < 2)
+                return;
             if (!uint.TryParse(columns[1], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint deviceId) || deviceId > 536870911) 
                 return;
 
