@@ -528,8 +528,15 @@ namespace MViewer.MrpJournal.ViewModels
 
                 if (openFileDialogCSV.FileName != savePath)
                 {
-                    File.Copy(openFileDialogCSV.FileName, savePath);
-                    fileName = Path.GetFileName(openFileDialogCSV.FileName);
+                    try
+                    {
+                        File.Copy(openFileDialogCSV.FileName, savePath);
+                        fileName = Path.GetFileName(openFileDialogCSV.FileName);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("Ошибка добавления файла конфигурации: " + ex.Message, "Журнал МРП");
+                    }
                 }
                 else
                 {
@@ -654,7 +661,7 @@ namespace MViewer.MrpJournal.ViewModels
         {
             DirectoryInfo dirInfo = new DirectoryInfo(folderPath);
             FileInfo[] dataBlockFiles = dirInfo.GetFiles("*.*", SearchOption.AllDirectories);
-            Regex datePattern = new Regex(@"^\d{2}\.\d{2}\.\d{4}_[a-zA-Z0-9\-.]+$");
+            Regex datePattern = new Regex(@"^\d{2}\.\d{2}\.\d{4}_[a-zA-Z0-9\-. _]+$");
             HashSet<string> parsedDateSet = new HashSet<string>();
             List<string> dates = new List<string>();
 
@@ -1463,7 +1470,7 @@ namespace MViewer.MrpJournal.ViewModels
                 return false;
             }
 
-            return double.TryParse(value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out number)
+            return double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number)
                 || double.TryParse(value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out number);
         }
 
@@ -1704,7 +1711,7 @@ namespace MViewer.MrpJournal.ViewModels
             {
                 LogAnalyzerStatus = "Экспорт страницы в Excel...";
                 
-                await Task.Run(() =>
+                await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                 {
                     SaveDataTableInExcel(DataRows.Select(viewModel => viewModel.ToDataRow()).ToList());
                 });
@@ -1724,7 +1731,7 @@ namespace MViewer.MrpJournal.ViewModels
             {
                 LogAnalyzerStatus = "Экспорт устройства в Excel...";
 
-                await Task.Run(() =>
+                await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                 {
                     SaveDataTableInExcel(_visibleTableRows.ToList());
                 });
