@@ -35,7 +35,7 @@ internal static class RegisterInt64
 {
     public static long[] ToArray(byte[] bytes)
     {
-        var longs = new long[(bytes.Length / 4) + 4];
+        var longs = new long[bytes.Length / 4];
         for (int i = 0; i < bytes.Length / 4; i++)
         {
             longs[i] = FromFourBytes(bytes.Skip(i * 4).Take(4).ToArray());
