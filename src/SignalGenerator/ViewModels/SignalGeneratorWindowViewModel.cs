@@ -1077,9 +1077,9 @@ public sealed class SignalGeneratorWindowViewModel : ViewModelBase, IDisposable
             Details = e.Message
         });
 
-        // After a rejection the whole history, successful entries included, is trimmed to 100.
-        // This is much tighter than the cap used for successful writes.
-        while (WriteHistory.Count > 100)
+        // After a rejection the whole history, successful entries included, is trimmed to
+        // MaxWriteHistoryItems, the same cap used for successful writes.
+        while (WriteHistory.Count > MaxWriteHistoryItems)
         {
             WriteHistory.RemoveAt(WriteHistory.Count - 1);
         }
