@@ -285,17 +285,17 @@ namespace MViewer.Классы.Пульт
             string defaultNameOverride = null)
         {
             var model = EnsureSimpleControlModel(descriptor, existing, x, y, signatureOverride, defaultNameOverride);
-            // Named widgets require a tag; a model without one is rejected even when it was just
-            // added to the panel's collection.
+            // Named widgets require a tag; a model without one is rejected, and one just added to
+            // the panel's collection is removed from it again.
             if (model?.Тэг == null)
             {
-                return null;
+                return DiscardNewModel(model, existing);
             }
 
             var view = viewBuilder(viewName, model);
             if (view == null)
             {
-                return null;
+                return DiscardNewModel(model, existing);
             }
 
             return new CreatedControl(model, view, descriptor);
@@ -324,7 +324,7 @@ namespace MViewer.Классы.Пульт
             var view = viewBuilder(model);
             if (view == null)
             {
-                return null;
+                return DiscardNewModel(model, existing);
             }
 
             afterCreate?.Invoke();
@@ -346,13 +346,13 @@ namespace MViewer.Классы.Пульт
             var model = EnsureSimpleControlModel(descriptor, existing, x, y);
             if (model?.Тэг == null)
             {
-                return null;
+                return DiscardNewModel(model, existing);
             }
 
             var view = viewBuilder(model.Тэг);
             if (view == null)
             {
-                return null;
+                return DiscardNewModel(model, existing);
             }
 
             afterCreate?.Invoke();
@@ -395,6 +395,16 @@ namespace MViewer.Классы.Пульт
             }
 
             return control;
+        }
+
+        private CreatedControl DiscardNewModel(Класс_контрола model, Класс_контрола existing)
+        {
+            if (model != null && existing == null)
+            {
+                _context.Controls.Remove(model);
+            }
+
+            return null;
         }
 
         private CreatedControl FinalizeCreatedControl(CreatedControl createdControl, ControlDescriptor descriptor)
