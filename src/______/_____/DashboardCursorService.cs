@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Media;
 
 namespace MViewer.Классы.Пульт;
 
@@ -31,10 +32,14 @@ public sealed class DashboardCursorService
             return;
         }
 
-        // Both branches reset the resize position, so a matched element only ever gets the hand
-        // cursor here.
+        // The resize position is recomputed from the pointer's place near the element's borders.
         _context.CurrentCursor = Позиция_курсора.Не_определён;
-        controlElement.Cursor = Cursors.Hand;
+        var position = e.GetPosition(controlElement);
+        var multiplier = GetBorderMultiplier(currentControl);
+        UpdateVerticalCursor(controlElement.ActualHeight, position.Y, multiplier);
+        UpdateHorizontalCursor(controlElement.ActualWidth, position.X, multiplier);
+        var angle = controlElement.RenderTransform is RotateTransform rotate ? rotate.Angle : 0.0;
+        ApplyCursor(controlElement, ((angle % 360.0) + 360.0) % 360.0);
     }
 
     /// <summary>
