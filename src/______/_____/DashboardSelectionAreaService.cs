@@ -91,12 +91,16 @@ namespace MViewer.Классы.Пульт
                 }
                 else
                 {
-                    size = delta;
+                    // A cursor that was at the area's start has crossed its far side, the start
+                    // point, which becomes the area's start.
+                    if (previousCursorPosition <= areaPosition)
+                        areaPosition += size;
+                    size = cursorPosition - areaPosition;
                 }
             }
             else
             {
-                size += delta;
+                size = previousCursorPosition > areaPosition ? delta : size + delta;
                 areaPosition = cursorPosition;
             }
         }

@@ -37,4 +37,47 @@ public class UndoRedoTests
         Вызвать("Кнопка_отменить_вернуть_действие", true);
         Assert.Equal((120.0, 20.0), (контрол.Позиция_x, контрол.Позиция_y));
     }
+
+    [Fact]
+    public void Новое_действие_после_отмены_не_повторяется_старым() => WpfLoadContext.Run(typeof(UndoRedoTests), nameof(Повтор_после_нового_перемещения));
+
+    private static void Повтор_после_нового_перемещения()
+    {
+        var пульт = new Пульт();
+        foreach (var поле in new[] { "ActionHistoryTextBox", "RedoActionHistoryTextBox" })
+            typeof(Пульт).GetField(поле, BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(пульт, new TextBox());
+        MainWindow.Окно_пульта = пульт;
+        Данные.Состояние_приложения = new Состояние { Редактирование_пульта = true };
+        var контрол = new Класс_контрола(Тип_контрола.Число) { Тэг = "Число 2", Позиция_x = 40, Позиция_y = 20, Выделенный = true };
+        Данные.Контролы_пульта = new ObservableCollection<Класс_контрола> { контрол };
+
+        void Вызвать(string метод, params object[] аргументы) =>
+            typeof(Пульт).GetMethod(метод, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(пульт, аргументы);
+        void Переместить(double x)
+        {
+            Вызвать("Позиция_x_контрола_GotFocus", null, null);
+            контрол.Позиция_x = x;
+            Вызвать("Позиция_x_контрола_LostFocus", null, null);
+        }
+        Переместить(120);
+        Вызвать("Кнопка_отменить_вернуть_действие", false);
+        Переместить(60);
+
+        // The move to 120 was undone before the move to 60, so there is nothing left to redo.
+        Вызвать("Кнопка_отменить_вернуть_действие", true);
+        Assert.Equal(60.0, контрол.Позиция_x);
+    }
+
+    [Fact]
+    public void Выделение_через_начальную_точку_влево_меряется_от_неё() => WpfLoadContext.Run(typeof(UndoRedoTests), nameof(Выделение_влево_за_начальную_точку));
+
+    private static void Выделение_влево_за_начальную_точку()
+    {
+        // One axis of a selection started at 100 and dragged right to 150, then left to 80.
+        var метод = typeof(DashboardSelectionAreaService).GetMethod("UpdateAreaSizeAndPosition", BindingFlags.Static | BindingFlags.NonPublic)!;
+        var аргументы = new object[] { 50.0, 100.0, 150.0, 80.0, 20.0 };
+        метод.Invoke(null, аргументы);
+        Assert.Equal((20.0, 80.0), ((double)аргументы[0], (double)аргументы[1]));
+    }
+
 }
