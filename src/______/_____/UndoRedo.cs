@@ -68,6 +68,10 @@ namespace MViewer.Классы.Пульт
         /// Буфер команд
         /// </summary>
         private static Stack<UndoRedo> _buffStack = new Stack<UndoRedo>();
+        /// <summary>
+        /// Set while Undo or Redo applies an entry
+        /// </summary>
+        private static bool s_applying;
 
         /// <summary>
         /// Создание действия для добавления в UndoStack
@@ -119,7 +123,12 @@ namespace MViewer.Классы.Пульт
                 // An action with no changed control adds nothing to the stack, but the history
                 // view is still refreshed.
                 if (actions.Count > 0)
+                {
                     _undoStack.Push(new UndoRedo(action, actions));
+                    // A step recorded while Undo or Redo applies an entry is part of that entry.
+                    if (!s_applying)
+                        _redoStack.Clear();
+                }
                 UndoRedoStackToPultView();
             }
         }
@@ -228,17 +237,22 @@ namespace MViewer.Классы.Пульт
                             // some. For other slots with no text the number is shown with an empty
                             // line.
                             if (undoTexts[0] == null)
+                            {
+                                _undoStack.Push(_buffStack.Pop());
                                 break;
-                            undoTexts[i] = " \"" + _buffStack.Peek()._actionControlls.Values.First().Last().GetControlLabel +
-                                  "\"(Тип: " + _buffStack.Peek()._actionControlls.Values.First().Last().GetControlType +
-                                  ")\n    " + _buffStack.Peek()._messageText;
+                            }
+                            undoTexts[i] = " \"" + _buffStack.Peek()._actionTabs.Keys.FirstOrDefault() +
+                                  "\"\n    " + _buffStack.Peek()._messageText;
                             _undoStack.Push(_buffStack.Pop());
 
                             break;
                         case "Удаление вкладки":
-                            undoTexts[i] = " \"" + _buffStack.Peek()._actionControlls.Values.First().Last().GetControlLabel +
-                                  "\"(Тип: " + _buffStack.Peek()._actionControlls.Values.First().Last().GetControlType +
-                                  ")\n    " + _buffStack.Peek()._messageText;
+                            undoTexts[i] = " \"" + _buffStack.Peek()._actionTabs.Keys.FirstOrDefault() +
+                                  "\"\n    " + _buffStack.Peek()._messageText;
+                            _undoStack.Push(_buffStack.Pop());
+                            break;
+                        default:
+                            undoTexts[i] = " " + _buffStack.Peek()._messageText;
                             _undoStack.Push(_buffStack.Pop());
                             break;
                     }
@@ -351,15 +365,17 @@ namespace MViewer.Классы.Пульт
                         break;
 
                     case "Создание вкладки":
-                        redoTexts[i] = " \"" + _buffStack.Peek()._actionControlls.Values.First().Last().GetControlLabel +
-                                  "\"(Тип: " + _buffStack.Peek()._actionControlls.Values.First().Last().GetControlType +
-                              ")\n  " + _buffStack.Peek()._messageText;
+                        redoTexts[i] = " \"" + _buffStack.Peek()._actionTabs.Keys.FirstOrDefault() +
+                              "\"\n  " + _buffStack.Peek()._messageText;
                         _redoStack.Push(_buffStack.Pop());
                         break;
                     case "Удаление вкладки":
-                        redoTexts[i] = " \"" + _buffStack.Peek()._actionControlls.Values.First().Last().GetControlLabel +
-                                  "\"(Тип: " + _buffStack.Peek()._actionControlls.Values.First().Last().GetControlType +
-                                  ")\n  " + _buffStack.Peek()._messageText;
+                        redoTexts[i] = " \"" + _buffStack.Peek()._actionTabs.Keys.FirstOrDefault() +
+                                  "\"\n  " + _buffStack.Peek()._messageText;
+                        _redoStack.Push(_buffStack.Pop());
+                        break;
+                    default:
+                        redoTexts[i] = " " + _buffStack.Peek()._messageText;
                         _redoStack.Push(_buffStack.Pop());
                         break;
                 }
@@ -396,7 +412,11 @@ namespace MViewer.Классы.Пульт
                         actions.Add(control.Header.ToString(), GetControlParameters(action, control, tabLocationIndex, tab, lastHeaderTab, tabControl_ChangePosition, targetIndex, newHeaderTab));
                 }
                 if (actions.Count >= 0)
+                {
                     _undoStack.Push(new UndoRedo(action, null, actions));
+                    if (!s_applying)
+                        _redoStack.Clear();
+                }
             }
             UndoRedoStackToPultView();
         }
@@ -540,7 +560,16 @@ namespace MViewer.Классы.Пульт
             // Undo pops the newest entry. Work applies the stored old values, and for create or
             // delete entries it performs the opposite action.
             UndoRedo x = _undoStack.Pop();
-            x.Work();
+            bool applying = s_applying;
+            s_applying = true;
+            try
+            {
+                x.Work();
+            }
+            finally
+            {
+                s_applying = applying;
+            }
             // Work has already run, so the flag only affects the following Work on this entry,
             // which is its redo.
             x.undone = true;
@@ -566,7 +595,15 @@ namespace MViewer.Классы.Пульт
                 return "Невозможно возвратить действие, стек пуст";
 
             UndoRedo y = _redoStack.Pop();
-            y.Work();
+            s_applying = true;
+            try
+            {
+                y.Work();
+            }
+            finally
+            {
+                s_applying = false;
+            }
             // After a redo the entry goes back on the undo stack unchanged, and its flipped type
             // or swapped values make the next undo reverse it again.
             _undoStack.Push(y);
@@ -698,10 +735,11 @@ namespace MViewer.Классы.Пульт
                     var TabClassItem = (TabClass)_actionTabs.First().Value.First(p => p.Name == "tab").TabClassItem;
                     MainWindow.Окно_пульта.Добавление_вкладки_на_форму(h,TabControlItems, i, g, TabClassItem);
                     // Restoring a tab also pops one more undo when the newest undo entry is a
-                    // control deletion, so controls deleted along with the tab come back in the
-                    // same step. Undo then pushes this entry to the redo stack first and the tab
-                    // entry after it.
-                    if (_undoStack.Count > 0 && _undoStack.First()._actionType == TypeAction.DeleteControl)
+                    // deletion of controls of this tab, so controls deleted along with the tab
+                    // come back in the same step. Undo then pushes this entry to the redo stack
+                    // first and the tab entry after it.
+                    if (_undoStack.Count > 0 && _undoStack.First()._actionType == TypeAction.DeleteControl
+                        && _undoStack.First()._actionControlls.Values.All(p => ((Класс_контрола)p.First().GetOld).TabGuid == TabClassItem?.Guid))
                         Undo();
                     // The type flips back to NewTab, so the next Work removes the tab again.
                     _actionType = TypeAction.NewTab;
@@ -736,14 +774,13 @@ namespace MViewer.Классы.Пульт
                     // false again.
                     if (undone)
                     {
-                        TargetIndex = _actionTabs.First().Value.First(p => p.Name == "tab").TargetIndex;
-                        TabLocationIndex_2 = _actionTabs.First().Value.First(p => p.Name == "tab").TabLocationIndex;
+                        TargetIndex = _actionTabs.First().Value.First(p => p.Name == "tab").TabLocationIndex;
+                        TabLocationIndex_2 = _actionTabs.First().Value.First(p => p.Name == "tab").TargetIndex;
                         undone = false;
                     }
 
-                    // The tab moves between the stored TargetIndex and TabLocationIndex. Both
-                    // indexes are read again from the same parameter, so undo and redo pass
-                    // identical arguments.
+                    // The tab moves between the stored TargetIndex and TabLocationIndex. On redo
+                    // the two indexes are swapped, so the move is applied in the other direction.
                     MainWindow.Окно_пульта.ChangePositionTabItem(TabItem, TabControl, TargetIndex, TabLocationIndex_2);
                     break;
             }
