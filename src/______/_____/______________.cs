@@ -1272,8 +1272,8 @@ namespace MViewer.Классы.Пульт
             }
             // Rows on this sheet: full 65534 on every sheet but the last, otherwise the remainder.
             // Example: 70000 points give 2 sheets, 65534 rows then 4466; exactly 65534 points give
-            // remainder 0 on the single last sheet, so no rows are written for that list.
-            return номер_листа != (Количество_листов - 1) && точки.Count >= Максимум_строк_на_листе ? Максимум_строк_на_листе : точки.Count % Максимум_строк_на_листе;
+            // a full last sheet of 65534 rows.
+            return номер_листа != (Количество_листов - 1) && точки.Count >= Максимум_строк_на_листе ? Максимум_строк_на_листе : (точки.Count > 0 && точки.Count % Максимум_строк_на_листе == 0 ? Максимум_строк_на_листе : точки.Count % Максимум_строк_на_листе);
         }
 
         private void Сохранение_точек_в_цикле(List<DataPoint> точки, List<Класс_параметра_пульта> Параметры_с_точками, int номер_листа, HSSFWorkbook Книга, ref bool График_сохранён, int Максимум_строк_на_листе, int Количество_строк, HSSFSheet Лист, int j)
@@ -1415,7 +1415,7 @@ namespace MViewer.Классы.Пульт
                 return;
             }
             var стиль_времени_точки = Стиль_столбца_время_значение(Книга, "HH:mm:ss.000");
-            var стиль_значения_точки = Стиль_столбца_время_значение(Книга, "#,#####");
+            var стиль_значения_точки = Стиль_столбца_время_значение(Книга, "0.#####");
             for (var i = 0; i < Точки.Count; i++)
             {
                 var значение = Точки[i];

@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
+using OxyPlot;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Пульт;
 using Xunit;
@@ -80,4 +81,14 @@ public class UndoRedoTests
         Assert.Equal((20.0, 80.0), ((double)аргументы[0], (double)аргументы[1]));
     }
 
+    [Fact]
+    public void Полный_последний_лист_экспорта_графика_заполняется() => WpfLoadContext.Run(typeof(UndoRedoTests), nameof(Строки_полного_последнего_листа));
+
+    private static void Строки_полного_последнего_листа()
+    {
+        var точки = Enumerable.Range(0, 65534).Select(i => new DataPoint(i, i)).ToList();
+        var строки = typeof(Класс_контрола).GetMethod("Количество_строк_в_таблице", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .Invoke(new Класс_контрола(Тип_контрола.Число), new object[] { 0, 65534, точки, 1 });
+        Assert.Equal(65534, строки);
+    }
 }
