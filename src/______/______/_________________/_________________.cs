@@ -249,7 +249,7 @@ namespace MViewer.Классы.Журнал.Журнал_устройства
             Совместно = false;
             Параметр_события = null;
             if (Значение != null)
-                Значение.Текущий_элемент = Время.ToString() + "." + Миллисекунды.ToString();
+                Значение.Текущий_элемент = Время.ToString() + (Время.ToString().Contains(".") ? "" : "." + Миллисекунды.ToString("000"));
         }
         private void Пустое_значение_параметра()
         {
@@ -302,8 +302,8 @@ namespace MViewer.Классы.Журнал.Журнал_устройства
         }
         /// <summary>
         /// Adds milliseconds only when the time text has no fractional part; e.g. 00:00:05 with 7
-        /// ms gives "00:00:05.007". This format pads to three digits, unlike the timer switch above
-        /// which does not.
+        /// ms gives "00:00:05.007". This format pads to three digits, as the timer switch above
+        /// does.
         /// </summary>
         private void Установить_значение_события_Время()
         {
