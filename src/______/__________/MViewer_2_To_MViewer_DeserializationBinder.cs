@@ -96,6 +96,8 @@ namespace MViewer.Классы.Приложение
         {
             if (assemblyName.Contains("MViewer")) assemblyName = Assembly.GetExecutingAssembly().FullName;
             if (typeName.Contains("MViewer_2")) typeName = NewTypeName(typeName);
+            if (typeName == typeof(ObservableCollection<Parameter>).ToString()) return typeof(ObservableCollection<Parameter>);
+            if (typeName == typeof(ObservableCollection<string>).ToString()) return typeof(ObservableCollection<string>);
             Type _typeObject = Type.GetType(String.Format("{0}, {1}", typeName, assemblyName));
             return _typeObject;
         }

@@ -31,6 +31,16 @@ public class ProjectFileTests
         Assert.True(ошибка);
     }
 
+    [Fact]
+    public void Коллекции_проекта_MViewer_2_находят_свой_тип() => WpfLoadContext.Run(typeof(ProjectFileTests), nameof(Коллекции_MViewer_2));
+
+    private static void Коллекции_MViewer_2()
+    {
+        var binder = new MViewer_2_To_MViewer_DeserializationBinder();
+        Assert.Equal(typeof(ObservableCollection<Parameter>), binder.BindToType("MViewer_2, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null", "MViewer_2.Параметр_коллекция"));
+        Assert.Equal(typeof(ObservableCollection<string>), binder.BindToType("MViewer_2, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null", "MViewer_2.Стринг_коллекция"));
+    }
+
     private static void Сохранение_и_открытие()
     {
         var окно = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));
