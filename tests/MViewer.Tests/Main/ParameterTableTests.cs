@@ -24,6 +24,20 @@ public class ParameterTableTests
     [Fact]
     public void Дробная_правка_с_точкой_пишется_с_учётом_коэффициента() => WpfLoadContext.Run(typeof(ParameterTableTests), nameof(Дробная_запись));
 
+    [Fact]
+    public void Предел_UINT32_выше_int_показывается_в_HEX_и_BIN_без_искажения() => WpfLoadContext.Run(typeof(ParameterTableTests), nameof(Предел_UINT32));
+
+    private static void Предел_UINT32()
+    {
+        var счётчик = Параметр("101", "UINT32", 0, 4294967295);
+        счётчик.Вид.Текущий_элемент = "HEX";
+        счётчик.UpdateByTypeAndFormat();
+        Assert.Equal("0xFFFFFFFF", счётчик.DisplayedMaxValue);
+        счётчик.Вид.Текущий_элемент = "BIN";
+        счётчик.UpdateByTypeAndFormat();
+        Assert.Equal(string.Join(" ", Enumerable.Repeat("1111", 8)), счётчик.DisplayedMaxValue);
+    }
+
     private static Parameter Параметр(string адрес, string формат, double мин = double.NaN, double макс = double.NaN)
     {
         var параметр = new Parameter(формат, формат, 0) { Адрес = адрес, Мин = мин, Макс = макс };

@@ -599,7 +599,7 @@ namespace MViewer.Классы.Устройство.Параметр
                         result = ((int)value).ToString("X");
                         break;
                     case string format when format.Contains("INT32"):
-                        result = ((int)value).ToString("X");
+                        result = unchecked((int)(long)value).ToString("X");
                         break;
                     case "STR":
                     case "UNION":
@@ -665,7 +665,7 @@ namespace MViewer.Классы.Устройство.Параметр
                 {
                     case "FLOAT": return ToBinaryGrouped((float)value, 32);
                     case string format when format.Contains("INT16"): return ToBinaryGrouped((int)value, 16);
-                    case string format when format.Contains("INT32"): return ToBinaryGrouped((int)value, 32);
+                    case string format when format.Contains("INT32"): return ToBinaryGrouped(unchecked((int)(long)value), 32);
 
                     case "STR":
                     case "UNION":
