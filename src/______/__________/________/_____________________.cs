@@ -36,7 +36,7 @@ namespace MViewer.Классы.Устройство.Параметр
             {
                 // The reference check suppresses the notice when the same instance is assigned
                 // again; changes inside the instance do not go through here.
-                if (_format != value)
+                if (!object.ReferenceEquals(_format, value))
                 {
                     _format = value;
                     this.RaisePropertyChanged(nameof(Формат));
@@ -50,7 +50,7 @@ namespace MViewer.Классы.Устройство.Параметр
             set
             {
                 // As with Формат, only a different instance raises the change notice.
-                if (_value != value)
+                if (!object.ReferenceEquals(_value, value))
                 {
                     _value = value;
                     this.RaisePropertyChanged(nameof(Значение));
