@@ -340,6 +340,7 @@ namespace MViewer.Классы.Карта_сети
             }
             Выделить_элемент_в_дереве();
             первоначальная_позиция = аргументы_мыши.GetPosition(поле_карты);
+            Элемент?.CaptureMouse();
         }
         /// <summary>
         /// Перемещение устройства
@@ -347,6 +348,11 @@ namespace MViewer.Классы.Карта_сети
         private void Элемент_MouseMove(object sender, MouseEventArgs e)
         {
             if (e == null || e.LeftButton != MouseButtonState.Pressed)
+            {
+                Элемент?.ReleaseMouseCapture();
+                return;
+            }
+            if (Элемент == null || !Элемент.IsMouseCaptured)
             {
                 return;
             }
