@@ -181,6 +181,7 @@ namespace MViewer.Классы.Пользователи
             RijndaelCipher.Mode = CipherMode.CBC;
             RijndaelCipher.Padding = PaddingMode.PKCS7;
             RijndaelCipher.Key = Encoding.UTF8.GetBytes(("KEY_PLACEHOLDER").PadLeft(16));
+            RijndaelCipher.IV = new byte[16];
             ICryptoTransform cTransform = RijndaelCipher.CreateEncryptor();
             byte[] теск = Encoding.UTF8.GetBytes(пароль);
             byte[] result = cTransform.TransformFinalBlock(теск, 0, теск.Length);
