@@ -290,6 +290,7 @@ namespace MViewer
             {
                 System.Windows.MessageBox.Show("Произошла ошибка при сохранении файла \"" + fileName.Split('\\').Last() + "\":\n\n" + exception.Message, "Сохранение проекта", MessageBoxButton.OK, MessageBoxImage.Warning);
                 Logger.Warn($"Произошла ошибка при сохранении файла {fileName} :\n{exception.Message}");
+                createDevice = true;
             }
 
             if (Таймер_сохранение_проекта != null) Таймер_сохранение_проекта.Enabled = true;

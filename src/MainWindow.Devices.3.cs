@@ -55,7 +55,7 @@ namespace MViewer {
 			if (string.IsNullOrWhiteSpace(fileName) || parameters == null || parameters.Count == 0)
 				return;
 
-			using (var fs = new System.IO.FileStream(fileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write)) {
+			using (var fs = new System.IO.FileStream(fileName, System.IO.FileMode.Create, System.IO.FileAccess.Write)) {
 				var sheet = (HSSFSheet)workbook.GetSheetAt(0);
 				var cellForHeadStyle = CommonRowCellStyle(ref workbook);
 				var cellForStringStyle = CommonRowCellStyle(ref workbook);

@@ -479,6 +479,7 @@ namespace MViewer
             catch (Exception exception)
             {
                 Logger.Error($"Не удалось заполнить сохраняемые данные. Ошибка: {exception}");
+                throw;
             }
         }
         

@@ -374,7 +374,7 @@ namespace MViewer.Классы.Сonstructors
                 return;
             }
 
-            using (var fs = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Write))
+            using (var fs = new FileStream(fileName, FileMode.Create, FileAccess.Write))
             {
                 var sheet = (HSSFSheet)workbook.GetSheetAt(0);
                 var style = CommonRowCellStyle(ref workbook);
@@ -700,8 +700,8 @@ namespace MViewer.Классы.Сonstructors
 
         /// <summary>
         /// Each save starts from a fresh Сохранение. When Создание_проекта is true, defaults are
-        /// stored instead of the current state. Errors are only logged, so serialization then
-        /// proceeds with whatever was filled.
+        /// stored instead of the current state. Errors are logged and passed on to the caller, so
+        /// nothing is serialized.
         /// </summary>
         private static void FillSavedData(bool Создание_проекта)
         {
@@ -722,6 +722,7 @@ namespace MViewer.Классы.Сonstructors
             catch (Exception ex)
             {
                 Logger.Error($"Не удалось заполнить сохраняемые данные. Ошибка: {ex}");
+                throw;
             }
         }
         
@@ -796,6 +797,8 @@ namespace MViewer.Классы.Сonstructors
                 catch (Exception ex)
                 {
                     Logger.Error($"Не удалось сериализовать данные. Ошибка: {ex}");
+                    if (!createDevice)
+                        throw;
                 }
             }
             else
@@ -846,9 +849,9 @@ namespace MViewer.Классы.Сonstructors
             }
             finally
             {
-                // Состояние_приложения is dereferenced here without the null check used at the
-                // start of the method.
-                Данные.Состояние_приложения.Открытие_сохранение_проекта = false;
+                // Состояние_приложения is checked for null here, as at the start of the method.
+                if (Данные.Состояние_приложения != null)
+                    Данные.Состояние_приложения.Открытие_сохранение_проекта = false;
             }
         }
         #endregion
