@@ -5,6 +5,7 @@ using NPOI.SS.UserModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 
@@ -19,8 +20,8 @@ namespace MViewer.Классы.Сonstructors
     {
         private static void Удалить_лишние_символы_из_строки_MexBIOS(ref string строка_значения)
         {
-            // Dots become commas so double.TryParse accepts the decimal under a comma-decimal
-            // culture. The Cyrillic "х" becomes a Latin "x" so a "0х" prefix is still seen as hex.
+            // Dots become commas, the decimal separator the parse below takes. The Cyrillic "х"
+            // becomes a Latin "x" so a "0х" prefix is still seen as hex.
             // Null input yields an empty string.
             строка_значения = MexBiosTextHelperService.Строка_без_пробелов_и_переносов(строка_значения)?.Replace(".", ",").Replace("х", "x") ?? "";
             // Everything from the first colon onward is dropped, so only the value before it is
@@ -45,7 +46,7 @@ namespace MViewer.Классы.Сonstructors
             }
             else
             {
-                if (double.TryParse(строка_значения, out double result_double))
+                if (double.TryParse(строка_значения, NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = ",", NumberGroupSeparator = " " }, out double result_double))
                     return result_double;
             }
             return double.NaN;

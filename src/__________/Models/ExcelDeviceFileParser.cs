@@ -348,7 +348,7 @@ namespace MViewer.Устройства.Models
             if (text is null)
                 return 0;
 
-            double.TryParse(text.Replace(".", ","), out var value);
+            double.TryParse(text.Replace(".", ","), NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," }, out var value);
             return value;
         }
 

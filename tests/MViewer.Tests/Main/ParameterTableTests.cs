@@ -38,6 +38,27 @@ public class ParameterTableTests
         Assert.Equal(string.Join(" ", Enumerable.Repeat("1111", 8)), счётчик.DisplayedMaxValue);
     }
 
+    [Fact]
+    public void Строка_Excel_с_0_в_столбце_скрытия_даёт_полный_параметр() => WpfLoadContext.Run(typeof(ParameterTableTests), nameof(Строка_Excel));
+
+    private static void Строка_Excel()
+    {
+        var строка = new HSSFWorkbook().CreateSheet().CreateRow(1);
+        string[] ячейки = { "1.1", "Ток", "", "А", "INT16", "DEC", "100" };
+        for (int i = 0; i < ячейки.Length; i++) строка.CreateCell(i).SetCellValue(ячейки[i]);
+        строка.CreateCell(15).SetCellValue("0");
+        var параметр = ExcelDeviceFileParser.CreateParameter(new ObservableCollection<Parameter>(), строка);
+        Assert.Equal(("Ток", "1.1", "100"), (параметр.Название, параметр.Тэг, параметр.Адрес));
+    }
+
+    [Fact]
+    public void Дробный_предел_текстом_из_Excel_читается_с_дробной_частью()
+    {
+        var ячейка = new HSSFWorkbook().CreateSheet().CreateRow(1).CreateCell(8);
+        ячейка.SetCellValue("1.5");
+        Assert.Equal(1.5, ExcelDeviceFileParser.GetDecimalCellValue(ячейка));
+    }
+
     private static Parameter Параметр(string адрес, string формат, double мин = double.NaN, double макс = double.NaN)
     {
         var параметр = new Parameter(формат, формат, 0) { Адрес = адрес, Мин = мин, Макс = макс };
