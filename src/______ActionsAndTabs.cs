@@ -24,10 +24,9 @@ public partial class Пульт
             var контрол_пульта = контрол?.Тэг is not null ? Найденный_контрол_по_тэгу(контрол.Тэг) : null;
             if (контрол_пульта is null)
             {
-                // A control whose tag is missing or not found on screen ends the whole handler, so
-                // no later hotkeys and none of the editing keys below are processed for this key
-                // press.
-                return;
+                // A control whose tag is missing or not found on screen is skipped; later hotkeys
+                // and the editing keys below are still processed for this key press.
+                continue;
             }
             if (контрол.KeyShortcut is not null && контрол.KeyShortcut == e.Key && контрол.IsUseKeyShortCut)
             {
@@ -76,9 +75,9 @@ public partial class Пульт
             var контрол_пульта = контрол?.Тэг is not null ? Найденный_контрол_по_тэгу(контрол.Тэг) : null;
             if (контрол_пульта is null)
             {
-                // Same early exit as in PreviewKeyDown; keep both handlers consistent so every
+                // Same skip as in PreviewKeyDown; keep both handlers consistent so every
                 // synthetic press gets its release.
-                return;
+                continue;
             }
             if (контрол.KeyShortcut is not null && контрол.KeyShortcut == e.Key && контрол.IsUseKeyShortCut)
             {
@@ -291,20 +290,6 @@ public partial class Пульт
             return;
         }
 
-        // проверка и удаление контролов на удаляемой вкладке
-        if (!Удаление_контролов_на_вкладке())
-        {
-            return;
-        }
-
-        // UndoRedo
-        if (!callUndoRedo)
-        {
-            _undoRedoService.RegisterDeleteTab((TabItem)Вкладки_пульта.SelectedItem,
-                                               Вкладки_пульта.Items.IndexOf(Вкладки_пульта.SelectedItem),
-                                               _selectTab!);
-        }
-
         // удаление выбранной вкладки(при автоматическом удалении выбираем по названию)
         if (deleteTabItem is not null)
         {
@@ -319,10 +304,24 @@ public partial class Пульт
             }
         }
 
+        // проверка и удаление контролов на удаляемой вкладке
+        if (!Удаление_контролов_на_вкладке())
+        {
+            return;
+        }
+
+        // UndoRedo
+        if (!callUndoRedo)
+        {
+            _undoRedoService.RegisterDeleteTab((TabItem)Вкладки_пульта.SelectedItem,
+                                               Вкладки_пульта.Items.IndexOf(Вкладки_пульта.SelectedItem),
+                                               _selectTab!);
+        }
+
         LogService.Logger.Info($"С пульта удалена вкладка \"{((TabItem)Вкладки_пульта.SelectedItem).Header}\"");
 
         // _selectTab is assumed to be the TabClass of the selected TabItem; the name-based
-        // reselection above changes only the TabItem, not _selectTab.
+        // reselection above raises SelectionChanged, which updates _selectTab as well.
         int removeNumber = _selectTab!.Number;
         _tabs!.Remove(_selectTab);
         foreach (var tab in _tabs!)
