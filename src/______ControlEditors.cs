@@ -366,19 +366,23 @@ namespace MViewer
             });
         }
 
+        private Классы.Пульт.Класс_контрола _останавливаемый_контрол;
+
         /// <summary>
-        /// Reports whether any other control still reads this parameter. The current control is
-        /// excluded by its tag, and so are controls with a blank tag.
+        /// Reports whether any other control still reads this parameter. The control whose reading
+        /// is being stopped, or else the current control, is excluded by its tag, and so are
+        /// controls with a blank tag.
         /// </summary>
         private bool Применено_чтение_параметра(
             Классы.Устройство.Параметр.Parameter параметр)
         {
             var контролы = Классы.Приложение.Данные.Контролы_пульта;
-            var тэг = Классы.Приложение.Данные.Текущий_контрол?.Тэг;
+            var исключаемый = _останавливаемый_контрол ?? Классы.Приложение.Данные.Текущий_контрол;
+            var тэг = исключаемый?.Тэг;
 
-            // With no current control or no control list, this reports "not used". The caller then
-            // stops reading the parameter even if other controls share it.
-            if (контролы == null || тэг == null)
+            // With no control list, this reports "not used". The caller then stops reading the
+            // parameter.
+            if (контролы == null)
                 return false;
 
             return контролы.Any(контрол =>
@@ -386,7 +390,8 @@ namespace MViewer
                 var параметры = контрол?.Параметры_контрола;
                 return параметры != null
                     && !string.IsNullOrWhiteSpace(контрол.Тэг)
-                    && контрол.Тэг != тэг
+                    && контрол != исключаемый
+                    && (тэг == null || контрол.Тэг != тэг)
                     && Среди_параметров_контрола_обнаружено_применение_чтения_параметра(
                         параметры, параметр);
             });
@@ -566,8 +571,17 @@ namespace MViewer
                 LogService.Logger.Debug(
                     $"Попытка остановить обновление параметров контрола пульта \"{кнопка.Наименование}\"");
 
-                Остановить_чтение_параметров_контрола(кнопка);
-                Остановить_чтение_фазового_портрета(кнопка);
+                var прежний_контрол = _останавливаемый_контрол;
+                _останавливаемый_контрол = кнопка;
+                try
+                {
+                    Остановить_чтение_параметров_контрола(кнопка);
+                    Остановить_чтение_фазового_портрета(кнопка);
+                }
+                finally
+                {
+                    _останавливаемый_контрол = прежний_контрол;
+                }
             }
             else
                 LogService.Logger.Debug("Не удалось остановить обновление параметров контрола");
@@ -651,9 +665,8 @@ namespace MViewer
                 return;
             }
 
-            // This must run before the reset below. The check for other users excludes the current
-            // control by its tag. Once Текущий_контрол is null, that check reports "not used" and
-            // stops reading parameters that other controls still share.
+            // This runs before the reset below. The check for other users excludes the control
+            // being stopped by its tag, so parameters that other controls share keep being read.
             Остановить_обновление_параметров_контрола(контрол_пульта);
 
             Сбросить_настройки_текущего_контрола();
