@@ -7,6 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Threading;
 
 namespace MViewer
@@ -118,7 +119,10 @@ namespace MViewer
             if (!(sender is TreeView treeView))
                 return;
 
-            var container = ItemsControl.ContainerFromElement(treeView, e.OriginalSource as DependencyObject) as TreeViewItem;
+            DependencyObject current = e.OriginalSource as DependencyObject;
+            while (current != null && !(current is TreeViewItem) && !ReferenceEquals(current, treeView))
+                current = current is Visual ? VisualTreeHelper.GetParent(current) : LogicalTreeHelper.GetParent(current);
+            var container = current as TreeViewItem;
             if (!(container?.DataContext is ControlTreeNode node) || node.Kind != ControlTreeNodeKind.Control || node.Control == null)
                 return;
 
