@@ -1180,7 +1180,7 @@ namespace MViewer
             // to the workbook that created it.
             СolumnStyleWithTime = CreateColumnStyle(workBook, "HH:mm:ss.000");
             ColumnStyleWithNum = CreateColumnStyle(workBook, "#", true);
-            СolumnStyleWithFloat = CreateColumnStyle(workBook, "0,00000", true);
+            СolumnStyleWithFloat = CreateColumnStyle(workBook, "0.00000", true);
 
             var countOfSheets = GetCountSheetsWithValues(longestPoints.Count, 65534);
             PackingLinesInXLS(out chartIsSave, countOfSheets, workBook, linesWithDots, 65534, isOscilloscope);
