@@ -213,7 +213,7 @@ namespace MViewer.Устройства.Models
             var parameter = new Классы.Устройство.Параметр.Parameter();
 
             var temp = row.GetCell(15);
-            if (temp != null && !string.IsNullOrWhiteSpace(GetStringCellValue(temp)))
+            if (temp != null && !IsNoHide(temp))
                 return parameter;
 
             if (row.GetCell(0) is not { } readCell)

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
 using System.Reflection;
@@ -9,6 +10,8 @@ using MViewer.Классы.Приложение;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
 using MViewer.Tests.Protocols;
+using MViewer.Устройства.Models;
+using NPOI.HSSF.UserModel;
 using Xunit;
 
 namespace MViewer.Tests.Main;
