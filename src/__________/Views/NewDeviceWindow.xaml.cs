@@ -54,7 +54,11 @@ public partial class NewDeviceWindow : ViewerWindow
         MessageBus.Current
             .Listen<Устройство>("OnDeviceRefreshed")
             .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(device => Visibility = device != null ? Visibility.Hidden : Visibility.Visible);
+            .Subscribe(device =>
+            {
+                Visibility = device != null ? Visibility.Hidden : Visibility.Visible;
+                if (device != null) UpdateCurrentDevice();
+            });
         
         // The device file list is rescanned on every activation, so files added while the dialog
         // was away appear.
@@ -84,7 +88,7 @@ public partial class NewDeviceWindow : ViewerWindow
             // Only a match belonging to the device being replaced is rebound; a full parameter of
             // that device with no same-named counterpart is removed, and anything else is a group
             // whose children are searched.
-            if (найденный_параметр is { Номер_устройства: var индекс_устройства } && индекс_устройства == Приложение.Индекс_обновляемого_устройства)
+            if (найденный_параметр != null && ветка.Параметр.Номер_устройства == Приложение.Индекс_обновляемого_устройства)
                 Присвоить_ветке_тэг_найденного_параметра(ветка, найденный_параметр);
             else if (ветка.Параметр.Полный_параметр == Visibility.Visible && ветка.Параметр.Номер_устройства == Приложение.Индекс_обновляемого_устройства)
                 Удалить_ветку(Дерево, ref i);
