@@ -231,6 +231,15 @@ namespace MViewer
 			if (client == null || string.IsNullOrWhiteSpace(Данные.Обновление_программы.Папка_на_рабочем_столе))
 				return;
 
+			if (e != null && (e.Error != null || e.Cancelled))
+			{
+				client.DownloadProgressChanged -= DownloadProgressChanged;
+				client.DownloadFileCompleted -= DownloadFileCompleted;
+				Logger.Error($"Не удалось загрузить обновление. Ошибка: {e.Error}");
+				MessageBox.Show("Не удалось загрузить обновление", "Обновление MViewer", MessageBoxButton.OK, MessageBoxImage.Error);
+				return;
+			}
+
 			if (скачивание_setup)
 			{
 				Скачивание_setup_завершено(client);
