@@ -1027,10 +1027,10 @@ namespace MViewer
 
             try
             {
-                // The archive is written beside the folder, named after it with .rar added.
-                using (Stream stream = File.OpenWrite(каталог + ".rar"))
+                // The archive is written beside the folder, named after it with .zip added.
+                using (Stream stream = File.OpenWrite(каталог + ".zip"))
                 {
-                    using (IWriter writer = WriterFactory.Open(stream, ArchiveType.Rar, new WriterOptions(CompressionType.Deflate)))
+                    using (IWriter writer = WriterFactory.Open(stream, ArchiveType.Zip, new WriterOptions(CompressionType.Deflate)))
                         writer.WriteAll(каталог, "*", SearchOption.AllDirectories);
                 }
             }
