@@ -685,6 +685,10 @@ namespace MViewer
                 !текст_кода_до_каретки.Contains("[" + метка))
                 return null;
 
+            // Overlapping markers, as in "[*].", leave no name between them.
+            if (текст_кода_до_каретки.LastIndexOf(метка + "]") < текст_кода_до_каретки.LastIndexOf("[" + метка) + 2)
+                return null;
+
             string текст = текст_кода_до_каретки.
                 Remove(текст_кода_до_каретки.LastIndexOf(метка + "]")).
                 Remove(0, текст_кода_до_каретки.LastIndexOf("[" + метка) + 2).
