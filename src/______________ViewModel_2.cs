@@ -1091,9 +1091,14 @@ namespace MViewer
                         // this thread.
                         конструктор.Invoke(объект, null);
                     }
+                    catch (Exception ex) when (!(ex is ThreadAbortException))
+                    {
+                        Logger.Error($"Ошибка при выполнении программы. Ошибка: {ex}");
+                    }
                     finally
                     {
-                        объект?.Dispose();
+                        try { объект?.Dispose(); }
+                        catch (Exception ex) { Logger.Error($"Ошибка при выполнении программы. Ошибка: {ex}"); }
                         объект = null;
 
                         // Runs on this thread, not the UI thread, when the constructor returns,
