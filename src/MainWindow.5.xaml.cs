@@ -191,6 +191,7 @@ namespace MViewer
             catch (Exception exception)
             {
                 Logger.Error($"Не удалось сериализовать данные. Ошибка: {exception}");
+                createDevice = true;
             }
         }
         private void Сохранить_размеры_окна()
@@ -289,6 +290,7 @@ namespace MViewer
             {
                 System.Windows.MessageBox.Show("Произошла ошибка при сохранении файла \"" + fileName.Split('\\').Last() + "\":\n\n" + exception.Message, "Сохранение проекта", MessageBoxButton.OK, MessageBoxImage.Warning);
                 Logger.Warn($"Произошла ошибка при сохранении файла {fileName} :\n{exception.Message}");
+                createDevice = true;
             }
 
             if (Таймер_сохранение_проекта != null) Таймер_сохранение_проекта.Enabled = true;

@@ -18,6 +18,29 @@ public class ProjectFileTests
     [Fact]
     public void Проект_из_двух_устройств_с_пультом_сохраняется_и_открывается() => WpfLoadContext.Run(typeof(ProjectFileTests), nameof(Сохранение_и_открытие));
 
+    [Fact]
+    public void Несохранённый_проект_помечается_ошибкой() => WpfLoadContext.Run(typeof(ProjectFileTests), nameof(Сохранение_в_отсутствующую_папку));
+
+    private static void Сохранение_в_отсутствующую_папку()
+    {
+        var окно = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));
+        Данные.Устройства = new ObservableCollection<Устройство> { new("Привод") { Параметры = new ObservableCollection<Parameter> { new("Ток", "I", 0) } } };
+        // The folder does not exist, so nothing can be written; the flag tells the caller.
+        bool ошибка = false;
+        окно.SaveData(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "Проект.mv"), ref ошибка);
+        Assert.True(ошибка);
+    }
+
+    [Fact]
+    public void Коллекции_проекта_MViewer_2_находят_свой_тип() => WpfLoadContext.Run(typeof(ProjectFileTests), nameof(Коллекции_MViewer_2));
+
+    private static void Коллекции_MViewer_2()
+    {
+        var binder = new MViewer_2_To_MViewer_DeserializationBinder();
+        Assert.Equal(typeof(ObservableCollection<Parameter>), binder.BindToType("MViewer_2, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null", "MViewer_2.Параметр_коллекция"));
+        Assert.Equal(typeof(ObservableCollection<string>), binder.BindToType("MViewer_2, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null", "MViewer_2.Стринг_коллекция"));
+    }
+
     private static void Сохранение_и_открытие()
     {
         var окно = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));

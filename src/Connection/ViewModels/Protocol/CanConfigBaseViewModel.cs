@@ -87,12 +87,13 @@ public abstract class CanConfigBaseViewModel : ReactiveValidationObject, IViewMo
     [Reactive]
     public bool IsExtendedId { get; set; }
 
+    [Reactive]
     public ITransportViewModel SelectedTransport { get; set; }
 
     public CanConfigModel Model { get; }
     IProtocolModel IReadOnlyViewModel<IProtocolModel>.Model => Model;
 
-    public void ChangeModel()
+    public virtual void ChangeModel()
     {
         Model.BusSpeed = BusSpeed;
         Model.RequestIdHex = RequestIdHex;
@@ -107,7 +108,7 @@ public abstract class CanConfigBaseViewModel : ReactiveValidationObject, IViewMo
             transport?.ChangeModel();
     }
 
-    public void RevertModel()
+    public virtual void RevertModel()
     {
         BusSpeed = Model.BusSpeed;
         RequestIdHex = Model.RequestIdHex;
