@@ -10,7 +10,7 @@ namespace MViewer
     using Parameter = Классы.Устройство.Параметр.Parameter;
 
     /// <summary>
-    /// Hand-written members of MainWindow that stood in MainWindow.8.xaml.cs beside the code the
+    /// Hand-written members of MainWindow that stood in MainWindow.XamlGenerated.cs beside the code the
     /// XAML compiler generates from MainWindow.xaml.
     /// </summary>
     public partial class MainWindow
