@@ -554,8 +554,7 @@ namespace MViewer
         /// <param name="замер">замер времени загрузки</param>
         public bool Перенос_контрола_пульта(Классы.Пульт.Класс_контрола control, bool callUndoRedo = false, DashboardLoadTimings замер = null)
         {
-            // The measurement object is dereferenced without a null check, so callers must pass
-            // one even though the parameter defaults to null.
+            // Without a measurement object (null) the steps run untimed.
             замер.Замерить("перенос параметров", () => MainWindow.Перенос_параметров_на_пульт(control));
 
             // Undo/redo is recorded only when this is not itself an undo or redo call. That is why

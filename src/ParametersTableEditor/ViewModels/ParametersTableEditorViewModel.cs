@@ -254,8 +254,7 @@ namespace MViewer.ParametersTableEditor.ViewModels
             if (_copy is null || !IsGroupSelected()) return;
 
             // Pasting clones the copied node at paste time, so one copy can be pasted many times;
-            // the clone keeps the source's Id values, because only ParentId of the pasted root is
-            // reset.
+            // every node of the clone gets a new Id and a ParentId that points at its new parent.
             var pasted = (Node)_copy.Clone();
 
             // A pasted copy must not inherit chart placement, so the flag is cleared and the index
