@@ -560,16 +560,7 @@ namespace MViewer.Классы.Пульт
             // Undo pops the newest entry. Work applies the stored old values, and for create or
             // delete entries it performs the opposite action.
             UndoRedo x = _undoStack.Pop();
-            bool applying = s_applying;
-            s_applying = true;
-            try
-            {
-                x.Work();
-            }
-            finally
-            {
-                s_applying = applying;
-            }
+            Apply(x);
             // Work has already run, so the flag only affects the following Work on this entry,
             // which is its redo.
             x.undone = true;
@@ -595,15 +586,7 @@ namespace MViewer.Классы.Пульт
                 return "Невозможно возвратить действие, стек пуст";
 
             UndoRedo y = _redoStack.Pop();
-            s_applying = true;
-            try
-            {
-                y.Work();
-            }
-            finally
-            {
-                s_applying = false;
-            }
+            Apply(y);
             // After a redo the entry goes back on the undo stack unchanged, and its flipped type
             // or swapped values make the next undo reverse it again.
             _undoStack.Push(y);
@@ -611,6 +594,23 @@ namespace MViewer.Классы.Пульт
             UndoRedoStackToPultView();
 
             return "Действие \"" + y._messageText + "\" возвращено";
+        }
+
+        /// <summary>
+        /// Runs an entry's Work with s_applying set, so the steps it records leave the redo stack as it is.
+        /// </summary>
+        private static void Apply(UndoRedo entry)
+        {
+            bool applying = s_applying;
+            s_applying = true;
+            try
+            {
+                entry.Work();
+            }
+            finally
+            {
+                s_applying = applying;
+            }
         }
 
         /// <summary>
