@@ -19,16 +19,7 @@ public class UndoRedoTests
 
     private static void Отмена_и_повтор_перемещения()
     {
-        var пульт = new Пульт();
-        foreach (var поле in new[] { "ActionHistoryTextBox", "RedoActionHistoryTextBox" })
-            typeof(Пульт).GetField(поле, BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(пульт, new TextBox());
-        MainWindow.Окно_пульта = пульт;
-        Данные.Состояние_приложения = new Состояние { Редактирование_пульта = true };
-        var контрол = new Класс_контрола(Тип_контрола.Число) { Тэг = "Число 1", Позиция_x = 40, Позиция_y = 20, Выделенный = true };
-        Данные.Контролы_пульта = new ObservableCollection<Класс_контрола> { контрол };
-
-        void Вызвать(string метод, params object[] аргументы) =>
-            typeof(Пульт).GetMethod(метод, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(пульт, аргументы);
+        var (контрол, Вызвать) = Пульт_с_контролом("Число 1");
         Вызвать("Позиция_x_контрола_GotFocus", null, null);
         контрол.Позиция_x = 120;
         Вызвать("Позиция_x_контрола_LostFocus", null, null);
@@ -39,21 +30,30 @@ public class UndoRedoTests
         Assert.Equal((120.0, 20.0), (контрол.Позиция_x, контрол.Позиция_y));
     }
 
-    [Fact]
-    public void Новое_действие_после_отмены_не_повторяется_старым() => WpfLoadContext.Run(typeof(UndoRedoTests), nameof(Повтор_после_нового_перемещения));
+    private delegate void Обработчик(string метод, params object[] аргументы);
 
-    private static void Повтор_после_нового_перемещения()
+    /// <summary>
+    /// An editable panel holding one selected number control at (40, 20), and a way to call the
+    /// panel's handlers.
+    /// </summary>
+    private static (Класс_контрола, Обработчик) Пульт_с_контролом(string тэг)
     {
         var пульт = new Пульт();
         foreach (var поле in new[] { "ActionHistoryTextBox", "RedoActionHistoryTextBox" })
             typeof(Пульт).GetField(поле, BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(пульт, new TextBox());
         MainWindow.Окно_пульта = пульт;
         Данные.Состояние_приложения = new Состояние { Редактирование_пульта = true };
-        var контрол = new Класс_контрола(Тип_контрола.Число) { Тэг = "Число 2", Позиция_x = 40, Позиция_y = 20, Выделенный = true };
+        var контрол = new Класс_контрола(Тип_контрола.Число) { Тэг = тэг, Позиция_x = 40, Позиция_y = 20, Выделенный = true };
         Данные.Контролы_пульта = new ObservableCollection<Класс_контрола> { контрол };
+        return (контрол, (метод, аргументы) => typeof(Пульт).GetMethod(метод, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(пульт, аргументы));
+    }
 
-        void Вызвать(string метод, params object[] аргументы) =>
-            typeof(Пульт).GetMethod(метод, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(пульт, аргументы);
+    [Fact]
+    public void Новое_действие_после_отмены_не_повторяется_старым() => WpfLoadContext.Run(typeof(UndoRedoTests), nameof(Повтор_после_нового_перемещения));
+
+    private static void Повтор_после_нового_перемещения()
+    {
+        var (контрол, Вызвать) = Пульт_с_контролом("Число 2");
         void Переместить(double x)
         {
             Вызвать("Позиция_x_контрола_GotFocus", null, null);
