@@ -315,6 +315,7 @@ namespace MViewer
             {
                 formatter.Binder = new MViewer_2_To_MViewer_DeserializationBinder();
             }
+            else formatter.Binder = new Binary_DeserializationBinder();
             using var fs = new FileStream(fileName, FileMode.Open);
             Данные.Сохраняемые_данные = (Сохранение)formatter.Deserialize(fs);
         }

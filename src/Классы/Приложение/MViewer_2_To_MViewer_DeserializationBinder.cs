@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Runtime.Serialization;
 using MViewer.Классы.Дерево;
 using MViewer.Классы.Журнал.Лог_MViewer;
@@ -96,10 +97,12 @@ namespace MViewer.Классы.Приложение
         {
             if (assemblyName.Contains("MViewer")) assemblyName = Assembly.GetExecutingAssembly().FullName;
             if (typeName.Contains("MViewer_2")) typeName = NewTypeName(typeName);
+            // Type arguments of a generic name their old assembly themselves.
+            typeName = Regex.Replace(typeName, @", MViewer_2(, [^,\]]+)*", ", " + Assembly.GetExecutingAssembly().FullName);
             if (typeName == typeof(ObservableCollection<Parameter>).ToString()) return typeof(ObservableCollection<Parameter>);
             if (typeName == typeof(ObservableCollection<string>).ToString()) return typeof(ObservableCollection<string>);
             Type _typeObject = Type.GetType(String.Format("{0}, {1}", typeName, assemblyName));
-            return _typeObject;
+            return Binary_DeserializationBinder.Допустимый_тип(_typeObject, typeName);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
 using MViewer.Классы.Приложение;
 using MViewer.Классы.Пульт;
 using MViewer.Классы.Сохраняемые_данные;
@@ -39,6 +40,21 @@ public class ProjectFileTests
         var binder = new MViewer_2_To_MViewer_DeserializationBinder();
         Assert.Equal(typeof(ObservableCollection<Parameter>), binder.BindToType("MViewer_2, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null", "MViewer_2.Параметр_коллекция"));
         Assert.Equal(typeof(ObservableCollection<string>), binder.BindToType("MViewer_2, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null", "MViewer_2.Стринг_коллекция"));
+        // A generic's type arguments name the old assembly too.
+        Assert.Equal(typeof(List<Класс_вкладки>), binder.BindToType("mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089",
+            "System.Collections.Generic.List`1[[MViewer_2.Класс_вкладки, MViewer_2, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null]]"));
+    }
+
+    [Fact]
+    public void Двоичный_файл_строит_только_данные_программы() => WpfLoadContext.Run(typeof(ProjectFileTests), nameof(Типы_двоичного_файла));
+
+    private static void Типы_двоичного_файла()
+    {
+        const string wpf = "PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35";
+        Assert.Throws<SerializationException>(() => new Binary_DeserializationBinder().BindToType(wpf, "System.Windows.Data.ObjectDataProvider"));
+        Assert.Throws<SerializationException>(() => new MViewer_2_To_MViewer_DeserializationBinder().BindToType(wpf, "System.Windows.Data.ObjectDataProvider"));
+        Assert.Equal(typeof(List<Класс_вкладки>), new Binary_DeserializationBinder().BindToType("mscorlib",
+            $"System.Collections.Generic.List`1[[{typeof(Класс_вкладки).FullName}, MViewer, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null]]"));
     }
 
     private static void Сохранение_и_открытие()
