@@ -270,6 +270,7 @@ namespace MViewer
                 Приложение.Данные.Состояние_приложения.Настройки_буфера_записаны = true;
                 return true;
             }
+            Приложение.Данные.Идёт_чтение = false;
             Thread.Sleep(10);
             return false;
         }

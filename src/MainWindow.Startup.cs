@@ -233,14 +233,13 @@ namespace MViewer
 
             if (Данные.Состояние_приложения != null && Данные.Состояние_приложения.Путь_к_файлу != null && Данные.Состояние_приложения.Путь_к_файлу != "")
             {
-                // The save prompt and stopping the running project both happen before the result
-                // is checked. If the user cancels, the old project has already been stopped and
-                // the new file is not opened.
+                // If the user cancels the save prompt, the running project goes on and the new
+                // file is not opened.
                 var saveResult = Сохранение_проекта_перед_открытием();
-                Остановить_работу_проекта();
 
                 if (!saveResult)
                     return;
+                Остановить_работу_проекта();
             }
 
             await Открыть_проект(filePath);

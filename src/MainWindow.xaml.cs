@@ -407,14 +407,13 @@ namespace MViewer
       }
     }
 
-    public MainWindow(string fileName)
+    public MainWindow(string fileName) : this()
     {
       if (string.IsNullOrWhiteSpace(fileName) || !File.Exists(fileName) || System.IO.Path.GetExtension(fileName) != ".mv")
       {
         return;
       }
 
-      Инициализация_приложения();
       Название_открываемого_проекта = fileName;
       SetLastProjectPath(fileName);
     }

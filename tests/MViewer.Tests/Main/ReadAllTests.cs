@@ -51,6 +51,17 @@ public class ReadAllTests
         }
     }
 
+    [Fact]
+    public void Опустевшая_очередь_записи_завершает_проход() => WpfLoadContext.Run(typeof(ReadAllTests), nameof(Пустая_очередь_записи));
+
+    private static void Пустая_очередь_записи()
+    {
+        // The queue can empty between the write loop's check and its condition.
+        Данные.Записываемые_параметры = new List<Читаемый_Записываемый_параметр>();
+        object[] аргументы = { null, null };
+        Assert.False((bool)typeof(MainWindow).GetMethod("Условие_записи_цикла_чтения_параметров", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, аргументы)!);
+    }
+
     private static Parameter Параметр(string название, int индекс, CommunicationErrorKind? ошибка)
     {
         var параметр = new Parameter(название, название, индекс) { Вид_ошибки_связи = ошибка };

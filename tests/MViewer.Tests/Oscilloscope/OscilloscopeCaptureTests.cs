@@ -49,6 +49,10 @@ public class OscilloscopeCaptureTests
             Assert.Equal(((ushort)200, (ushort)300, 20), (осцилл.Адрес_первого_канала, осцилл.Адрес_второго_канала, осцилл.Размер_буфера));
             Assert.Equal(new[] { "Ток", "Напряжение" }, осцилл.Текущий_кейс.LineNames);
 
+            // Without a link the settings write fails, and reading must not stay marked busy: writes wait on it.
+            typeof(MainWindow).GetMethod("Запись_настроек_осциллографа", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(окно, null);
+            Assert.False(Данные.Идёт_чтение);
+
             устройство.Connection.Connect();
             Assert.True(SpinWait.SpinUntil(() => устройство.Connection.HasCheckedConnect, 5000));
             // The first pass writes the case and its decimation, the next one reads the buffer.
