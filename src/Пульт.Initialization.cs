@@ -351,7 +351,7 @@ namespace MViewer
 
             var личное_меню = родительский_элемент?.ЛичноеМеню;
             if (личное_меню is null) return;
-            BindingOperations.SetBinding(EnableItem, UIElement.IsEnabledProperty, Привязка_ветви_личного_меню("", личное_меню));
+            BindingOperations.SetBinding(EnableItem, UIElement.IsEnabledProperty, Привязка_ветви_личного_меню("На_пульт_активна", личное_меню));
         }
 
         #endregion
@@ -391,7 +391,7 @@ namespace MViewer
 
             //Устанавливаем инкремент
             var привязка_инкремента =
-                Привязка_параметра_пульта("Значащих_цифр", последний_параметр);
+                Привязка_параметра_пульта("Инкремент", последний_параметр);
             if (привязка_инкремента is not null)
                 BindingOperations.SetBinding(кнопка, DoubleUpDown.IncrementProperty, привязка_инкремента);
         }

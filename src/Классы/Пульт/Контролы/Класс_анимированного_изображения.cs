@@ -61,6 +61,7 @@ namespace MViewer.Классы.Пульт.Контролы
             {
                 if (обратное_направление != value)
                 {
+                    обратное_направление = value;
                     if (Байты_картинок != null)
                     {
                         Упорядочить_картинки_в_обратном_порядке();
@@ -264,7 +265,7 @@ namespace MViewer.Классы.Пульт.Контролы
         {
             if(картинка == null || фрейм == null)return;
             картинка.Индекс = индекс_картинки + 1;
-            BindingOperations.SetBinding(фрейм, ObjectKeyFrame.KeyTimeProperty, Привязка_картинки(картинка, ""));
+            BindingOperations.SetBinding(фрейм, ObjectKeyFrame.KeyTimeProperty, Привязка_картинки(картинка, "Время"));
         }
 
         private void Привязка_интервалов()

@@ -123,7 +123,14 @@ namespace MViewer.Классы.Пульт.Контролы.Excel
                 case CellType.Blank:
                     return "";
                 case CellType.Formula:
-                    return ячейка.CellFormula.ToString();
+                    var значение = ячейка.Sheet.Workbook.GetCreationHelper().CreateFormulaEvaluator().Evaluate(ячейка);
+                    return значение.CellType switch
+                    {
+                        CellType.Numeric => значение.NumberValue.ToString(),
+                        CellType.String => значение.StringValue,
+                        CellType.Boolean => значение.BooleanValue.ToString(),
+                        _ => значение.FormatAsString()
+                    };
 
             }
             return null;
