@@ -262,8 +262,8 @@ namespace MViewer.DeviceLogs.Models
             _stringCellStyle = GetStringCellStyle(workbook);
 
             // The column order is the contract with GettingConfigurationFromSheet: column 1 is
-            // read as the combined flag, 2 as the event type, 5 as the parameter name, 6 as the
-            // value and 7 as the size.
+            // read as the combined flag, 2 as the event type, 5 as the parameter name (a timer's
+            // time in the first row), 6 as the value and 7 as the size.
             row.CreateCell(0).SetCellValue("№");
             row.CreateCell(1).SetCellValue("&");
             row.CreateCell(2).SetCellValue("Событие");
@@ -299,7 +299,10 @@ namespace MViewer.DeviceLogs.Models
                 row.CreateCell(3).SetCellValue(eventCollection[i].Название_устройства);
                 row.CreateCell(4).SetCellValue(eventCollection[i].ID_устройства);
 
-                row.CreateCell(5).SetCellValue(eventCollection[i].Параметр_события == null ? "" : eventCollection[i].Параметр_события.Название);
+                // A timer has no parameter: its column holds the time as hours:minutes:seconds.milliseconds.
+                row.CreateCell(5).SetCellValue(eventCollection[i].Тип_события == Типы_событий.Таймер
+                    ? eventCollection[i].Время.ToString(@"hh\:mm\:ss\.") + eventCollection[i].Миллисекунды.ToString("000")
+                    : eventCollection[i].Параметр_события == null ? "" : eventCollection[i].Параметр_события.Название);
                 row.CreateCell(6);
 
                 // Bit events stay text even when the value parses as a number, so the cell keeps
@@ -320,9 +323,9 @@ namespace MViewer.DeviceLogs.Models
                     row.GetCell(6).SetCellValue(eventCollection[i].Значение.Текущий_элемент);
                 }
 
-                // Only the first row with an event type of numeric zero gets size 0 without
-                // reading a parameter. Every other row reads Параметр_события.Размер.
-                row.CreateCell(7).SetCellValue((byte)eventCollection[i].Тип_события == 0 && i == 0 ? 0 : Convert.ToInt32(eventCollection[i].Параметр_события.Размер.Текущий_элемент));
+                // Only the first row, when its event type is numeric zero or a timer, gets size 0
+                // without reading a parameter. Every other row reads Параметр_события.Размер.
+                row.CreateCell(7).SetCellValue(((byte)eventCollection[i].Тип_события == 0 || eventCollection[i].Тип_события == Типы_событий.Таймер) && i == 0 ? 0 : Convert.ToInt32(eventCollection[i].Параметр_события.Размер.Текущий_элемент));
                 row.GetCell(7).SetCellType(CellType.Numeric);
             }
 

@@ -315,7 +315,7 @@ namespace MViewer.DeviceLogs.ViewModels
                 return;
             }
 
-            Оси_графика[0] = Новая_числовая_ось_X();
+            Оси_графика[0] = От_времени ? Новая_временнАя_ось() : Новая_числовая_ось_X();
 
             Данные.DeviceLogWindow.Чарт_график.InvalidatePlot();
         }

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -10,6 +11,7 @@ using MViewer.Классы.Приложение;
 using MViewer.Классы.Устройство;
 using MViewer.Классы.Устройство.Параметр;
 using MViewer.Tests.Protocols;
+using NPOI.HSSF.UserModel;
 using Xunit;
 
 namespace MViewer.Tests.DeviceLogs;
@@ -21,6 +23,30 @@ public class DeviceJournalReadTests
 {
     [Fact]
     public void Записи_журнала_с_устройства_становятся_строками_событий() => WpfLoadContext.Run(typeof(DeviceJournalReadTests), nameof(Чтение));
+
+    [Fact]
+    public void Конфигурация_с_таймером_выгружается_и_загружается() => WpfLoadContext.Run(typeof(DeviceJournalReadTests), nameof(Конфигурация_с_таймером));
+
+    private static void Конфигурация_с_таймером()
+    {
+        var ток = Параметр("Ток", "UINT16");
+        var устройство = new Устройство("Привод") { Параметры = [ток] };
+        Данные.Устройства = [устройство];
+        Класс_события[] события =
+        [
+            new() { Номер_строки = "0", Значение = new(), Тип_события = Типы_событий.Таймер, Время = TimeSpan.FromSeconds(65), Миллисекунды = 250 },
+            new() { Номер_строки = "1", Значение = new() { Текущий_элемент = "3" }, Тип_события = Типы_событий.Равно, Параметр_события = ток },
+        ];
+        var книга = new HSSFWorkbook();
+        DeviceLogExcelManager.PackConfigurationInSheet(книга, new(события));
+
+        var загруженные = new ObservableCollection<Класс_события> { new() { Значение = new() } };
+        typeof(DeviceLogExcelManager).GetMethod("GettingConfigurationFromSheet", BindingFlags.Static | BindingFlags.NonPublic)!
+            .Invoke(null, [книга.GetSheet("Configuration"), загруженные, устройство]);
+
+        Assert.Equal((Типы_событий.Таймер, TimeSpan.FromMilliseconds(65250)), (загруженные[0].Тип_события, загруженные[0].Время));
+        Assert.Same(ток, загруженные[1].Параметр_события);
+    }
 
     private static Parameter Параметр(string название, string формат, string адрес = null)
     {
