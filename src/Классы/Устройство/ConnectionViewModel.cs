@@ -361,7 +361,8 @@ public class ConnectionViewModel : ReactiveObject, IDisposable
             () => ConnectionState,
             () =>
             {
-                if (_isReconnecting)
+                // A connect already in flight is not torn down; the loop waits for its outcome.
+                if (_isReconnecting || _connectionLock.CurrentCount == 0)
                     return;
 
                 // Backoff gate: while backoff is in effect, ticks that come before the next
@@ -380,6 +381,7 @@ public class ConnectionViewModel : ReactiveObject, IDisposable
                 catch
                 {
                     IncreaseReconnectBackoff();
+                    StartReconnectLoop();
                 }
                 finally
                 {

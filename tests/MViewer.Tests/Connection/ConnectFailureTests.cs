@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using MViewer.Connection.Models;
 using MViewer.Design.Styles.Controls;
 using MViewer.Классы.Устройство;
@@ -46,6 +47,42 @@ public class ConnectFailureTests
 
             connection.Disconnect();
             Assert.Equal(LedState.Default, connection.LedState);
+        }
+        finally
+        {
+            connection.Dispose();
+            listener.Stop();
+        }
+    }
+
+    /// <summary> A connect made by hand while the device is being retried is not cut off by the retry, and the retries go on after it fails. </summary>
+    [Fact]
+    public void AConnectDuringRetriesLeavesThemRunning() => WpfLoadContext.Run(typeof(ConnectFailureTests), nameof(AConnectDuringRetriesLeavesThemRunningBody));
+
+    private static void AConnectDuringRetriesLeavesThemRunningBody()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start(0);
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var connection = new ConnectionViewModel(TcpSettings.For(port, timeout: 500));
+        var connecting = (SemaphoreSlim)typeof(ConnectionViewModel).GetField("_connectionLock", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(connection)!;
+        try
+        {
+            // The listener's queue is full, so every connect waits out its timeout.
+            using (var queued = new TcpClient())
+            {
+                queued.Connect(IPAddress.Loopback, port);
+                connection.Connect();
+                Assert.True(SpinWait.SpinUntil(() => connection.ConnectionState == ConnectionViewModel.ConnectionStates.ConnectionError && connecting.CurrentCount == 1, 5000));
+                // Before the first retry's tick; that tick comes while this connect is under way.
+                connection.Connect();
+                Thread.Sleep(1000);
+            }
+            listener.Stop();
+
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            Assert.True(SpinWait.SpinUntil(() => connection.LedState == LedState.Yellow, TimeSpan.FromSeconds(5)));
         }
         finally
         {
