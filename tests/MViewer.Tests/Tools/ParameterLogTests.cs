@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using MViewer.Классы.Журнал.Лог_MViewer;
 using MViewer.Классы.Приложение;
 using NPOI.HSSF.UserModel;
@@ -78,5 +79,17 @@ public class ParameterLogTests
             if (новый)
                 File.Delete(файл_дня);
         }
+    }
+
+    [Fact]
+    public void Подсказка_фильтра_показывает_одну_группу() => WpfLoadContext.Run(typeof(ParameterLogTests), nameof(Одна_подсказка));
+
+    private static void Одна_подсказка()
+    {
+        var журнал = (Конфигуратор_лога_ViewModel)RuntimeHelpers.GetUninitializedObject(typeof(Конфигуратор_лога_ViewModel));
+        журнал.Отображение_значений = true;
+        журнал.Отображение_синтаксиса = true;
+
+        Assert.False(журнал.Отображение_значений);
     }
 }
