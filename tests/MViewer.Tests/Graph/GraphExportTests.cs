@@ -10,7 +10,7 @@ using Xunit;
 namespace MViewer.Tests.Graph;
 
 /// <summary>
-/// The graph window saves its lines as .xls ("Сохранить" with the .xls filter).
+/// The graph window saves its lines as .xls ("Сохранить" with the .xls filter) and plots lines against the line on the X axis.
 /// </summary>
 public class GraphExportTests
 {
@@ -45,6 +45,30 @@ public class GraphExportTests
         finally
         {
             File.Delete(файл);
+        }
+    }
+
+    [Fact]
+    public void Другая_линия_на_оси_X_пересчитывает_точки() => WpfLoadContext.Run(typeof(GraphExportTests), nameof(Смена_линии_оси_X));
+
+    private static void Смена_линии_оси_X()
+    {
+        var окно = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));
+        typeof(MainWindow).GetField("<Поток_конструктора>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(окно, new System.ComponentModel.BackgroundWorker());
+        Класс_линии_графика Линия(double значение) => new() { Точки = [Точка(1000, значение), Точка(2000, 2 * значение)] };
+        var (a, b, c) = (Линия(1), Линия(10), Линия(100));
+        var график = new Класс_графика { Линии_графика = [a, b, c] };
+        Данные.Главное_окно = окно;
+        try
+        {
+            график.Индекс_линии_на_оси_X = 0;
+            график.Индекс_линии_на_оси_X = 1;
+
+            Assert.Equal(new[] { (10.0, 100.0), (20.0, 200.0) }, c.Точки_функции.Select(т => (т.X, т.Y)));
+        }
+        finally
+        {
+            Данные.Главное_окно = null;
         }
     }
 }
