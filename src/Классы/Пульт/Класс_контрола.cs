@@ -1473,13 +1473,12 @@ namespace MViewer.Классы.Пульт
         }
         private void Сохранить_график_в_BMP(string имя_файла)
         {
-            // This path writes a PNG-encoded file even though the user picked the bmp filter; it
-            // uses a white background while the png path uses a transparent one.
+            // This path uses a white background while the png path uses a transparent one.
             if (!string.IsNullOrWhiteSpace(имя_файла) && Новый_PngExporter(OxyColors.White) is PngExporter экспоритёр && экспоритёр.ExportToBitmap(PlotModel) is BitmapSource вид)
             {
                 using (var поток = new FileStream(имя_файла, FileMode.Create))
                 {
-                    var кодер = new PngBitmapEncoder();
+                    var кодер = new BmpBitmapEncoder();
                     кодер.Frames.Add(BitmapFrame.Create(вид));
                     кодер.Save(поток);
                     Logger.Info("График сохранён в bmp");
