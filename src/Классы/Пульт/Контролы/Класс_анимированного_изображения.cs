@@ -458,7 +458,7 @@ namespace MViewer.Классы.Пульт.Контролы
             }
             var формат = Path.GetExtension(Путь_к_файлу);
             if(string.IsNullOrWhiteSpace(формат))return null;
-            var картинка = System.Drawing.Image.FromFile(Путь_к_файлу);
+            using var картинка = System.Drawing.Image.FromFile(Путь_к_файлу);
             byte[] байты;
             using (var memoryStream = new MemoryStream())
             {
@@ -522,7 +522,7 @@ namespace MViewer.Классы.Пульт.Контролы
                     {
 
                         Байты_картинок.Add(картинка);
-                        var fr = BitmapFrame.Create(new Uri(Путь_к_файлу, UriKind.Relative));
+                        var fr = BitmapFrame.Create(new Uri(Путь_к_файлу, UriKind.Absolute));
                         Создать_фрейм_картинки_и_добавить_его_в_анимацию(картинка, количество_картинок, Индекс, fr);
                     }
                 }
@@ -538,7 +538,7 @@ namespace MViewer.Классы.Пульт.Контролы
             {
                 try
                 {
-                    var image = new System.Drawing.Bitmap(memoryStream);
+                    using var image = new System.Drawing.Bitmap(memoryStream);
                     var hBitmap = image.GetHbitmap();
                     try
                     {
