@@ -1065,8 +1065,8 @@ namespace MViewer
 			var осцилл = Приложение.Данные.Текущее_устройство.Осцилл;
 			осцилл.ModeTrigger = (short)TriggerModeComboBox.SelectedIndex;
 			осцилл.ChannelTrigger = (short)TriggerChanelComboBox.SelectedIndex;
-			осцилл.LevelTrigger = (int)TriggerValueDoubleUpDown.Value.Value;
-			осцилл.ShiftTrigger = (short)TriggerShiftDoubleUpDown.Value.Value;
+			осцилл.LevelTrigger = (int)(TriggerValueDoubleUpDown.Value ?? 0);
+			осцилл.ShiftTrigger = (short)(TriggerShiftDoubleUpDown.Value ?? 0);
 			осцилл.ActiveTrigger = 1;
 			try
 			{
