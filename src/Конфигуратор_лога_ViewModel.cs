@@ -1770,7 +1770,7 @@ public partial class Конфигуратор_лога_ViewModel : INotifyProper
 
         using (FileStream fs = new(имя_файла, FileMode.Create))
         {
-            PngBitmapEncoder encoder = new();
+            BmpBitmapEncoder encoder = new();
             encoder.Frames.Add(BitmapFrame.Create(objBitmapSource));
             encoder.Save(fs);
             Logger.Debug("График " + сохраняемый_объект + "а сохранён как bmp");
@@ -2925,6 +2925,10 @@ public partial class Конфигуратор_лога_ViewModel : INotifyProper
 
     private void Парсинг_выбранной_даты()
     {
+        // While the worker parses, it fills the same list; its completion parses the selected date.
+        if (Поток_парсера?.IsBusy == true)
+            return;
+
         MainWindow.ClearCollection(Новые_строки_таблицы);
 
         List<string> Файлы = Файлы_выбранной_даты();
@@ -2942,6 +2946,7 @@ public partial class Конфигуратор_лога_ViewModel : INotifyProper
     private void Поток_парсера_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
         Процент_парсинга = 0;
+        Парсинг_выбранной_даты();
         Обновить_таблицу_и_график_после_выбора_даты();
     }
 
@@ -3067,7 +3072,8 @@ public partial class Конфигуратор_лога_ViewModel : INotifyProper
 
         if (файлы.Length != 0)
         {
-            Первый_файл_архива = файлы[0];
+            // Only archives are deleted to free space: the day's log being written is not one.
+            Первый_файл_архива = файлы.FirstOrDefault(f => f.EndsWith(".zip")) ?? "";
 
             foreach (string путь in файлы)
             {

@@ -57,6 +57,8 @@ public class ParameterLogTests
             // the program again in its own load context here, so its lambda would not fit this one.
             typeof(Конфигуратор_лога_ViewModel).GetField("Лямбда", Скрытые)!.SetValue(журнал, new Func<Строка_лога, bool>(с => с.Параметр == напряжение));
             typeof(Конфигуратор_лога_ViewModel).GetMethod("Запустить_поток_парсера", Скрытые)!.Invoke(журнал, null);
+            // The date chosen again while the worker parses does not fill its list a second time.
+            журнал.Выбранная_дата = день_лога;
             Assert.True(готово.Wait(TimeSpan.FromSeconds(60)));
             Assert.Equal((напряжение, "220"), (Assert.Single(журнал.Строки_таблицы).Параметр, журнал.Строки_таблицы[0].Значение));
             Assert.Contains(день_лога, Данные.Календарь_лога.Даты_фильтра);
@@ -78,6 +80,34 @@ public class ParameterLogTests
             File.Delete(xls);
             if (новый)
                 File.Delete(файл_дня);
+        }
+    }
+
+    [Fact]
+    public void Нехватка_места_удаляет_архивы_но_не_журнал_дня() => WpfLoadContext.Run(typeof(ParameterLogTests), nameof(Нехватка_места));
+
+    private static void Нехватка_места()
+    {
+        string папка = MViewer.Core.Helpers.ProjectInformationHelper.MyLogsDirectory;
+        Directory.CreateDirectory(папка);
+        string архив = Path.Combine(папка, "0001-01-01.zip"), журнал_дня = Path.Combine(папка, "0001-01-02.db");
+        File.WriteAllText(архив, "");
+        File.WriteAllText(журнал_дня, "");
+        try
+        {
+            var журнал = (Конфигуратор_лога_ViewModel)RuntimeHelpers.GetUninitializedObject(typeof(Конфигуратор_лога_ViewModel));
+            // A folder limit of 0 is always reached; the drive's free space is not read here.
+            журнал.Макс_размер_папки_лога = 0;
+
+            typeof(Конфигуратор_лога_ViewModel).GetMethod("Проверить_максимальный_размер", Скрытые)!.Invoke(журнал, null);
+
+            Assert.False(File.Exists(архив));
+            Assert.True(File.Exists(журнал_дня));
+        }
+        finally
+        {
+            File.Delete(архив);
+            File.Delete(журнал_дня);
         }
     }
 
